@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// Values count up from 0 in order, so reordering changes the stored numbers.
+/// </summary>
+public enum AnimationTrigger
+{
+    OnAxis,
+    OnAxisNegative,
+    OnAxisPositive,
+    OnAxisDown
+}

@@ -1,0 +1,15 @@
+using System.Collections;
+using UnityEngine;
+
+public class DepthComparer : IComparer {
+	
+	public DepthComparer(){}
+	
+	public int Compare(object o1, object o2) {
+		Cloudlet c1 = o1 as Cloudlet;
+		Cloudlet c2 = o2 as Cloudlet;
+		// Never returns 0, even for equal depths or the same object.
+		return (c1.depth < c2.depth) ? -1 : 1;
+	}
+	
+}

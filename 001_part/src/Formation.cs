@@ -1,0 +1,46 @@
+using UnityEngine;
+
+public class Formation : MonoBehaviour 
+{
+	public Vector3[] points = new Vector3[0];
+	public GameObject[] members;
+	
+	Transform _tform;
+	public Transform Tform 
+	{
+		get { 
+			if(!_tform) {
+				_tform = transform;
+			}
+			return _tform;
+		}
+	}
+
+	/// <summary>
+	/// Returns the first slot with no member, or -1 when full; members must be at least as long as
+	/// points.
+	/// </summary>
+	public int GetEmptySlot()
+	{
+		for(int i=0;i<points.Length;i++) {
+			// A destroyed member compares equal to null in Unity, so its slot becomes free again.
+			if(members[i]==null) {
+				return i;
+			}
+		}
+		return -1;
+	}
+	
+	public void AssignSlot(int slot, GameObject obj)
+	{
+		members[slot] = obj;
+	}
+	
+	public void OnDrawGizmosSelected()
+	{
+		Gizmos.color = Color.green;
+		foreach(Vector3 p in points) {
+			Gizmos.DrawSphere(transform.TransformPoint(p),1);
+		}
+	}
+}

@@ -1,0 +1,54 @@
+using UnityEngine;
+
+// Player events (start game, set random seed, etc)
+public class MultiplayerEvents
+{
+	private static string appName;
+	private static string lobbyChannel;
+
+	public MultiplayerEvents()
+	{
+	}
+	
+	public static string AppName
+	{
+		get { return appName; }
+		set
+		{
+			appName = value;
+			lobbyChannel = string.Format("/{0}/Lobbies", appName);
+		}
+	}
+	
+	public static string LobbyChannel
+	{
+		get { return lobbyChannel; }
+	}
+	
+	public static VWEvent StartGame(string channel)
+	{
+		VWEvent evt = new VWEvent("StartGame", channel, VWEvent.Delivery.Guaranteed, VWEvent.Caching.Refetch, channel);
+		
+		return evt;
+	}
+	
+	public static VWEvent AcknowledgeGameStart(string channel)
+	{
+		VWEvent evt = new VWEvent("AcknowledgeStart", channel, VWEvent.Delivery.Guaranteed, VWEvent.Caching.Refetch, channel);
+		return evt;
+	}
+	
+	public static VWEvent SyncRandomSeed(int seed, string channel)
+	{
+		VWEvent evt = new VWEvent("RandomSeed", seed.ToString(), VWEvent.Delivery.Guaranteed, VWEvent.Caching.Refetch, channel);
+		return evt;
+	}
+	
+	public static VWEvent RemoteSendMessage(string tformPath, string message, string channel)
+	{
+		VWEvent evt = new VWEvent("RemoteSendMessage", tformPath, VWEvent.Delivery.Guaranteed, VWEvent.Caching.Refetch, channel);
+		evt.Set("message", message);
+		
+		return evt;
+	}
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Names are lower camel case, and Enum.Parse matches case exactly by default.
+/// </summary>
+public enum PurchaseStatus 
+{
+  purchased,
+  notPurchased,
+  all
+}

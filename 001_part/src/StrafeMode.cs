@@ -1,0 +1,12 @@
+/// <summary>
+/// Values count up from 0 in order, so reordering changes the stored numbers.
+/// </summary>
+public enum StrafeMode
+{
+    Circular,
+    Triangular,
+    Vertical,
+    Line,
+    CounterCircular,
+    Flank
+}
