@@ -33,9 +33,9 @@ public class VWCache
         string key = EventKey(e);
         bool itemInserted = false;
 
-        // Only Unique events are cached; any other rule returns false and leaves the cache
+        // Only Cache events are cached; any other rule returns false and leaves the cache
         // untouched.
-        if (e.CachingRule == VWEvent.CachingRules.Unique)
+        if (e.CachingRule == VWEvent.Caching.Cache)
         {
             lock (eventCache)
             {

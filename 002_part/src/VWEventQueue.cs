@@ -375,7 +375,6 @@ public class VWEventQueue {
 						ReceiveTcpEvents ();
 					} catch (IOException e) {
 						Log.Error ("IOException occured. ({0})  Bailing on this connection.", e.Message);
-						tcp.GetStream ().Close ();
 						tcp.Close ();
 					}
 				}
@@ -439,7 +438,7 @@ public class VWEventQueue {
 		} catch (IOException io) {
 			// IOException is rethrown so TcpSendThread can drop the connection; any other error is
 			// only logged.
-			Log.Error ("TcpSend I/O Error: " + io.InnerException.Message);
+			Log.Error ("TcpSend I/O Error: " + io.Message);
 			throw io;
 		} catch (Exception ex) {
 			Log.Error ("TcpSend: " + ex);
@@ -498,7 +497,7 @@ public class VWEventQueue {
 			LastMessageReceived = DateTime.Now.Ticks;
 		
 		} catch (IOException io) {
-			Log.Error ("TcpReceive I/O Error: " + io.InnerException.Message);
+			Log.Error ("TcpReceive I/O Error: " + io.Message);
 			throw io;
 		} catch (Exception ex) {
 			Log.Error ("TcpReceive: " + ex.Message);

@@ -80,7 +80,7 @@ public class VariableLengthInt {
 	}
 
 	/// <summary>
-	/// Example: 5 is written as 0x05; -1 as 0x41; 100 as 0xE4 then 0x01 (36 in the low six bits, 1
+	/// Example: 5 is written as 0x05; -1 as 0x41; 100 as 0xA4 then 0x01 (36 in the low six bits, 1
 	/// shifted up by 6).
 	/// </summary>
 	private static void Write7BitEncodedInt (BinaryWriter s, long val)
