@@ -652,6 +652,10 @@ public class VWGameClient
 
     public List<VWEvent> ReceiveUncachedEvents()
     {
+        // The listener has already handled what the queue received; this empties the queue.
+        if (client != null)
+            client.ReceiveEvents();
+
         lock (uncachedEvents)
         {
             List<VWEvent> copy = new List<VWEvent>(uncachedEvents);

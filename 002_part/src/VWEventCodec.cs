@@ -103,6 +103,15 @@ public partial class VWEvent
 		return evt;
 	}
 
+	/// <summary>
+	/// The event server's stamp: the time at which it forwards the event.
+	/// </summary>
+	internal void SetTimestamp(long timestamp)
+	{
+		_timestamp = timestamp;
+		dirty = true;
+	}
+
 	public string DataString()
 	{
 		StringBuilder sb = new StringBuilder();
