@@ -44,7 +44,7 @@ namespace MelbeTix
             CryptoStream _cryptoStream = 
                 new CryptoStream(_memoryStream, _decryptor, CryptoStreamMode.Read);
             byte[] _plainText = new byte[_text.Length];           
-            int _decryptedCount = _cryptoStream.Read(_plainText, 0, _plainText.Length);
+            int _decryptedCount = _cryptoStream.ReadAtLeast(_plainText, _plainText.Length, false);
             _memoryStream.Close();
             _cryptoStream.Close();
             string _decryptString = System.Text.Encoding.UTF8.GetString(_plainText, 0, _decryptedCount);

@@ -1,0 +1,22 @@
+// Stand-in for the Unity engine: the attributes that scripts put on their classes and fields.
+using System;
+
+namespace UnityEngine
+{
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class RequireComponent : Attribute
+	{
+		public Type m_Type0, m_Type1, m_Type2;
+		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+		public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
+	}
+
+	public sealed class AddComponentMenu : Attribute
+	{
+		public AddComponentMenu(string menuName) { }
+	}
+
+	public sealed class ExecuteInEditMode : Attribute { }
+
+	public sealed class HideInInspector : Attribute { }
+}

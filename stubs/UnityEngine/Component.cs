@@ -1,0 +1,85 @@
+// Stand-in for the Unity engine: Component, Behaviour and MonoBehaviour, the parts attached to a GameObject.
+using System;
+using System.Collections;
+
+namespace UnityEngine
+{
+	public class Component : Object
+	{
+		internal GameObject go;
+		internal bool awoken, started;
+
+		public GameObject gameObject { get { return go; } }
+		public Transform transform { get { return go == null ? null : go.transform; } }
+		public override string name { get { return go == null ? base.name : go.name; } set { if (go == null) base.name = value; else go.name = value; } }
+		public string tag { get { return go.tag; } set { go.tag = value; } }
+		public bool CompareTag(string tag) { return go.tag == tag; }
+
+		public Component GetComponent(Type type) { return go.GetComponent(type); }
+		public T GetComponent<T>() where T : Component { return go.GetComponent<T>(); }
+		public Component GetComponent(string type) { return go.GetComponent(type); }
+		public Component[] GetComponents(Type type) { return go.GetComponents(type); }
+		public T[] GetComponents<T>() where T : Component { return go.GetComponents<T>(); }
+		public Component GetComponentInChildren(Type type) { return go.GetComponentInChildren(type); }
+		public T GetComponentInChildren<T>() where T : Component { return go.GetComponentInChildren<T>(); }
+		public Component[] GetComponentsInChildren(Type type) { return go.GetComponentsInChildren(type); }
+		public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return go.GetComponentsInChildren(type, includeInactive); }
+		public T[] GetComponentsInChildren<T>() where T : Component { return go.GetComponentsInChildren<T>(); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component { return go.GetComponentsInChildren<T>(includeInactive); }
+
+		public Renderer renderer { get { return go.renderer; } }
+		public Rigidbody rigidbody { get { return go.rigidbody; } }
+		public Collider collider { get { return go.collider; } }
+		public Camera camera { get { return go.camera; } }
+		public AudioSource audio { get { return go.audio; } }
+		public Light light { get { return go.light; } }
+		public Animation animation { get { return go.animation; } }
+		public GUIText guiText { get { return go.guiText; } }
+		public GUITexture guiTexture { get { return go.guiTexture; } }
+		public ParticleEmitter particleEmitter { get { return go.particleEmitter; } }
+
+		public void SendMessage(string methodName) { go.SendMessage(methodName); }
+		public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
+		public void SendMessage(string methodName, SendMessageOptions options) { go.SendMessage(methodName, options); }
+		public void SendMessage(string methodName, object value, SendMessageOptions options) { go.SendMessage(methodName, value, options); }
+		public void BroadcastMessage(string methodName) { go.BroadcastMessage(methodName); }
+		public void BroadcastMessage(string methodName, object parameter) { go.BroadcastMessage(methodName, parameter); }
+		public void BroadcastMessage(string methodName, SendMessageOptions options) { go.BroadcastMessage(methodName, options); }
+		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { go.BroadcastMessage(methodName, parameter, options); }
+		public void SendMessageUpwards(string methodName) { go.SendMessageUpwards(methodName); }
+		public void SendMessageUpwards(string methodName, object value) { go.SendMessageUpwards(methodName, value); }
+		public void SendMessageUpwards(string methodName, SendMessageOptions options) { go.SendMessageUpwards(methodName, options); }
+		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { go.SendMessageUpwards(methodName, value, options); }
+	}
+
+	public class Behaviour : Component
+	{
+		internal bool enabledFlag = true;
+
+		public bool enabled
+		{
+			get { return enabledFlag; }
+			set
+			{
+				if (value == enabledFlag) return;
+				enabledFlag = value;
+				if (go != null && go.activeFlag && awoken && !destroyed) Engine.Call(this, value ? "OnEnable" : "OnDisable", null, false);
+			}
+		}
+	}
+
+	public class MonoBehaviour : Behaviour
+	{
+		public Coroutine StartCoroutine(IEnumerator routine) { return Coroutines.Start(this, routine, null); }
+		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
+		public Coroutine StartCoroutine(string methodName, object value)
+		{
+			object r = Engine.Invoke(this, methodName, value);
+			return r is IEnumerator ? Coroutines.Start(this, (IEnumerator) r, methodName) : null;
+		}
+		public void StopCoroutine(string methodName) { Coroutines.Stop(this, methodName); }
+
+		public void Invoke(string methodName, float time) { Coroutines.Invoke(this, methodName, time); }
+
+	}
+}

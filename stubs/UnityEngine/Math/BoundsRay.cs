@@ -1,0 +1,42 @@
+// Stand-in for the Unity engine's value types: Bounds (axis-aligned box) and Ray.
+namespace UnityEngine
+{
+	public struct Bounds
+	{
+		public Vector3 center;
+		public Vector3 extents;
+
+		public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
+
+		public Vector3 size { get { return extents * 2f; } set { extents = value * 0.5f; } }
+		public Vector3 min { get { return center - extents; } }
+		public Vector3 max { get { return center + extents; } }
+
+		/// <summary>Grows the box to hold point.</summary>
+		public void Encapsulate(Vector3 point)
+		{
+			Vector3 lo = min, hi = max;
+			lo = new Vector3(Mathf.Min(lo.x, point.x), Mathf.Min(lo.y, point.y), Mathf.Min(lo.z, point.z));
+			hi = new Vector3(Mathf.Max(hi.x, point.x), Mathf.Max(hi.y, point.y), Mathf.Max(hi.z, point.z));
+			center = (lo + hi) * 0.5f;
+			extents = (hi - lo) * 0.5f;
+		}
+
+		public override string ToString() { return "Center: " + center + ", Extents: " + extents; }
+	}
+
+	public struct Ray
+	{
+		Vector3 m_Origin;
+		Vector3 m_Direction;
+
+		public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
+
+		public Vector3 origin { get { return m_Origin; } set { m_Origin = value; } }
+		public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
+
+		public Vector3 GetPoint(float distance) { return m_Origin + m_Direction * distance; }
+
+		public override string ToString() { return "Origin: " + m_Origin + ", Dir: " + m_Direction; }
+	}
+}

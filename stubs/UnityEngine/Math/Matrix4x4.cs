@@ -1,0 +1,182 @@
+// Stand-in for the Unity engine's value types: Matrix4x4 (column vectors: p' = M * p; mRC is row R, column C).
+using System;
+
+namespace UnityEngine
+{
+	public struct Matrix4x4
+	{
+		public float m00, m10, m20, m30;
+		public float m01, m11, m21, m31;
+		public float m02, m12, m22, m32;
+		public float m03, m13, m23, m33;
+
+		/// <summary>Element at row, column.</summary>
+		public float this[int row, int column]
+		{
+			get { return this[row + column * 4]; }
+			set { this[row + column * 4] = value; }
+		}
+
+		/// <summary>Element by column-major index, as in Unity.</summary>
+		public float this[int index]
+		{
+			get
+			{
+				switch (index)
+				{
+					case 0: return m00; case 1: return m10; case 2: return m20; case 3: return m30;
+					case 4: return m01; case 5: return m11; case 6: return m21; case 7: return m31;
+					case 8: return m02; case 9: return m12; case 10: return m22; case 11: return m32;
+					case 12: return m03; case 13: return m13; case 14: return m23; case 15: return m33;
+					default: throw new IndexOutOfRangeException("Invalid matrix index!");
+				}
+			}
+			set
+			{
+				switch (index)
+				{
+					case 0: m00 = value; break; case 1: m10 = value; break; case 2: m20 = value; break; case 3: m30 = value; break;
+					case 4: m01 = value; break; case 5: m11 = value; break; case 6: m21 = value; break; case 7: m31 = value; break;
+					case 8: m02 = value; break; case 9: m12 = value; break; case 10: m22 = value; break; case 11: m32 = value; break;
+					case 12: m03 = value; break; case 13: m13 = value; break; case 14: m23 = value; break; case 15: m33 = value; break;
+					default: throw new IndexOutOfRangeException("Invalid matrix index!");
+				}
+			}
+		}
+
+		public static Matrix4x4 identity
+		{
+			get
+			{
+				Matrix4x4 m = new Matrix4x4();
+				m.m00 = m.m11 = m.m22 = m.m33 = 1f;
+				return m;
+			}
+		}
+
+		public Vector4 GetColumn(int i) { return new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]); }
+
+		public void SetColumn(int i, Vector4 v) { this[0, i] = v.x; this[1, i] = v.y; this[2, i] = v.z; this[3, i] = v.w; }
+
+		/// <summary>Translation, then rotation, then scale applied to a point: T * R * S.</summary>
+		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
+		{
+			Matrix4x4 m = identity;
+			m.SetColumn(0, (Vector4)(q * new Vector3(s.x, 0f, 0f)));
+			m.SetColumn(1, (Vector4)(q * new Vector3(0f, s.y, 0f)));
+			m.SetColumn(2, (Vector4)(q * new Vector3(0f, 0f, s.z)));
+			m.SetColumn(3, new Vector4(pos.x, pos.y, pos.z, 1f));
+			return m;
+		}
+
+		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
+
+		/// <summary>OpenGL-style projection, as Unity builds it; fov is vertical, in degrees.</summary>
+		public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
+		{
+			float cot = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f);
+			Matrix4x4 m = new Matrix4x4();
+			m.m00 = cot / aspect;
+			m.m11 = cot;
+			m.m22 = -(zFar + zNear) / (zFar - zNear);
+			m.m23 = -2f * zFar * zNear / (zFar - zNear);
+			m.m32 = -1f;
+			return m;
+		}
+
+		public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
+		{
+			Matrix4x4 m = identity;
+			m.m00 = 2f / (right - left);
+			m.m11 = 2f / (top - bottom);
+			m.m22 = -2f / (zFar - zNear);
+			m.m03 = -(right + left) / (right - left);
+			m.m13 = -(top + bottom) / (top - bottom);
+			m.m23 = -(zFar + zNear) / (zFar - zNear);
+			return m;
+		}
+
+		public Matrix4x4 transpose
+		{
+			get
+			{
+				Matrix4x4 t = new Matrix4x4();
+				for (int r = 0; r < 4; r++)
+					for (int c = 0; c < 4; c++)
+						t[r, c] = this[c, r];
+				return t;
+			}
+		}
+
+		/// <summary>The inverse (by cofactors); a singular matrix gives the zero matrix, as in Unity.</summary>
+		public Matrix4x4 inverse
+		{
+			get
+			{
+				float[] a = new float[16], inv = new float[16];
+				for (int i = 0; i < 16; i++) a[i] = this[i];
+				inv[0] = a[5] * a[10] * a[15] - a[5] * a[11] * a[14] - a[9] * a[6] * a[15] + a[9] * a[7] * a[14] + a[13] * a[6] * a[11] - a[13] * a[7] * a[10];
+				inv[4] = -a[4] * a[10] * a[15] + a[4] * a[11] * a[14] + a[8] * a[6] * a[15] - a[8] * a[7] * a[14] - a[12] * a[6] * a[11] + a[12] * a[7] * a[10];
+				inv[8] = a[4] * a[9] * a[15] - a[4] * a[11] * a[13] - a[8] * a[5] * a[15] + a[8] * a[7] * a[13] + a[12] * a[5] * a[11] - a[12] * a[7] * a[9];
+				inv[12] = -a[4] * a[9] * a[14] + a[4] * a[10] * a[13] + a[8] * a[5] * a[14] - a[8] * a[6] * a[13] - a[12] * a[5] * a[10] + a[12] * a[6] * a[9];
+				inv[1] = -a[1] * a[10] * a[15] + a[1] * a[11] * a[14] + a[9] * a[2] * a[15] - a[9] * a[3] * a[14] - a[13] * a[2] * a[11] + a[13] * a[3] * a[10];
+				inv[5] = a[0] * a[10] * a[15] - a[0] * a[11] * a[14] - a[8] * a[2] * a[15] + a[8] * a[3] * a[14] + a[12] * a[2] * a[11] - a[12] * a[3] * a[10];
+				inv[9] = -a[0] * a[9] * a[15] + a[0] * a[11] * a[13] + a[8] * a[1] * a[15] - a[8] * a[3] * a[13] - a[12] * a[1] * a[11] + a[12] * a[3] * a[9];
+				inv[13] = a[0] * a[9] * a[14] - a[0] * a[10] * a[13] - a[8] * a[1] * a[14] + a[8] * a[2] * a[13] + a[12] * a[1] * a[10] - a[12] * a[2] * a[9];
+				inv[2] = a[1] * a[6] * a[15] - a[1] * a[7] * a[14] - a[5] * a[2] * a[15] + a[5] * a[3] * a[14] + a[13] * a[2] * a[7] - a[13] * a[3] * a[6];
+				inv[6] = -a[0] * a[6] * a[15] + a[0] * a[7] * a[14] + a[4] * a[2] * a[15] - a[4] * a[3] * a[14] - a[12] * a[2] * a[7] + a[12] * a[3] * a[6];
+				inv[10] = a[0] * a[5] * a[15] - a[0] * a[7] * a[13] - a[4] * a[1] * a[15] + a[4] * a[3] * a[13] + a[12] * a[1] * a[7] - a[12] * a[3] * a[5];
+				inv[14] = -a[0] * a[5] * a[14] + a[0] * a[6] * a[13] + a[4] * a[1] * a[14] - a[4] * a[2] * a[13] - a[12] * a[1] * a[6] + a[12] * a[2] * a[5];
+				inv[3] = -a[1] * a[6] * a[11] + a[1] * a[7] * a[10] + a[5] * a[2] * a[11] - a[5] * a[3] * a[10] - a[9] * a[2] * a[7] + a[9] * a[3] * a[6];
+				inv[7] = a[0] * a[6] * a[11] - a[0] * a[7] * a[10] - a[4] * a[2] * a[11] + a[4] * a[3] * a[10] + a[8] * a[2] * a[7] - a[8] * a[3] * a[6];
+				inv[11] = -a[0] * a[5] * a[11] + a[0] * a[7] * a[9] + a[4] * a[1] * a[11] - a[4] * a[3] * a[9] - a[8] * a[1] * a[7] + a[8] * a[3] * a[5];
+				inv[15] = a[0] * a[5] * a[10] - a[0] * a[6] * a[9] - a[4] * a[1] * a[10] + a[4] * a[2] * a[9] + a[8] * a[1] * a[6] - a[8] * a[2] * a[5];
+				float det = a[0] * inv[0] + a[1] * inv[4] + a[2] * inv[8] + a[3] * inv[12];
+				Matrix4x4 m = new Matrix4x4();
+				if (det == 0f) return m;
+				for (int i = 0; i < 16; i++) m[i] = inv[i] / det;
+				return m;
+			}
+		}
+
+		public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
+		{
+			Matrix4x4 m = new Matrix4x4();
+			for (int r = 0; r < 4; r++)
+				for (int c = 0; c < 4; c++)
+					m[r, c] = a[r, 0] * b[0, c] + a[r, 1] * b[1, c] + a[r, 2] * b[2, c] + a[r, 3] * b[3, c];
+			return m;
+		}
+
+		public static Vector4 operator *(Matrix4x4 m, Vector4 v)
+		{
+			return new Vector4(
+				m.m00 * v.x + m.m01 * v.y + m.m02 * v.z + m.m03 * v.w,
+				m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
+				m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
+				m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
+		}
+
+		/// <summary>Transforms a point with the projective divide.</summary>
+		public Vector3 MultiplyPoint(Vector3 p)
+		{
+			Vector4 r = this * new Vector4(p.x, p.y, p.z, 1f);
+			return new Vector3(r.x / r.w, r.y / r.w, r.z / r.w);
+		}
+
+		/// <summary>Transforms a point by the affine part only.</summary>
+		public Vector3 MultiplyPoint3x4(Vector3 p)
+		{
+			Vector4 r = this * new Vector4(p.x, p.y, p.z, 1f);
+			return new Vector3(r.x, r.y, r.z);
+		}
+
+		public Vector3 MultiplyVector(Vector3 v)
+		{
+			return new Vector3(
+				m00 * v.x + m01 * v.y + m02 * v.z,
+				m10 * v.x + m11 * v.y + m12 * v.z,
+				m20 * v.x + m21 * v.y + m22 * v.z);
+		}
+	}
+}

@@ -1,0 +1,31 @@
+// Stand-in for the Unity engine's value types: Vector4.
+using System.Globalization;
+
+namespace UnityEngine
+{
+	public struct Vector4
+	{
+		public float x;
+		public float y;
+		public float z;
+		public float w;
+
+		public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+
+		public static Vector4 operator +(Vector4 a, Vector4 b) { return new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w); }
+		public static Vector4 operator -(Vector4 a, Vector4 b) { return new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w); }
+		public static Vector4 operator *(Vector4 a, float d) { return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d); }
+		public static Vector4 operator /(Vector4 a, float d) { return new Vector4(a.x / d, a.y / d, a.z / d, a.w / d); }
+
+		// As in Unity: a Vector3 becomes a Vector4 with w = 0; the other way drops w.
+		public static implicit operator Vector4(Vector3 v) { return new Vector4(v.x, v.y, v.z, 0f); }
+		public static implicit operator Vector3(Vector4 v) { return new Vector3(v.x, v.y, v.z); }
+		public static implicit operator Vector4(Vector2 v) { return new Vector4(v.x, v.y, 0f, 0f); }
+		public static implicit operator Vector2(Vector4 v) { return new Vector2(v.x, v.y); }
+
+		public override string ToString()
+		{
+			return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
+		}
+	}
+}
