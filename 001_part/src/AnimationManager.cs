@@ -159,7 +159,7 @@ public class AnimationManager : MonoBehaviour {
 					foreach (string axis in param.trigger.axes)
 					{
 						// A parameter fires if any of its axes meets the condition.
-						if (param.trigger.triggerType == AnimationTrigger.OnAxisAny)
+						if (param.trigger.triggerType == AnimationTrigger.OnAxis)
 							trigger |= Input.GetAxis(axis) != 0;
 						else if (param.trigger.triggerType == AnimationTrigger.OnAxisNegative)
 							trigger |= Input.GetAxis(axis) < 0;

@@ -61,7 +61,7 @@ public class CargoBay : MonoBehaviour {
 	}
 	
 	private void OnShipDeath() {
-		if(MissionManager.Instance != null && !MissionManager.Instance.MissionComplete && MissionManager.Instance.Level.scoringMode == CampaignLevel.Scoring.HighScore) {
+		if(MissionManager.Instance != null && !MissionManager.Instance.MissionComplete && MissionManager.Instance.Level.scoringMode == ScoringMode.Survival) {
 			currentCargo = 0;	
 		}
 	}

@@ -37,4 +37,21 @@ public partial class CloudVolume : MonoBehaviour
 			this.InitializeCloud();
 		}
 	}
+	
+	/// <summary>
+	/// Scatters cloudletCount cloudlets of random size between minSize and maxSize at random points
+	/// inside the ellipsoid (its semi-axes, in local space), fits cloudBounds around their quads and
+	/// hands the volume to the CloudRenderer on this object.
+	/// </summary>
+	private void InitializeCloud() {
+		this.cloudlets = new Cloudlet[this.cloudletCount];
+		this.cloudBounds = new Bounds(Vector3.zero, Vector3.zero);
+		for(int i = 0; i < this.cloudlets.Length; i++) {
+			Cloudlet c = new Cloudlet(Vector3.Scale(Random.insideUnitSphere, this.ellipsoid), Random.Range(this.minSize, this.maxSize));
+			this.cloudBounds.Encapsulate(c.position + Vector3.one * (c.size * 0.5f));
+			this.cloudBounds.Encapsulate(c.position - Vector3.one * (c.size * 0.5f));
+			this.cloudlets[i] = c;
+		}
+		this.SendMessage("OnCloudInitialized", this, SendMessageOptions.DontRequireReceiver);
+	}
 }

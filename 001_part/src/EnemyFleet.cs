@@ -123,8 +123,8 @@ public class EnemyFleet : MonoBehaviour
 			// Only the local owner broadcasts, so remote copies spawn on receipt without echoing
 			// the event back.
 			if(localObject && MultiplayerGame.IsNetworkGame) {
-				VWEvent evt = new VWEvent("Reinforce",name,VWEvent.Delivery.InGameChannel,
-						VWEvent.Caching.Never,"");
+				VWEvent evt = new VWEvent("Reinforce",name,VWEvent.Delivery.Verified,
+						VWEvent.Caching.NoCache,"");
 				Transform me = transform;
 				evt.SetVector("p",me.position.x,me.position.y,me.position.z);
 				evt.SetInteger("n",number);

@@ -17,6 +17,21 @@ public class Formation : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Lays out count empty slots in a V behind the formation's origin, alternating right and left,
+	/// each rank distance further back and further out than the one before.
+	/// </summary>
+	public void Init(int count, float distance)
+	{
+		points = new Vector3[count];
+		members = new GameObject[count];
+		for(int i=0;i<count;i++) {
+			int rank = i/2+1;
+			float side = (i%2==0) ? 1 : -1;
+			points[i] = new Vector3(side*rank*distance, 0, -rank*distance);
+		}
+	}
+
+	/// <summary>
 	/// Returns the first slot with no member, or -1 when full; members must be at least as long as
 	/// points.
 	/// </summary>

@@ -33,6 +33,8 @@ public partial class HUD : MonoBehaviour
     distanceWindow.Function = DistanceWindow;
     radar.Function = RadarWindow;
     pauseWindow.Function = PauseWindow;
+    // Windows start open; the pause notice shows only between DidPause(true) and DidPause(false).
+    pauseWindow.Close();
     endWindow.Function = EndWindow;
     cargoWindow.Function = CargoWindow;
     cargoWindow.Horizontal = MuseWindow.Position.Center;
@@ -136,6 +138,25 @@ public partial class HUD : MonoBehaviour
     } else {
       DrawGameDisplay ();
     }
+  }
+
+  /// <summary>
+  /// Draws the in-flight windows: the radar with its view wedge on top, distance (or time), cargo,
+  /// the repair dials, and the pause notice while paused.
+  /// </summary>
+  public void DrawGameDisplay() {
+    radar.Draw();
+    if (radarWedge) {
+      GUI.DrawTexture(radar.windowRect, radarWedge);
+    }
+    distanceWindow.Draw();
+    if (ShipManager.Instance) {
+      if (ShipManager.Instance.cargo) {
+        cargoWindow.Draw();
+      }
+      statusWindow.Draw();
+    }
+    pauseWindow.Draw();
   }
   
   public void Update() {

@@ -284,7 +284,7 @@ public class IcarusGameWindows : MonoBehaviour {
         // The default scoring mode shows survived or perished, while other modes show the distance
         // travelled. The else branch dereferences MissionManager.Instance, so a null instance also
         // fails on the first line of the default branch.
-        if( MissionManager.Instance == null || MissionManager.Instance.Level.scoringMode == ScoringMode.Default ){
+        if( MissionManager.Instance == null || MissionManager.Instance.Level.scoringMode == ScoringMode.Distance ){
 
             Rect bounds = new Rect( 10, 10, 840, 120 );
             GUILayout.BeginArea( bounds );
@@ -591,7 +591,7 @@ public class IcarusGameWindows : MonoBehaviour {
 
         // In default mode the time row appears only on success; survival mode always shows
         // distance, using the same time-score function.
-        if( MissionManager.Instance.DestinationReached && MissionManager.Instance.Level.scoringMode == ScoringMode.Default ){
+        if( MissionManager.Instance.DestinationReached && MissionManager.Instance.Level.scoringMode == ScoringMode.Distance ){
             GUILayout.BeginHorizontal();
             GUILayout.Label("Time spent", "ScoreTextRedSm", GUILayout.Width(175));
             GUILayout.Label( NumberString( MissionManager.Instance.missionTime ), styleScoreTextBlackSm, GUILayout.Width(75));

@@ -26,6 +26,23 @@ public class InventoryObject
 		rotation = Quaternion.identity;
 	}
 	
+	/// <summary>
+	/// Takes a record of the server's list: id is the placed object's own id, rotation comes as
+	/// Euler angles, and the item type is the one of its inventory entry.
+	/// </summary>
+	public InventoryObject(JsonInventoryObject j) : this()
+	{
+		instanceId = j.id;
+		inventoryId = j.inventoryId;
+		position = new Vector3(j.px, j.py, j.pz);
+		rotation = Quaternion.Euler(j.rx, j.ry, j.rz);
+		userInventory = j.userInventory;
+		if(userInventory != null)
+		{
+			itemId = userInventory.itemId;
+		}
+	}
+	
 	public override string ToString ()
 	{
 		var s = "InventoryObject {";

@@ -1,5 +1,3 @@
-using LibEventClient;
-
 using UnityEngine;
 
 /// <summary>

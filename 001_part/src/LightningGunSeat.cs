@@ -238,7 +238,7 @@ public class LightningGunSeat : GunSeat
             if ( MultiplayerGame.IsNetworkGame && NetworkObjectManager.Instance )
             {
                 // Remote copies rebuild each arc by looking up the target by name.
-                VWEvent eventObj = new VWEvent( "StartArc", name, VWEvent.Delivery.ServerClientOnly, VWEvent.Caching.Relevant );
+                VWEvent eventObj = new VWEvent( "StartArc", name, VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, "" );
                 eventObj.Set( "target", target.name );
                 eventObj.SetInteger( "i", i );
                 NetworkObjectManager.Instance.SendEvent( eventObj );
@@ -295,7 +295,7 @@ public class LightningGunSeat : GunSeat
         // Only the local owner announces the end, so remote copies do not echo it back.
         if ( MultiplayerGame.IsNetworkGame && NetworkObjectManager.Instance && localObject )
         {
-            NetworkObjectManager.Instance.SendEvent( new VWEvent( "EndArc", name, VWEvent.Delivery.ServerClientOnly, VWEvent.Caching.Relevant ) );
+            NetworkObjectManager.Instance.SendEvent( new VWEvent( "EndArc", name, VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, "" ) );
         }
     }
 

@@ -63,7 +63,7 @@ public class LightningStorm : MonoBehaviour {
 			if(localObject && Random.value < boltFrequency) {
 				if(Random.value < strikeFrequency) {
 					//Figure out what we can strike
-					Allegiance allegiance = Random.value < icarusHit ? Allegiance.Icarus : Allegiance.Cobra;
+					Allegiance allegiance = Random.value < icarusHit ? Allegiance.Icarus : Allegiance.Pirate;
 					List<Target> candidates = new List<Target>();
 					foreach(Target t in Target.AllTargets) {
 						if(t.side == allegiance) {
@@ -124,8 +124,8 @@ public class LightningStorm : MonoBehaviour {
 	//NETWORKING
 	private void SendNetworkBolt() {
 		if(MultiplayerGame.IsNetworkGame && NetworkObjectManager.Instance) {
-			// Cached only if latest, so late joiners get just the most recent bolt.
-			VWEvent evt = new VWEvent("Bolt", name, VWEvent.Delivery.Reliable, VWEvent.Caching.IfLatest);
+			// Not cached: a bolt is a one-shot strike, and cached events are handed out again on every read.
+			VWEvent evt = new VWEvent("Bolt", name, VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, "");
 			evt.Set("target", boltSpawn.defaultTarget.name);
 			evt.SetVector("pos", me.position.x, me.position.y, me.position.z);
 			// Sent even for real targets; it requires nullTarget to be set, or this throws.

@@ -8,6 +8,15 @@ public partial class MeshCombineUtility2 {
 	/// </summary>
 	public struct MeshInstance {
 		public Mesh mesh;
+		/// <summary>
+		/// Instance id of the source mesh (MeshCombineInstance.meshInstanceID).
+		/// </summary>
+		public int meshInstanceID;
+		/// <summary>
+		/// An instance given by its renderer (Avatar.CombineMeshes) takes the renderer's mesh
+		/// when mesh is not set.
+		/// </summary>
+		public SkinnedMeshRenderer renderer;
 		public int subMeshIndex;
 		public Matrix4x4 transform;
 		public Vector2[] atlasUVs;
@@ -21,6 +30,14 @@ public partial class MeshCombineUtility2 {
 	/// for its submesh, strips are abandoned and plain triangle lists are used instead.
 	/// </summary>
 	public static Mesh Combine(MeshInstance[] combines, bool generateStrips) {
+		// Instances given by renderer get that renderer's mesh, and instances with no atlas UVs
+		// keep their mesh's own UVs.
+		for (int c = 0; c < combines.Length; c++) {
+			if (!combines[c].mesh && combines[c].renderer)
+				combines[c].mesh = combines[c].renderer.sharedMesh;
+			if (combines[c].atlasUVs == null && combines[c].mesh)
+				combines[c].atlasUVs = combines[c].mesh.uv;
+		}
 		int vertexCount = 0;
 		int triangleCount = 0;
 		int stripTriangleCount = 0;
@@ -188,6 +205,17 @@ public partial class MeshCombineUtility2 {
 	static void CopyNormal(int vertexcount, Vector3[] src, Vector3[] dst, ref int offset, Matrix4x4 transform) {
 		for (int i = 0; i < src.Length; i++)
 			dst[i + offset] = transform.MultiplyVector(src[i]).normalized;
+		offset += vertexcount;
+	}
+
+	/// <summary>
+	/// Like CopyNormal for the direction part; w, the handedness of the tangent frame, is kept.
+	/// </summary>
+	static void CopyTangents(int vertexcount, Vector4[] src, Vector4[] dst, ref int offset, Matrix4x4 transform) {
+		for (int i = 0; i < src.Length; i++) {
+			Vector3 direction = transform.MultiplyVector(new Vector3(src[i].x, src[i].y, src[i].z)).normalized;
+			dst[i + offset] = new Vector4(direction.x, direction.y, direction.z, src[i].w);
+		}
 		offset += vertexcount;
 	}
 

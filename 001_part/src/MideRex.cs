@@ -1,15 +1,10 @@
 using UnityEngine;
 using System.Collections;
 using MelbeTix;
-using MiniJSON;
 using System;
 using System.Collections.Generic;
 using Jayrock.Json;
 using Jayrock.Json.Conversion;
-using MuseKey;
-using LibEventClient;
-using LibEventClient.Debug;
-using LibEventClient.Abstraction;
 
 public class MideRex : MonoBehaviour
 {

@@ -138,7 +138,7 @@ public class MissionManager : MonoBehaviour
 		{
 			NetworkObjectManager.Instance.RegisterObject(gameObject, OnSendUpdates, 		// let other clients know about this object
 				OnReceiveEvent);
-			mission = new VWEvent("Mission", name, VWEvent.Delivery.Unreliable, VWEvent.Caching.Object, "");
+			mission = new VWEvent("Mission", name, VWEvent.Delivery.Unverified, VWEvent.Caching.Cache, "");
 		}
 		
 		StartCoroutine("LaunchWaves");												// begin the first wave
@@ -258,7 +258,7 @@ public class MissionManager : MonoBehaviour
 		UpdateAchievements();
 		if (localObject && MultiplayerGame.IsNetworkGame)								// update all clients of the mission status
 		{
-			VWEvent evtChange = new VWEvent("End", name, VWEvent.Delivery.Reliable, VWEvent.Caching.None, "");
+			VWEvent evtChange = new VWEvent("End", name, VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, "");
 			// Distance goes over the network in thousandths of a meter as an integer.
 			evtChange.SetInteger("d", (long) (distanceTraveled * 1000));
 			NetworkObjectManager.Instance.SendEvent(evtChange);

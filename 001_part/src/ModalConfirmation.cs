@@ -32,6 +32,7 @@ public class ModalConfirmation : MonoBehaviour
 		// Last instance to wake becomes the target of the static Confirm and Alert calls.
 		Instance = this;
 		
+		this.window = new MuseWindow(this.confirmRect);
 		this.window.Function = ConfirmWindow;
 		this.window.layering = MuseWindow.Depth.Front;
 		this.window.Close();

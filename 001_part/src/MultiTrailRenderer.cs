@@ -122,6 +122,82 @@ public partial class MultiTrailRenderer : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// Rebuilds the shared mesh when a trail changed, went away or the camera moved: one strip per
+	/// trail of two or more samples, two vertices per sample, spread across the trail and the line of
+	/// sight so the strip faces the camera. uvX runs from 1 at the oldest sample to 0 at the newest,
+	/// which gets maxWidth and the first colour; the oldest gets minWidth and the last colour.
+	/// </summary>
+	private void UpdateMesh(Camera cam)
+	{
+		Vector3 camPos = cam.transform.position;
+		bool dirty = camPos != lastCameraPosition;
+		List<TrailBuilder> live = new List<TrailBuilder>();
+		int vcount = 0;
+		int tcount = 0;
+		foreach (TrailBuilder trail in trails) {
+			if (trail != null) {
+				live.Add(trail);
+				dirty |= trail.meshOutOfDate;
+				if (trail.samples.Count > 1) {
+					vcount += trail.samples.Count * 2;
+					tcount += (trail.samples.Count - 1) * 6;
+				}
+			}
+		}
+		if (!dirty && live.Count == trails.Length) {
+			return;
+		}
+		trails = live.ToArray();
+		lastCameraPosition = camPos;
+		if (vertices.Length != vcount) {
+			vertices = new Vector3[vcount];
+			vcolors = new Color[vcount];
+			uvs = new Vector2[vcount];
+		}
+		if (triangles.Length != tcount) {
+			triangles = new int[tcount];
+		}
+		Transform me = transform;
+		int v = 0;
+		int t = 0;
+		foreach (TrailBuilder trail in trails) {
+			trail.meshOutOfDate = false;
+			List<TrailSample> samples = trail.samples;
+			if (samples.Count < 2) {
+				continue;
+			}
+			for (int i = 0; i < samples.Count; i++) {
+				TrailSample s = samples[i];
+				Vector3 along = samples[Mathf.Min(i + 1, samples.Count - 1)].position - samples[Mathf.Max(i - 1, 0)].position;
+				float k = Mathf.Clamp01(s.uvX);
+				Vector3 side = Vector3.Cross(along, camPos - s.position).normalized * (Mathf.Lerp(trail.maxWidth, trail.minWidth, k) * 0.5f);
+				vertices[v] = me.InverseTransformPoint(s.position + side);
+				vertices[v + 1] = me.InverseTransformPoint(s.position - side);
+				vcolors[v] = vcolors[v + 1] = cachedColors[(int)(k * (cachedColors.Length - 1))];
+				uvs[v] = new Vector2(s.uvX, 0);
+				uvs[v + 1] = new Vector2(s.uvX, 1);
+				if (i > 0) {
+					// Two clockwise triangles, as seen from the camera, join this pair to the last.
+					triangles[t++] = v - 2;
+					triangles[t++] = v;
+					triangles[t++] = v - 1;
+					triangles[t++] = v;
+					triangles[t++] = v + 1;
+					triangles[t++] = v - 1;
+				}
+				v += 2;
+			}
+		}
+		Mesh mesh = mf.mesh;
+		mesh.Clear();
+		mesh.vertices = vertices;
+		mesh.colors = vcolors;
+		mesh.uv = uvs;
+		mesh.triangles = triangles;
+		mesh.RecalculateBounds();
+	}
+
 	public void AddTrail(TrailBuilder trail) {
 		newTrails.Add(trail);
 		// Rebuilds the array with new trails first, followed by the existing ones, and drops null

@@ -27,26 +27,26 @@ public class MultiplayerEvents
 	
 	public static VWEvent StartGame(string channel)
 	{
-		VWEvent evt = new VWEvent("StartGame", channel, VWEvent.Delivery.Guaranteed, VWEvent.Caching.Refetch, channel);
+		VWEvent evt = new VWEvent("StartGame", channel, VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, channel);
 		
 		return evt;
 	}
 	
 	public static VWEvent AcknowledgeGameStart(string channel)
 	{
-		VWEvent evt = new VWEvent("AcknowledgeStart", channel, VWEvent.Delivery.Guaranteed, VWEvent.Caching.Refetch, channel);
+		VWEvent evt = new VWEvent("AcknowledgeStart", channel, VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, channel);
 		return evt;
 	}
 	
 	public static VWEvent SyncRandomSeed(int seed, string channel)
 	{
-		VWEvent evt = new VWEvent("RandomSeed", seed.ToString(), VWEvent.Delivery.Guaranteed, VWEvent.Caching.Refetch, channel);
+		VWEvent evt = new VWEvent("RandomSeed", seed.ToString(), VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, channel);
 		return evt;
 	}
 	
 	public static VWEvent RemoteSendMessage(string tformPath, string message, string channel)
 	{
-		VWEvent evt = new VWEvent("RemoteSendMessage", tformPath, VWEvent.Delivery.Guaranteed, VWEvent.Caching.Refetch, channel);
+		VWEvent evt = new VWEvent("RemoteSendMessage", tformPath, VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, channel);
 		evt.Set("message", message);
 		
 		return evt;

@@ -94,8 +94,8 @@ public class MultiplayerLobby
 	public VWEvent LobbyState()
 	{
 		VWEvent evt = new VWEvent("LobbyState", channel,
-		                          VWEvent.Delivery.Guaranteed,
-		                          VWEvent.Caching.None,
+		                          VWEvent.Delivery.Verified,
+		                          VWEvent.Caching.Cache,
 		                          MultiplayerEvents.LobbyChannel);
 
 		evt.Set("lobbyName", this.lobbyName);
@@ -115,8 +115,8 @@ public class MultiplayerLobby
 	public VWEvent RejectJoin(long id, int reason)
 	{
 		VWEvent evt = new VWEvent("RejectLobbyJoin", channel,
-		                          VWEvent.Delivery.Guaranteed,
-		                          VWEvent.Caching.Refetch,
+		                          VWEvent.Delivery.Verified,
+		                          VWEvent.Caching.NoCache,
 		                          channel);
 
 		evt.SetInteger("userId", id);
@@ -128,8 +128,8 @@ public class MultiplayerLobby
 	public VWEvent AcceptJoin(long id, int playerNum)
 	{
 		VWEvent evt = new VWEvent("AcceptLobbyJoin", channel,
-		                          VWEvent.Delivery.Guaranteed,
-		                          VWEvent.Caching.Refetch,
+		                          VWEvent.Delivery.Verified,
+		                          VWEvent.Caching.NoCache,
 		                          channel);
 
 		evt.SetInteger("userId", id);

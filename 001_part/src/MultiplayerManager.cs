@@ -303,7 +303,7 @@ public class MultiplayerManager : MonoBehaviour {
 		justLeft.Clear();
 		foreach(VWEvent evt in events.Client.ReceiveEvents()) {
 			if(evt == null){ continue; }
-			if(!evt.Action.EndsWith("ping") && debugEvents && Application.isEditor && evt.DeliveryRule == VWEvent.Delivery.ROW) {
+			if(!evt.Action.EndsWith("ping") && debugEvents && Application.isEditor && evt.DeliveryRule == VWEvent.Delivery.Verified) {
 				string log = evt.Subject + ":" + evt.Action + ":" + evt.Channel;
 				if(!debugTimes.ContainsKey(log) || debugTimes[log] < evt.Timestamp) {
 					Debug.Log(evt.ToString());
@@ -394,10 +394,10 @@ public class MultiplayerManager : MonoBehaviour {
 							if(players[evt.UserId].playerNumber > 0) {
 								SendEvent(currentLobby.AcceptJoin(evt.UserId, players[evt.UserId].playerNumber));
 							} else {
-								SendEvent(currentLobby.RejectJoin(evt.UserId, (int)KickReason.Redundant));
+								SendEvent(currentLobby.RejectJoin(evt.UserId, (int)KickReason.Full));
 							}
 						} else {
-							SendEvent(currentLobby.RejectJoin(evt.UserId, (int)KickReason.GameFull));
+							SendEvent(currentLobby.RejectJoin(evt.UserId, (int)KickReason.Full));
 						}
 					} else {
 						// Non-owners adjust only their local estimate of free slots. The owner's
@@ -441,7 +441,7 @@ public class MultiplayerManager : MonoBehaviour {
 					}
 					if(PlayerRejected != null && players.ContainsKey(joinRejectId)) {
 						var pevt = new PlayerEventArgs(players[joinRejectId]);
-						if(pevt.player != null) pevt.player.playerNumber = -1;
+						if(pevt.Player != null) pevt.Player.playerNumber = -1;
 						PlayerRejected(this, pevt);
 					}
 					// Leaving comes after the PlayerRejected event, while the player is still in
@@ -493,7 +493,7 @@ public class MultiplayerManager : MonoBehaviour {
 			// If the owner left, the remaining client requests control of the lobby channel so
 			// someone can take over.
 			if(evt.UserId == currentLobby.ownerId) {
-				events.Client.RequestControl(currentLobby.channel, MultiplayerEvents.LobbyChannel, ControlType.DONATE);
+				events.Client.RequestControl(currentLobby.channel, MultiplayerEvents.LobbyChannel, ControlType.LocalControl);
 			}
 		}
 		// The id is recorded even when the player was unknown, so later PlayerState events in this
@@ -520,7 +520,7 @@ public class MultiplayerManager : MonoBehaviour {
 		SendEvent( currentLobby.RejectJoin(id, (int)reason) );
 		if(PlayerRejected != null && players.ContainsKey(id)) {
 			var pevt = new PlayerEventArgs(players[id]);
-			if(pevt.player != null) pevt.player.playerNumber = -1;
+			if(pevt.Player != null) pevt.Player.playerNumber = -1;
 			PlayerRejected(this, pevt);
 		}
 		// A kick also removes the user from the lobby's chat.
@@ -564,7 +564,7 @@ public class MultiplayerManager : MonoBehaviour {
 		currentLobby = new MultiplayerLobby(events.userId, events.userName, playersPerGame);
 		currentLobby.isQuick = quick;
 		lobbies[currentLobby.channel] = currentLobby;
-		events.Client.RequestControl(currentLobby.channel, MultiplayerEvents.LobbyChannel, ControlType.DONATE);
+		events.Client.RequestControl(currentLobby.channel, MultiplayerEvents.LobbyChannel, ControlType.LocalControl);
 		
 		if(quick) {
 			// Quick games pick a random level. Other lobbies are marked inGame, which keeps the
@@ -614,7 +614,7 @@ public class MultiplayerManager : MonoBehaviour {
 		
 		LobbyScreen.LogMessage = "You've joined " + lobby.lobbyName;
 		
-		events.Client.RequestControl(currentLobby.channel, MultiplayerEvents.LobbyChannel, ControlType.DONATE);
+		events.Client.RequestControl(currentLobby.channel, MultiplayerEvents.LobbyChannel, ControlType.LocalControl);
 		
 		if(LobbyEnter != null) {
 			LobbyEnter(this, new LobbyEventArgs(lobby));
@@ -700,12 +700,12 @@ public class MultiplayerManager : MonoBehaviour {
 		localPlayer.hasLevel = true;
 		UpdatePlayerState();
 		Debug.Log ("Waiting for downloads"); 
-		var ready = true;
-		while(ready && localPlayer.playerNumber > 0) {
+		var ready = false;
+		while(!ready && localPlayer.playerNumber > 0) {
 			yield return new WaitForSeconds(0.25f);
 			ready = true;
 			foreach(MultiplayerPlayer p in players.Values) {
-				if(p != null) ready &= !p.hasLevel;
+				if(p != null) ready &= p.hasLevel;
 			}
 		}
 		Debug.Log ("Done waiting");

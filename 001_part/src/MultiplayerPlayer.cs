@@ -181,7 +181,7 @@ public class MultiplayerPlayer
   {
     // The event is keyed by PlayerKey with last-value caching, so each player has one cached state
     // event per lobby channel. The lobby must not be null.
-    VWEvent evt = new VWEvent("PlayerState", PlayerKey, VWEvent.Delivery.ReliableOrdered, VWEvent.Caching.LastValueCache, lobby.channel);
+    VWEvent evt = new VWEvent("PlayerState", PlayerKey, VWEvent.Delivery.Verified, VWEvent.Caching.Cache, lobby.channel);
     evt.SetFlag(READY_BIT, ready);
     evt.SetFlag(STARTED_BIT, started);
     evt.SetFlag(HAS_LEVEL_BIT, hasLevel);

@@ -59,7 +59,7 @@ public class MuseLoginWindow : MonoBehaviour
     bool loggingIn = false;
 
     Rect userDataRect;
-    MuseWindow loginWindow;
+    MuseWindow loginWindow = new MuseWindow(new Rect(0,0,420,320));
 
     string username;
     string password;

@@ -237,7 +237,7 @@ public class NetworkObjectManager : MonoBehaviour {
     {
         if(MultiplayerGame.IsNetworkGame)
         {
-            MultiplayerGame.Current.mgr.events.Client.RequestControl(ctrl, MultiplayerGame.Current.GameChannel, ControlType.Auto);
+            MultiplayerGame.Current.mgr.events.Client.RequestControl(ctrl, MultiplayerGame.Current.GameChannel, ControlType.NoControl);
         }
     }
 

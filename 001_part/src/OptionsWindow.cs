@@ -59,7 +59,7 @@ public class TextureSequence {
 public class OptionsWindow : MonoBehaviour
 {
 	
-	private MuseWindow window;
+	private MuseWindow window = new MuseWindow(new Rect(0,0,840,480));
 
 	public TextureSequence mouseAnimation;
 	public Texture2D howToPlay;

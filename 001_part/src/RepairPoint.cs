@@ -207,7 +207,7 @@ public class RepairPoint : MonoBehaviour
                 if ( NetworkObjectManager.Instance && MultiplayerGame.IsNetworkGame )
                 {
                     // Adjustable rates of help?
-                    NetworkObjectManager.Instance.SendEvent( new VWEvent( "TargetRestore", repairTarget.name, VWEvent.Delivery.ServerClientOnly, VWEvent.Caching.Relevant ) );
+                    NetworkObjectManager.Instance.SendEvent( new VWEvent( "TargetRestore", repairTarget.name, VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, "" ) );
                     // Credit for site rebuilding?
                     if ( IcarusPlayerObject.LocalPlayer && MissionManager.Instance && !MissionManager.Instance.MissionComplete )
                     {

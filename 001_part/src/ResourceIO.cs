@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Jayrock.Json;
 using Jayrock.Json.Conversion;
 using MelbeTix;
-using MuseJayrockJson;
 
 /// <summary>
 /// ResourceIO contains all the functions that retrieve informs from the web service. There is no need to edit this file.

@@ -65,7 +65,7 @@ public class Scoring {
 	
 	public static int GetTimeScore () {
 		int time = 0;
-		if (MissionManager.Instance.DestinationReached && MissionManager.Instance.Level.scoringMode == ScoringMode.Standard) {
+		if (MissionManager.Instance.DestinationReached && MissionManager.Instance.Level.scoringMode == ScoringMode.Distance) {
 			// Unused time is rewarded. For example, MaxTime 120 and missionTime 90 give 30 * 8 =
 			// 240.
 			time = Mathf.FloorToInt((MissionManager.Instance.MaxTime - MissionManager.Instance.missionTime) * TimeMultiplier);

@@ -26,19 +26,18 @@ public class ShipCustomizer : MonoBehaviour
     Initialize();
   }
   
+  // The basic guns, then their Super versions: the types that Campaign's upgrades count.
   Guns.Type[] firstRow = new Guns.Type[] {
-    Guns.Type.Single, 
-    Guns.Type.Double, 
-    Guns.Type.Triple, 
-    Guns.Type.Missiles, 
-    Guns.Type.Howitzer};
+    Guns.Type.Gatling, 
+    Guns.Type.Cannon, 
+    Guns.Type.Lightning, 
+    Guns.Type.Rocket};
 
   Guns.Type[] secondRow = new Guns.Type[] {
-    Guns.Type.TripleMissile, 
-    Guns.Type.ClusterRocket, 
-    Guns.Type.J_Pod, 
-    Guns.Type.Flak,
-    Guns.Type.Flak495,
+    Guns.Type.SuperGatling, 
+    Guns.Type.SuperCannon, 
+    Guns.Type.SuperLightning, 
+    Guns.Type.SuperRocket,
   };
   public Dictionary<Guns.Type, DraggableGun> draggables = new Dictionary<Guns.Type, DraggableGun>();
   public List<DropTarget> targets = new List<DropTarget>();
@@ -319,6 +318,13 @@ public partial class GunSlot : DropTarget {
   public Guns.Type usedBy = Guns.Type.None;
   public Guns.Location location;
 
+    // The 64-pixel drop area is placed over the mount's screen point by ShipCustomizer.Update.
+    public GunSlot(Guns.Location l) : base(new Rect(0, 0, 64, 64)) {
+      location = l;
+      OnGUI = _OnGUI;
+      OnDrop = _OnDrop;
+    }
+
     void _OnGUI() {
       GUI.Label(dropRect,"","CustomizerGunSlot");
     }
@@ -359,6 +365,16 @@ public partial class DraggableGun : Draggable {
   public Texture2D icon;
   public Guns.Type type;
   public bool layout = true;
+
+  public DraggableGun(Guns.Type t) : base(new Rect(0, 0, 64, 64)) {
+    type = t;
+    style = "CustomizerGun";
+    if (Guns.GunIcon.ContainsKey(t))
+      icon = Guns.GunIcon[t];
+    OnGUI = _OnGUI;
+    OnGrab = _OnGrab;
+    OnRelease = _OnRelease;
+  }
 
   void _OnGUI() {
     if (layout) LayoutGUI();

@@ -178,6 +178,21 @@ public partial class SkyPhase
 
 	public float duration;
 
+	public SkyPhase()
+	{
+	}
+
+	public SkyPhase(SkyPhase other)
+	{
+		skyDomeTop = other.skyDomeTop;
+		skyDomeMid = other.skyDomeMid;
+		skyDomeGround = other.skyDomeGround;
+		cloudTint = other.cloudTint;
+		ambientLight = other.ambientLight;
+		fogColor = other.fogColor;
+		duration = other.duration;
+	}
+
 	public void Lerp(SkyPhase start, SkyPhase end, float t)
 	{
 		skyDomeTop = MathLib.LerpColor(start.skyDomeTop, end.skyDomeTop, t);

@@ -642,7 +642,7 @@ public class SpriteHUD : MonoBehaviour
 
 			// Update the score display.
 			if (MissionManager.Instance != null) {
-				if (MissionManager.Instance.Level.scoringMode == ScoringMode.Delivery) {
+				if (MissionManager.Instance.Level.scoringMode == ScoringMode.Distance) {
 					// A fractional distance is floored before display, so 12.9 shows as 12.
 					this.distance.Update((int)Mathf.FloorToInt((MissionManager.Instance.DistanceToDestination)));
 				} else if (MissionManager.Instance.Level.scoringMode == ScoringMode.Survival) {

@@ -250,7 +250,7 @@ public class Target : MonoBehaviour {
 		if(enabled && side != Allegiance.Icarus && NetworkObjectManager.Instance && MultiplayerGame.IsNetworkGame)
 		{
 			// Delivery goes only to others because the sender already applied this hit locally.
-			VWEvent ewe = new VWEvent("TargetHit", name, VWEvent.Delivery.Others, VWEvent.Caching.None, "");
+			VWEvent ewe = new VWEvent("TargetHit", name, VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, "");
 			ewe.SetVector("dmg", d.damage, d.percentDamage, 0);
 			NetworkObjectManager.Instance.SendEvent(ewe);
 		}

@@ -35,7 +35,7 @@ public class UnityEventClient : MonoBehaviour {
 	/// before Awake.
 	/// </summary>
 	public void Awake() {
-	    Log.Verbosity = Log.Level.Info;
+	    Log.Verbosity = Log.Level.Information;
 		
 		VWEventClient.TimeoutMilliseconds = 7500;
 		
@@ -133,8 +133,8 @@ public class UnityEventClient : MonoBehaviour {
 	
 	// Create a position update event and set it up
 	public static VWEvent PositionUpdate(string id, Transform tf, string channel) {
-		VWEvent evt = new VWEvent(PositionAction, id, VWEvent.Delivery.BestEffort, 
-            VWEvent.Caching.MostRecent, channel);
+		VWEvent evt = new VWEvent(PositionAction, id, VWEvent.Delivery.Unverified, 
+            VWEvent.Caching.Cache, channel);
 		
 		// Local position and rotation are sent, relative to the parent, not world space.
 		SetVector3(PositionField, ref evt, tf.localPosition);
@@ -158,10 +158,10 @@ public class UnityEventClient : MonoBehaviour {
 	
 	// Create a physics update event (including the object name and the physics components)
 	public static VWEvent PhysicsUpdate(string id, Rigidbody body, string channel) {
-		// BestEffort with MostRecent caching: a lost update is not resent, and only the newest one
+		// Unverified with Cache caching: a lost update is not resent, and only the newest one
 		// per object counts.
-		VWEvent evt = new VWEvent(PhysicsAction, id, VWEvent.Delivery.BestEffort, 
-            VWEvent.Caching.MostRecent, channel);
+		VWEvent evt = new VWEvent(PhysicsAction, id, VWEvent.Delivery.Unverified, 
+            VWEvent.Caching.Cache, channel);
 		
 		// Unlike PositionUpdate, this sends the rigidbody's world position and rotation.
 		SetVector3(PositionField, ref evt, body.position);

@@ -57,7 +57,7 @@ public class WaypointSeeker : MonoBehaviour {
 
 		if(NetworkObjectManager.Instance) {
 			NetworkObjectManager.Instance.RegisterObject(gameObject, OnSendUpdates, OnReceiveEvent);
-			evt = new VWEvent("Seeker", name, VWEvent.Delivery.Unreliable, VWEvent.Caching.All); 
+			evt = new VWEvent("Seeker", name, VWEvent.Delivery.Unverified, VWEvent.Caching.Cache, ""); 
 		}
 
 		StartCoroutine(Think());

@@ -87,7 +87,7 @@ public class ShipManager : MonoBehaviour
 		if(MultiplayerGame.IsNetworkGame) { 
 			LockCursor cursor = FindObjectOfType(typeof(LockCursor)) as LockCursor;
 			cursor.enablePause = false;
-			shipUpdate = new VWEvent("Ship", this.name, VWEvent.Delivery.Unreliable, VWEvent.Caching.None, "");
+			shipUpdate = new VWEvent("Ship", this.name, VWEvent.Delivery.Unverified, VWEvent.Caching.NoCache, "");
 			NetworkObjectManager.Instance.RegisterObject(this.gameObject, new NetworkObjectManager.EventListDelegate(OnSendUpdates), new VWEventDelegate(OnReceiveEvent));			
 		}
 		

@@ -19,4 +19,7 @@ namespace UnityEngine
 	public sealed class ExecuteInEditMode : Attribute { }
 
 	public sealed class HideInInspector : Attribute { }
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class SerializeField : Attribute { }
 }

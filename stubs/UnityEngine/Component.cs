@@ -18,25 +18,16 @@ namespace UnityEngine
 		public Component GetComponent(Type type) { return go.GetComponent(type); }
 		public T GetComponent<T>() where T : Component { return go.GetComponent<T>(); }
 		public Component GetComponent(string type) { return go.GetComponent(type); }
-		public Component[] GetComponents(Type type) { return go.GetComponents(type); }
-		public T[] GetComponents<T>() where T : Component { return go.GetComponents<T>(); }
 		public Component GetComponentInChildren(Type type) { return go.GetComponentInChildren(type); }
 		public T GetComponentInChildren<T>() where T : Component { return go.GetComponentInChildren<T>(); }
 		public Component[] GetComponentsInChildren(Type type) { return go.GetComponentsInChildren(type); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return go.GetComponentsInChildren(type, includeInactive); }
-		public T[] GetComponentsInChildren<T>() where T : Component { return go.GetComponentsInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component { return go.GetComponentsInChildren<T>(includeInactive); }
 
 		public Renderer renderer { get { return go.renderer; } }
 		public Rigidbody rigidbody { get { return go.rigidbody; } }
 		public Collider collider { get { return go.collider; } }
 		public Camera camera { get { return go.camera; } }
-		public AudioSource audio { get { return go.audio; } }
 		public Light light { get { return go.light; } }
 		public Animation animation { get { return go.animation; } }
-		public GUIText guiText { get { return go.guiText; } }
-		public GUITexture guiTexture { get { return go.guiTexture; } }
-		public ParticleEmitter particleEmitter { get { return go.particleEmitter; } }
 
 		public void SendMessage(string methodName) { go.SendMessage(methodName); }
 		public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }

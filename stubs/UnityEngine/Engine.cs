@@ -10,7 +10,7 @@ namespace UnityEngine
 	{
 		static List<GameObject> objects = new List<GameObject>();
 		static List<KeyValuePair<Object, float>> doomed = new List<KeyValuePair<Object, float>>();
-		static Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+		static Dictionary<(Type, string, bool), MethodInfo> methods = new Dictionary<(Type, string, bool), MethodInfo>();
 		static int deferDepth;
 		static List<Component> deferred = new List<Component>();
 
@@ -19,8 +19,14 @@ namespace UnityEngine
 		internal static string pendingLevel;
 		internal static bool pendingAdditive, quitPending, quitDone;
 
+		// Everything left over counts as destroyed, so that old references compare equal to null.
 		internal static void Reset()
 		{
+			foreach (GameObject go in objects)
+			{
+				go.destroyed = true;
+				foreach (Component c in go.components) c.destroyed = true;
+			}
 			objects = new List<GameObject>();
 			doomed.Clear();
 			deferDepth = 0;
@@ -33,14 +39,6 @@ namespace UnityEngine
 
 		internal static void Register(GameObject go) { objects.Add(go); }
 		internal static GameObject[] Objects() { return objects.ToArray(); }
-
-		internal static Type FindType(string name)
-		{
-			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-				foreach (Type t in a.GetTypes())
-					if (t.Name == name && typeof(Component).IsAssignableFrom(t)) return t;
-			throw new ArgumentException("AddComponent: no component class named " + name);
-		}
 
 		internal static Component[] Typed(Type type, List<Component> list)
 		{
@@ -101,7 +99,7 @@ namespace UnityEngine
 
 		static MethodInfo Method(Type type, string name, bool withArg)
 		{
-			string key = type.FullName + ":" + name + ":" + withArg;
+			var key = (type, name, withArg);
 			MethodInfo found;
 			if (methods.TryGetValue(key, out found)) return found;
 			for (Type t = type; t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType)
@@ -285,7 +283,7 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void LoadLevel(string name, bool additive)
+		internal static void LoadLevel(string name, bool additive, bool first = false)
 		{
 			Action build;
 			if (!scenes.TryGetValue(name, out build))
@@ -299,8 +297,12 @@ namespace UnityEngine
 			Application.loadedLevelName = name;
 			Application.loadedLevel = sceneNames.IndexOf(name);
 			Console.WriteLine("scene: " + name);
-			using (DeferAwake()) build();
-			Each("OnLevelWasLoaded", Application.loadedLevel, true, false);
+			using (DeferAwake())
+			{
+				try { build(); }
+				catch (Exception e) { LogException(e); }
+			}
+			if (!first) Each("OnLevelWasLoaded", Application.loadedLevel, true, false);
 		}
 	}
 }

@@ -45,7 +45,7 @@ namespace UnityEngine
 			Engine.scenes[name] = build;
 		}
 
-		public static void LoadFirstScene(string name) { Engine.LoadLevel(name, false); }
+		public static void LoadFirstScene(string name) { Engine.LoadLevel(name, false, true); }
 
 		public static void Frame() { Engine.Frame(); }
 
@@ -68,6 +68,7 @@ namespace UnityEngine
 			PlayerPrefs.Unload();
 			Application.loadedLevelName = null;
 			Application.loadedLevel = 0;
+			GUIUtility.hotControl = 0;
 		}
 
 		// Applies one line of scripted input; hands back (and prints) what it prints.
@@ -79,9 +80,22 @@ namespace UnityEngine
 			int sp = line.IndexOf(' ');
 			string verb = sp < 0 ? line : line.Substring(0, sp);
 			string rest = sp < 0 ? "" : line.Substring(sp + 1).Trim();
+			try { output = Apply(verb, rest); }
+			catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+			{
+				output = "bad command: " + line + "\n";
+			}
+			if (output == null) output = "unknown command: " + line + "\n";
+			Console.Write(output);
+			return output;
+		}
+
+		static string Apply(string verb, string rest)
+		{
+			string output = "";
 			switch (verb)
 			{
-				case "screen": output = GUI.Screen(); break;
+				case "screen": output = GUI.ScreenListing(); break;
 				case "click": GUI.pendingClick = rest; break;
 				case "type":
 				{
@@ -102,9 +116,8 @@ namespace UnityEngine
 				case "release": Input.Release(); break;
 				case "wait": Step(float.Parse(rest, CultureInfo.InvariantCulture)); break;
 				case "quit": Application.Quit(); break;
-				default: output = "unknown command: " + line + "\n"; break;
+				default: return null;
 			}
-			Console.Write(output);
 			return output;
 		}
 

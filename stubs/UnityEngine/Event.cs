@@ -12,10 +12,8 @@ namespace UnityEngine
 		public static Event current { get; internal set; }
 
 		public EventType type;
-		public Vector2 mousePosition;
 		public KeyCode keyCode;
 		public char character;
-		public int button;
 
 		public void Use() { type = EventType.Used; }
 	}

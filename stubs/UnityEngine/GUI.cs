@@ -82,7 +82,6 @@ namespace UnityEngine
 			events.Add(new Event { type = EventType.Repaint });
 			foreach (Event e in events)
 			{
-				e.mousePosition = Input.GuiMouse;
 				Event.current = e;
 				drawn = new List<Drawn>();
 				textFields = 0;
@@ -94,7 +93,7 @@ namespace UnityEngine
 			activeClick = null;
 		}
 
-		internal static string Screen()
+		internal static string ScreenListing()
 		{
 			var sb = new StringBuilder();
 			foreach (Drawn d in screen) sb.Append(d).Append('\n');

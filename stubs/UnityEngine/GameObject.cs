@@ -68,7 +68,6 @@ namespace UnityEngine
 			return c;
 		}
 		public T AddComponent<T>() where T : Component { return (T) AddComponent(typeof(T)); }
-		public Component AddComponent(string className) { return AddComponent(Engine.FindType(className)); }
 
 		public Component GetComponent(Type type)
 		{
@@ -81,8 +80,6 @@ namespace UnityEngine
 			foreach (Component c in components) if (c.GetType().Name == type) return c;
 			return null;
 		}
-		public Component[] GetComponents(Type type) { return Engine.Typed(type, components.FindAll(type.IsInstanceOfType)); }
-		public T[] GetComponents<T>() where T : Component { return (T[]) GetComponents(typeof(T)); }
 
 		public Component GetComponentInChildren(Type type)
 		{
@@ -90,20 +87,18 @@ namespace UnityEngine
 			return all.Length > 0 ? all[0] : null;
 		}
 		public T GetComponentInChildren<T>() where T : Component { return (T) GetComponentInChildren(typeof(T)); }
-		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
+		// Unity 3 looks only through active objects.
+		public Component[] GetComponentsInChildren(Type type)
 		{
 			var found = new List<Component>();
-			Collect(type, includeInactive, found);
+			Collect(type, found);
 			return Engine.Typed(type, found);
 		}
-		public T[] GetComponentsInChildren<T>() where T : Component { return (T[]) GetComponentsInChildren(typeof(T), false); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component { return (T[]) GetComponentsInChildren(typeof(T), includeInactive); }
-		void Collect(Type type, bool includeInactive, List<Component> found)
+		void Collect(Type type, List<Component> found)
 		{
-			if (!activeFlag && !includeInactive) return;
+			if (!activeFlag) return;
 			found.AddRange(components.FindAll(type.IsInstanceOfType));
-			foreach (Transform child in tr.children) child.gameObject.Collect(type, includeInactive, found);
+			foreach (Transform child in tr.children) child.gameObject.Collect(type, found);
 		}
 
 		// ---- shortcuts ----
@@ -112,12 +107,8 @@ namespace UnityEngine
 		public Rigidbody rigidbody { get { return GetComponent(typeof(Rigidbody)) as Rigidbody; } }
 		public Collider collider { get { return GetComponent(typeof(Collider)) as Collider; } }
 		public Camera camera { get { return GetComponent(typeof(Camera)) as Camera; } }
-		public AudioSource audio { get { return GetComponent(typeof(AudioSource)) as AudioSource; } }
 		public Light light { get { return GetComponent(typeof(Light)) as Light; } }
 		public Animation animation { get { return GetComponent(typeof(Animation)) as Animation; } }
-		public GUIText guiText { get { return GetComponent(typeof(GUIText)) as GUIText; } }
-		public GUITexture guiTexture { get { return GetComponent(typeof(GUITexture)) as GUITexture; } }
-		public ParticleEmitter particleEmitter { get { return GetComponent(typeof(ParticleEmitter)) as ParticleEmitter; } }
 
 		// ---- messages ----
 
@@ -187,7 +178,6 @@ namespace UnityEngine
 			GameObject[] all = FindGameObjectsWithTag(tag);
 			return all.Length > 0 ? all[0] : null;
 		}
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
 		public static GameObject[] FindGameObjectsWithTag(string tag)
 		{
 			var found = new List<GameObject>();

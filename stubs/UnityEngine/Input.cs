@@ -64,7 +64,7 @@ namespace UnityEngine
 			mouseDelta = Vector2.zero;
 		}
 
-		static Event GuiEvent(EventType type, KeyCode k) { return new Event { type = type, keyCode = k, mousePosition = mouse }; }
+		static Event GuiEvent(EventType type, KeyCode k) { return new Event { type = type, keyCode = k }; }
 
 		// A key pressed by `key NAME` is down, held and released within its one frame.
 		public static bool GetKey(KeyCode key) { return keys.Contains(key); }

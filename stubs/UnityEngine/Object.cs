@@ -59,7 +59,8 @@ namespace UnityEngine
 				foreach (var pair in map)
 					if (pair.Key is Component && !(pair.Key is Transform))
 						CopyFields(pair.Key, pair.Value, map);
-				if (place) { root.transform.position = position; root.transform.rotation = rotation; }
+				root.transform.position = place ? position : srcRoot.transform.position;
+				root.transform.rotation = place ? rotation : srcRoot.transform.rotation;
 			}
 			return map[original];
 		}
@@ -77,16 +78,15 @@ namespace UnityEngine
 			{
 				if (c is Transform) continue;
 				var nc = (Component) Activator.CreateInstance(c.GetType(), true);
-				nc.name = c.name;
 				map[c] = nc;
-				go.Attach(nc, false);
+				go.Attach(nc, true);
 			}
 			foreach (Transform child in st.children.ToArray())
 				CopyTree(child.gameObject, t, map);
 			return go;
 		}
 
-		// Unity copies what it serializes: engine state in full, a script's public fields.
+		// Unity copies what it serializes: engine state in full, a script's public and [SerializeField] fields.
 		static void CopyFields(Object src, Object dst, Dictionary<Object, Object> map)
 		{
 			for (Type t = src.GetType(); t != typeof(Component) && t != typeof(Object) && t != null; t = t.BaseType)
@@ -104,7 +104,7 @@ namespace UnityEngine
 		static bool Serialized(FieldInfo f)
 		{
 			if (f.IsNotSerialized || f.IsInitOnly || f.IsLiteral) return false;
-			return f.IsPublic;
+			return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
 		}
 
 		static object CopyValue(object v, Dictionary<Object, Object> map, bool engine)

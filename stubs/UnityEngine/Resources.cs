@@ -56,7 +56,6 @@ namespace UnityEngine
 				return Encoding.UTF8.GetString(content, skip, content.Length - skip);
 			}
 		}
-		public byte[] bytes { get { return content; } }
 	}
 
 	// Bundles hold no assets here.

@@ -3,7 +3,7 @@ namespace UnityEngine
 {
 	public struct Resolution
 	{
-		public int width, height, refreshRate;
+		public int width, height;
 	}
 
 	public static class Screen
@@ -16,11 +16,11 @@ namespace UnityEngine
 			get
 			{
 				return new[] {
-					new Resolution { width = 800, height = 600, refreshRate = 60 },
-					new Resolution { width = 1024, height = 768, refreshRate = 60 },
-					new Resolution { width = 1280, height = 720, refreshRate = 60 },
-					new Resolution { width = 1280, height = 1024, refreshRate = 60 },
-					new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+					new Resolution { width = 800, height = 600 },
+					new Resolution { width = 1024, height = 768 },
+					new Resolution { width = 1280, height = 720 },
+					new Resolution { width = 1280, height = 1024 },
+					new Resolution { width = 1920, height = 1080 },
 				};
 			}
 		}

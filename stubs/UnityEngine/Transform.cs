@@ -15,6 +15,8 @@ namespace UnityEngine
 		public Quaternion localRotation = Quaternion.identity;
 		public Vector3 localScale = Vector3.one;
 
+		internal Transform() { }
+
 		// ---- hierarchy ----
 
 		internal void SetParentRaw(Transform p)
@@ -38,7 +40,7 @@ namespace UnityEngine
 			}
 		}
 
-		public Transform root { get { Transform t = this; while (t.parentT != null) t = t.parentT; return t; } }
+		internal Transform root { get { Transform t = this; while (t.parentT != null) t = t.parentT; return t; } }
 		public int childCount { get { return children.Count; } }
 		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 

@@ -30,8 +30,8 @@ namespace UnityEngine
 		public float speed = 1f;
 		public int layer;
 		public WrapMode wrapMode;
-		public float weight;
-		public bool enabled;
+		internal float weight;
+		internal bool enabled;
 		internal Animation owner;
 		float startedAt;
 

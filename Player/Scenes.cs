@@ -1,0 +1,135 @@
+// The engine's host part: what each scene holds and the values its inspector set (no scene files are here).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Player
+{
+	public static class Scenes
+	{
+		public const string First = "start";
+
+		public static void Register()
+		{
+			Register(First, BuildStart);
+			Register("upsellScreen", BuildUpsell);
+			Register("menu", BuildMenu);
+		}
+
+		static void Register(string name, Action build)
+		{
+			EngineHost.RegisterScene(name, () => {
+				HashSet<Object> before = new HashSet<Object>(Object.FindObjectsOfType(typeof(MonoBehaviour)));
+				build();
+				foreach (Object o in Object.FindObjectsOfType(typeof(MonoBehaviour)))
+					if (!before.Contains(o))
+						Serialized(o);
+			});
+		}
+
+		// As a scene file gives them: a public field is never null (strings empty, arrays and
+		// lists empty, serializable classes made).
+		static void Serialized(object o)
+		{
+			foreach (FieldInfo f in o.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public)) {
+				Type t = f.FieldType;
+				if (f.GetValue(o) != null || f.IsNotSerialized)
+					continue;
+				if (t == typeof(string))
+					f.SetValue(o, "");
+				else if (t.IsArray)
+					f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0));
+				else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+					f.SetValue(o, Activator.CreateInstance(t));
+				else if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
+					f.SetValue(o, Activator.CreateInstance(t));
+			}
+		}
+
+		static GUISkin skin = new GUISkin();
+
+		static TextAsset Asset(string file)
+		{
+			return new TextAsset(File.ReadAllText(Path.Combine(EngineHost.DataPath, file)));
+		}
+
+		static GameObject Camera(string tag)
+		{
+			GameObject go = new GameObject("Main Camera");
+			go.tag = tag;
+			go.AddComponent<Camera>();
+			return go;
+		}
+
+		static void BuildStart()
+		{
+			GameObject go = new GameObject("MideRex");
+			DistributionConfig config = go.AddComponent<DistributionConfig>();
+			config.Reset();
+			config.showUpsellInStandalone = true;
+			config.enableSerialRegistration = true;
+			config.enableStandaloneDemo = true;
+			go.AddComponent<Strings>().sourceFile = Asset("strings.json");
+			WinSettings win = go.AddComponent<WinSettings>();
+			win.assignSkin = skin;
+			win.assignCamera = Camera("MainCamera").GetComponent<Camera>();
+			go.AddComponent<MideRex>().defaultConfig = Asset("defaultConfig.json");
+		}
+
+		static void BuildUpsell()
+		{
+			Camera("MainCamera");
+			Upsell upsell = new GameObject("Upsell").AddComponent<Upsell>();
+			upsell.skin = skin;
+			upsell.upsellScreen = new Texture2D(800, 600);
+			upsell.buyButton = new Rect(500, 420, 200, 60);
+			upsell.boughtButton = new Rect(500, 490, 200, 40);
+			upsell.proceedButton = new Rect(250, 540, 300, 40);
+		}
+
+		static GameObject Spline(string name, params Vector3[] points)
+		{
+			GameObject root = new GameObject(name);
+			for (int i = 0; i < points.Length; i++) {
+				GameObject node = new GameObject(name + i);
+				node.transform.parent = root.transform;
+				node.transform.position = points[i];
+			}
+			return root;
+		}
+
+		static void BuildMenu()
+		{
+			GameObject cam = Camera("MainCamera");
+			cam.AddComponent<SplineController>();
+
+			GameObject sounds = new GameObject("MenuSounds");
+			sounds.AddComponent<AudioSource>();
+			sounds.AddComponent<MenuSounds>();
+
+			ModalConfirmation confirm = new GameObject("ModalConfirmation").AddComponent<ModalConfirmation>();
+			confirm.confirmRect = new Rect(0, 0, 400, 200);
+			confirm.windowStyle = "window";
+			confirm.buttonStyle = "button";
+			confirm.textStyle = "label";
+
+			GameObject go = new GameObject("Menu");
+			go.AddComponent<OptionsWindow>();
+			go.AddComponent<ShipCustomizer>();
+			MuseLoginWindow login = go.AddComponent<MuseLoginWindow>();
+			login.assignSkin = skin;
+			login.showLoginButton = true;
+			Menu menu = go.AddComponent<Menu>();
+			Vector3 main = new Vector3(0, 0, -10), map = new Vector3(0, 50, 0), customize = new Vector3(20, 0, -5);
+			menu.mainToMapSpline = Spline("mainToMap", main, map);
+			menu.mapToMainSpline = Spline("mapToMain", map, main);
+			menu.mapToCustomizeSpline = Spline("mapToCustomize", map, customize);
+			menu.customizeToMainSpline = Spline("customizeToMain", customize, main);
+			menu.customizeToMapSpline = Spline("customizeToMap", customize, map);
+			menu.creditsScreen = new Texture2D(840, 480);
+		}
+	}
+}

@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class PlayerStartTests
+{
+	// Starts the Player's first scene with fresh engine state, own PlayerPrefs and the repo's Assets.
+	public static void StartPlayer()
+	{
+		EngineHost.Reset();
+		EngineHost.PlayerPrefsPath = Path.GetTempFileName();
+		string dir = AppContext.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(dir, "Assets")))
+			dir = Path.GetDirectoryName(dir);
+		EngineHost.DataPath = Path.Combine(dir, "Assets");
+		Player.Scenes.Register();
+		EngineHost.LoadFirstScene(Player.Scenes.First);
+	}
+
+	[Fact]
+	public void BootShowsUpsellThenLiteVersionOpensMainMenu()
+	{
+		StartPlayer();
+		EngineHost.Step(3);
+		Assert.Equal("upsellScreen", Application.loadedLevelName);
+		Assert.Contains("> or continue to the lite version <", EngineHost.Command("screen"));
+
+		EngineHost.Command("click > or continue to the lite version <");
+		EngineHost.Step(1);
+		Assert.Equal("menu", Application.loadedLevelName);
+		Assert.True(MideRex.PlayDemo);
+		EngineHost.Frame();
+		string menu = EngineHost.Command("screen");
+		Assert.Contains("SinglePlayer", menu);
+		Assert.Contains("Options", menu);
+
+		EngineHost.Command("click Nothing Like This");
+		EngineHost.Step(1);
+		Assert.Equal("menu", Application.loadedLevelName);
+		Assert.Equal(menu, EngineHost.Command("screen"));
+	}
+}
