@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -20,12 +22,23 @@ public class PlayerStartTests
 		EngineHost.LoadFirstScene(Player.Scenes.First);
 	}
 
+	// Runs frames in real time until the condition holds (network replies arrive in real time).
+	public static void Until(Func<bool> done)
+	{
+		Stopwatch clock = Stopwatch.StartNew();
+		while (!done() && clock.Elapsed.TotalSeconds < 20) {
+			EngineHost.Frame();
+			Thread.Sleep(2);
+		}
+		Assert.True(done());
+	}
+
 	[Fact]
 	public void BootShowsUpsellThenLiteVersionOpensMainMenu()
 	{
 		StartPlayer();
+		Until(() => Application.loadedLevelName == "upsellScreen");
 		EngineHost.Step(3);
-		Assert.Equal("upsellScreen", Application.loadedLevelName);
 		Assert.Contains("> or continue to the lite version <", EngineHost.Command("screen"));
 
 		EngineHost.Command("click > or continue to the lite version <");
