@@ -40,13 +40,16 @@ namespace UnityEngine
 		}
 
 		static HttpClient client;
+		static string clientProxy;
+		// Made anew when the http_proxy setting changes.
 		static HttpClient Client
 		{
 			get
 			{
-				if (client != null) return client;
-				var handler = new HttpClientHandler { UseCookies = false };
 				string p = Environment.GetEnvironmentVariable("http_proxy") ?? Environment.GetEnvironmentVariable("HTTP_PROXY");
+				if (client != null && p == clientProxy) return client;
+				clientProxy = p;
+				var handler = new HttpClientHandler { UseCookies = false };
 				if (!string.IsNullOrEmpty(p))
 				{
 					if (!p.Contains("://")) p = "http://" + p;
