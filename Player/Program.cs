@@ -9,7 +9,7 @@ namespace Player
 		public static void Main(string[] args)
 		{
 			Scenes.Register();
-			EngineHost.LoadFirstScene(Scenes.First);
+			EngineHost.LoadFirstScene(args.Length > 0 ? args[0] : Scenes.First);
 			EngineHost.Run(Console.In);
 		}
 	}

@@ -17,6 +17,19 @@ namespace Player
 			Register(First, BuildStart);
 			Register("upsellScreen", BuildUpsell);
 			Register("menu", BuildMenu);
+			foreach (IcarusLevel level in IcarusLevel.AllLevels())
+				Register(level.sceneName, LevelScenes.BuildLevel);
+			Register("ship", LevelScenes.BuildShip);
+			Register("lobby", LobbyScenes.BuildLobby);
+			Register("inventory", ExtraScenes.BuildInventory);
+			Register("console", ExtraScenes.BuildConsole);
+			Register("avatar", ExtraScenes.BuildAvatar);
+			Register("export", ExtraScenes.BuildExport);
+			Register("mathtest", ExtraScenes.BuildMathTest);
+			Register("messagetest", ExtraScenes.BuildMessageTest);
+			Register("structtest", ExtraScenes.BuildStructTest);
+			Register("jsontesting", ExtraScenes.BuildJsonTesting);
+			Register("memorytweak", ExtraScenes.BuildMemoryTweak);
 		}
 
 		static void Register(string name, Action build)
@@ -70,7 +83,8 @@ namespace Player
 			DistributionConfig config = go.AddComponent<DistributionConfig>();
 			config.Reset();
 			config.showUpsellInStandalone = true;
-			config.enableSerialRegistration = true;
+			// The distribution without serial codes (PLAYER_DISTRIBUTION=login) signs in through the plain login form.
+			config.enableSerialRegistration = Environment.GetEnvironmentVariable("PLAYER_DISTRIBUTION") != "login";
 			config.enableStandaloneDemo = true;
 			go.AddComponent<Strings>().sourceFile = Asset("strings.json");
 			WinSettings win = go.AddComponent<WinSettings>();
@@ -101,6 +115,14 @@ namespace Player
 			return root;
 		}
 
+		static void Mount(GameObject ship, Guns.Location location, Vector3 position)
+		{
+			GameObject mount = new GameObject("Mount" + location);
+			mount.transform.parent = ship.transform;
+			mount.transform.position = position;
+			mount.AddComponent<GunMount>().location = location;
+		}
+
 		static void BuildMenu()
 		{
 			GameObject cam = Camera("MainCamera");
@@ -109,6 +131,7 @@ namespace Player
 			GameObject sounds = new GameObject("MenuSounds");
 			sounds.AddComponent<AudioSource>();
 			sounds.AddComponent<MenuSounds>();
+			new GameObject("Music").AddComponent<MusicManager>();
 
 			ModalConfirmation confirm = new GameObject("ModalConfirmation").AddComponent<ModalConfirmation>();
 			confirm.confirmRect = new Rect(0, 0, 400, 200);
@@ -116,12 +139,23 @@ namespace Player
 			confirm.buttonStyle = "button";
 			confirm.textStyle = "label";
 
+			cam.GetComponent<Camera>().orthographicSize = 5;
+			// The ship on the customizer's stand, in front of the camera at the customizer's end of
+			// the path: a mount at each place that the campaign's loadouts name.
+			GameObject ship = new GameObject("Ship");
+			Mount(ship, Guns.Location.ForeLeft, new Vector3(18, 2, 5));
+			Mount(ship, Guns.Location.ForeRight, new Vector3(22, 2, 5));
+			Mount(ship, Guns.Location.AftLeft, new Vector3(18, -2, 5));
+			Mount(ship, Guns.Location.AftRight, new Vector3(22, -2, 5));
+
 			GameObject go = new GameObject("Menu");
+			go.AddComponent<Dropdown>();
 			go.AddComponent<OptionsWindow>();
 			go.AddComponent<ShipCustomizer>();
 			MuseLoginWindow login = go.AddComponent<MuseLoginWindow>();
 			login.assignSkin = skin;
 			login.showLoginButton = true;
+			login.gameName = "this game";
 			Menu menu = go.AddComponent<Menu>();
 			Vector3 main = new Vector3(0, 0, -10), map = new Vector3(0, 50, 0), customize = new Vector3(20, 0, -5);
 			menu.mainToMapSpline = Spline("mainToMap", main, map);

@@ -92,7 +92,7 @@ public class Achievements : MonoBehaviour {
 
 	public IEnumerator Achieve (string achievement, string counter, int count)
 	{
-		if(SolraLio.User.Id > 0)
+		if(SolraLio.User != null && SolraLio.User.Id > 0)
 		{
 			// Waits a frame at a time until the previous request clears working.
 			while(working)

@@ -23,6 +23,11 @@ public class EnemyFleet : MonoBehaviour
 	int reinforcementsUsed = 0;
 	int spawnCounter = 0;
 	
+	void Awake()
+	{
+		spawnPoint = GetComponent(typeof(SpawnPoint)) as SpawnPoint;
+	}
+	
 	public void OnMissionStart()
 	{
         // The formation is placed 100 units ahead of the fleet object.

@@ -98,6 +98,40 @@ public class GunSeat : MonoBehaviour
 		}
 	}
 
+	private void Awake()
+	{
+		this.me = base.transform;
+		this.shooter = base.GetComponentInChildren(typeof(SpawnPoint)) as SpawnPoint;
+		this.barrel = this.shooter.transform;
+		this.startAngles = new Vector3(this.pitchTransform.localEulerAngles.x, this.yawTransform.localEulerAngles.y, 0f);
+		this.originalFocusR = this.focus.localRotation;
+		this.originalFocusP = this.focus.localPosition;
+		// The view may look away from the barrel as far as the gun itself can turn.
+		this.lookAwayLimit = new Vector2(this.maxAngles.x, this.maxAngles.y);
+		this.currentAmmunition = this.ammunition;
+		this.reloadSpeed = 1f / this.reloadTime;
+		// Targets are sought in a box about the centre of the view, sightRatio of the screen each way.
+		this.sightRect = new Rect(Screen.width * (0.5f - this.sightRatio), Screen.height * (0.5f - this.sightRatio), Screen.width * this.sightRatio * 2f, Screen.height * this.sightRatio * 2f);
+		this.lerp = new InterpolatedQuaternion(Quaternion.Euler(this.startAngles), 4f);
+	}
+
+	private void Update()
+	{
+		this.UseTest();
+		if (this.localObject)
+		{
+			this.LocalUpdate();
+			if (this.sitsT != null)
+			{
+				SpriteHUD.Instance.SetReticle(Color.white, this.reticleType, this.reticle, this.currentAmmunition, this.ammunition, this.ReloadPercent);
+			}
+		}
+		else
+		{
+			this.RemoteUpdate();
+		}
+	}
+
 	private void SetGunName(string gunName)
 	{
 		base.name = gunName;

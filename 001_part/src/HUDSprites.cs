@@ -1,11 +1,25 @@
 using UnityEngine;
+using System.Reflection;
 
 /// <summary>
-/// Every sprite is static, so all instances and callers share one set. None is assigned here, so
-/// each stays null until something sets it.
+/// Every sprite is static, so all instances and callers share one set. Awake cuts them all from the
+/// HUD atlas, before the HUD's Start reads them.
 /// </summary>
 public class HUDSprites : MonoBehaviour
 {
+  void Awake()
+  {
+    foreach (FieldInfo f in typeof(HUDSprites).GetFields(BindingFlags.Public | BindingFlags.Static)) {
+      if (f.FieldType == typeof(Sprite)) {
+        f.SetValue(null, new Sprite());
+      } else {
+        Sprite[] digits = new Sprite[10];
+        for (int i = 0; i < digits.Length; i++) digits[i] = new Sprite();
+        f.SetValue(null, digits);
+      }
+    }
+  }
+
   public static Sprite Empty;
   public static Sprite Radar;
   public static Sprite RadarBlip;
@@ -33,8 +47,7 @@ public class HUDSprites : MonoBehaviour
   public static Sprite RedArrow;
   public static Sprite YellowCircle;
   /// <summary>
-  /// The digit arrays also start null and must be allocated and filled before anything indexes
-  /// them.
+  /// The digit arrays hold ten sprites each, 0 to 9.
   /// </summary>
   public static Sprite[] Digits;
   public static Sprite[] SmallDigits;

@@ -272,6 +272,15 @@ public class IcarusGameWindows : MonoBehaviour {
         }
     }
 
+    void OnGUI(){
+        GUI.skin = WinSettings.PrimarySkin;
+        pauseWindow.Draw();
+        connectionError.Draw();
+        if( MissionManager.Instance != null && MissionManager.Instance.MissionComplete ){
+            endWindow.Draw();
+        }
+    }
+
     public void DidPause(bool pause){
         if(pause){
             pauseWindow.Open();

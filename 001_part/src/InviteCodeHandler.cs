@@ -43,6 +43,12 @@ public class InviteCodeHandler : MonoBehaviour
           Application.ExternalEval("GetUnity().SendMessage('InviteCodeHandler', 'SetInviteCode', escape(window.location));");
         }
       }
+      else if (DistributionConfig.NetworkEnabled)
+      {
+        // A standalone player has no page to ask: the address it was started with is read as the
+        // page's, escaped as the page sends it.
+        StartCoroutine(SetInviteCode(WWW.EscapeURL(Application.absoluteURL)));
+      }
       DontDestroyOnLoad(gameObject);
     }
   }

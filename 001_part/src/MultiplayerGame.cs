@@ -299,7 +299,8 @@ public class MultiplayerGame : MonoBehaviour
 			{
 				playerObjects.Remove(playerKey);
 			}
-			players = mgr.GetLobbyPlayers();
+			// The manager still lists the leaver while it raises PlayerLeave.
+			players = Array.FindAll(mgr.GetLobbyPlayers(), p => p != args.Player);
 			SendMessage("OnUserLeft", args.Player.User.Id);
 		}
 		else

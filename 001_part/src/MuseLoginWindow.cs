@@ -58,20 +58,20 @@ public class MuseLoginWindow : MonoBehaviour
     bool lastLoginFailed = false;
     bool loggingIn = false;
 
-    Rect userDataRect;
+    Rect userDataRect = new Rect(0,0,400,40);
     MuseWindow loginWindow = new MuseWindow(new Rect(0,0,420,320));
 
-    string username;
-    string password;
+    string username = "";
+    string password = "";
     string error;
 
 	string status;
 	public RegistrationStage regStage = RegistrationStage.Serial;
     bool registerExistingAccount = false;
-    string password2;
-    string serial;
+    string password2 = "";
+    string serial = "";
 
-    string reminderAddress;
+    string reminderAddress = "";
 
     /// <summary>
     /// Static, so it survives scene reloads: only the first Awake in a session reads the saved

@@ -114,11 +114,12 @@ public class OptionsWindow : MonoBehaviour
 		this.window.layering = MuseWindow.Depth.Default;
 		this.window.Close();
 		
-		// Read before LoadOptions so the music manager's volume is the default when no saved value
-		// exists.
+		// Read before LoadOptions so the music manager's and the listener's volumes are the defaults
+		// when no saved value exists.
 		if (MusicManager.Instance != null) {
 			this.musicVolume = MusicManager.Instance.volume;
 		}
+		this.mainVolume = AudioListener.volume;
 		
 		// The resolution and fullscreen values it loads are then replaced by the current screen
 		// state below.

@@ -29,6 +29,7 @@ public class WinSettings : MonoBehaviour
         theHeight = Screen.height;
         PrimarySkin = assignSkin;
         MainCamera = assignCamera;
+        mouseScaling = Vector2.one;
     }
 
     void Start()

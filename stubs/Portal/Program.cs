@@ -1,4 +1,4 @@
-// Stand-in for the game's web portal: config, sign-in, serial codes, store, scores, chat, language and achievements, in the reply formats that the MelbeTix client parses.
+// Stand-in for the game's web portal: config, sign-in, serial codes, store, scores, chat, language, achievements, items and inventory, in the reply formats that the MelbeTix client and the game parse.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -34,6 +34,57 @@ namespace Portal
 		public string Description { get; set; }
 	}
 
+	// Inventory data (InventoryStorage, InventoryObjectStorage, ResourceIO): item categories, the
+	// catalogue of their items, resource files, what each account owns and the owned items it has placed.
+	public class Category
+	{
+		public int Id { get; set; }
+		public string Type { get; set; }
+		public string Name { get; set; }
+		public int IconId { get; set; }
+	}
+
+	public class CatalogueItem
+	{
+		public int Id { get; set; }
+		public string Name { get; set; }
+		public string Type { get; set; }
+		public string Theme { get; set; }
+		public int CategoryId { get; set; }
+		public int IconId { get; set; }
+		public int MaxAllow { get; set; }
+		public string Description { get; set; }
+		public List<int> Resources { get; set; }
+	}
+
+	public class Resource
+	{
+		public int Id { get; set; }
+		public string Type { get; set; }
+		public string FilePath { get; set; }
+		public string Url { get; set; }
+	}
+
+	public class InventoryEntry
+	{
+		public int Id { get; set; }
+		public long UserId { get; set; }
+		public int ItemId { get; set; }
+		public int PurchasedPrice { get; set; }
+	}
+
+	public class PlacedObject
+	{
+		public int Id { get; set; }
+		public int InventoryId { get; set; }
+		public double Px { get; set; }
+		public double Py { get; set; }
+		public double Pz { get; set; }
+		public double Rx { get; set; }
+		public double Ry { get; set; }
+		public double Rz { get; set; }
+	}
+
 	// data.json: the stand-in's accounts, serial codes, items and current full version.
 	public class PortalData
 	{
@@ -41,6 +92,11 @@ namespace Portal
 		public List<string> SerialCodes { get; set; }
 		public List<Item> Items { get; set; }
 		public double FullVersionNumber { get; set; }
+		public List<Category> Categories { get; set; }
+		public List<CatalogueItem> Catalogue { get; set; }
+		public List<Resource> Resources { get; set; }
+		public List<InventoryEntry> Inventories { get; set; }
+		public List<PlacedObject> InventoryObjects { get; set; }
 	}
 
 	class Score
@@ -64,6 +120,7 @@ namespace Portal
 		internal Dictionary<long, int> languages = new Dictionary<long, int>();
 		internal Dictionary<string, List<long>> chats = new Dictionary<string, List<long>>();
 		internal Dictionary<long, List<string>> achievements = new Dictionary<long, List<string>>();
+		internal Dictionary<int, Dictionary<string, string>> itemProps = new Dictionary<int, Dictionary<string, string>>();
 
 		// For tests only: nothing the game can reach calls this; the portal itself never records a purchase.
 		public void RecordPurchaseForTest(long userId, int itemId)
@@ -100,6 +157,8 @@ namespace Portal
 
 		static void Map(WebApplication app, PortalState st)
 		{
+			MapItems(app, st);
+
 			app.MapGet("/systemSetting/initSolraLio.do", (HttpRequest req) =>
 				Ok(new { user = new { id = -1, name = "", iconUrl = "" }, setting = Setting(req, st) }));
 
@@ -245,9 +304,9 @@ namespace Portal
 				JsonElement p = await Secure(req);
 				lock (st)
 				{
-					List<long> members = Join(st, "lobby:" + Long(p, "lobbyKey"), 0);
-					members.Remove(Long(p, "userId"));
-					return Ok(members);
+					Join(st, "lobby:" + Long(p, "lobbyKey"), 0);
+					st.chats["lobby:" + Long(p, "lobbyKey")].Remove(Long(p, "userId"));
+					return Ok(Join(st, "lobby:" + Long(p, "lobbyKey"), 0));
 				}
 			});
 
@@ -288,6 +347,187 @@ namespace Portal
 					return Ok(new { achvName = name, achievements = names.ToList() });
 				}
 			});
+		}
+
+		// The GET requests of the game's Web.Get; a standalone player adds sessionId.
+		static void MapItems(WebApplication app, PortalState st)
+		{
+			// A session's entries of the category; with no session the catalogue of the category.
+			app.MapGet("/inventory/getUserInventories.do", (HttpRequest req) => {
+				int category = Int(req, "categoryId");
+				lock (st)
+				{
+					if (req.Query["sessionId"].Count == 0)
+						return Ok(st.data.Catalogue.Where(x => x.CategoryId == category).Select(x => CatalogueJson(st, x)).ToList());
+					Account a = SessionUser(req, st);
+					if (a == null) return Fail("Not logged in");
+					return Ok(st.data.Inventories.Where(x => x.UserId == a.Id && ItemOf(st, x).CategoryId == category).Select(x => EntryJson(st, x)).ToList());
+				}
+			});
+
+			app.MapGet("/experimental/getItemCategory.do", (HttpRequest req) => {
+				string type = req.Query["type"];
+				lock (st) return Ok(st.data.Categories.Where(x => x.Type == type).Select(x => new { id = x.Id, type = x.Type, name = x.Name, iconId = x.IconId }).ToList());
+			});
+
+			// Plain text, not the envelope: id|name|iconURL|iconPath, one record per category, joined by #.
+			app.MapGet("/experimental/loadCategory.do", (HttpRequest req) => {
+				string type = req.Query["type"];
+				lock (st)
+				{
+					return Results.Text(string.Join("#", st.data.Categories.Where(x => x.Type == type).Select(x => {
+						Resource r = st.data.Resources.First(y => y.Id == x.IconId);
+						return x.Id + "|" + x.Name + "|" + r.Url + "|" + r.FilePath;
+					})));
+				}
+			});
+
+			// The items of a category (and type and theme when given), split by what the session's user owns.
+			app.MapGet("/experimental/getItem.do", (HttpRequest req) => {
+				int category = Int(req, "categoryId");
+				string type = req.Query["type"], theme = req.Query["subType"], purchase = req.Query["isPurchased"];
+				lock (st)
+				{
+					Account a = SessionUser(req, st);
+					List<CatalogueItem> items = st.data.Catalogue.Where(x => x.CategoryId == category && (type == null || x.Type == type) && (theme == null || x.Theme == theme)).ToList();
+					Func<CatalogueItem, bool> owned = x => a != null && st.data.Inventories.Any(y => y.UserId == a.Id && y.ItemId == x.Id);
+					return Ok(new {
+						purchased = items.Where(x => owned(x) && purchase != "notPurchased").Select(x => CatalogueJson(st, x)).ToList(),
+						notPurchased = items.Where(x => !owned(x) && purchase != "purchased").Select(x => CatalogueJson(st, x)).ToList()
+					});
+				}
+			});
+
+			app.MapGet("/experimental/getResourceById.do", (HttpRequest req) => {
+				int id = Int(req, "id");
+				lock (st)
+				{
+					Resource r = st.data.Resources.FirstOrDefault(x => x.Id == id);
+					if (r == null) return Reply(false, null, "No such resource", "RESOURCE_NOT_FOUND");
+					return Ok(ResourceJson(r));
+				}
+			});
+
+			// A resource's file: every file is the same small blank picture.
+			app.MapGet("/resources/{file}", () => Results.Bytes(Convert.FromBase64String(BlankPng), "image/png"));
+
+			app.MapGet("/experimental/getItemProp.do", (HttpRequest req) => {
+				int id = Int(req, "itemId");
+				string key = req.Query["propKey"];
+				lock (st)
+				{
+					Dictionary<string, string> props;
+					if (!st.itemProps.TryGetValue(id, out props)) props = new Dictionary<string, string>();
+					return Ok(props.Where(x => x.Key == key).Select(x => new { propKey = x.Key, propValue = x.Value }).ToList());
+				}
+			});
+
+			app.MapGet("/experimental/saveItemProp.do", (HttpRequest req) => {
+				int id = Int(req, "itemId");
+				lock (st)
+				{
+					Dictionary<string, string> props;
+					if (!st.itemProps.TryGetValue(id, out props)) st.itemProps[id] = props = new Dictionary<string, string>();
+					props[req.Query["propKey"]] = req.Query["propValue"];
+					return Ok(true);
+				}
+			});
+
+			// The placed objects of a user (of the category when given).
+			app.MapGet("/inventory/getInventoryObjs.do", (HttpRequest req) => {
+				long user = Int(req, "userId");
+				int category = req.Query["categoryId"].Count > 0 ? Int(req, "categoryId") : -1;
+				lock (st)
+				{
+					return Ok(st.data.InventoryObjects.Select(o => new { o, e = st.data.Inventories.First(x => x.Id == o.InventoryId) })
+						.Where(x => x.e.UserId == user && (category == -1 || ItemOf(st, x.e).CategoryId == category))
+						.Select(x => new { id = x.o.Id, inventoryId = x.o.InventoryId, userId = x.e.UserId, px = x.o.Px, py = x.o.Py, pz = x.o.Pz, rx = x.o.Rx, ry = x.o.Ry, rz = x.o.Rz, userInventory = EntryJson(st, x.e) }).ToList());
+				}
+			});
+
+			// Saving places one of the session user's own entries; the reply is the new object's id.
+			app.MapGet("/inventory/saveInventoryObj.do", (HttpRequest req) => {
+				lock (st)
+				{
+					Account a = SessionUser(req, st);
+					InventoryEntry e = st.data.Inventories.FirstOrDefault(x => x.Id == Int(req, "inventoryId"));
+					if (a == null || e == null || e.UserId != a.Id) return Fail("Not your inventory");
+					PlacedObject o = new PlacedObject { Id = st.data.InventoryObjects.Select(x => x.Id).DefaultIfEmpty(0).Max() + 1, InventoryId = e.Id };
+					Place(req, o);
+					st.data.InventoryObjects.Add(o);
+					return Ok(o.Id);
+				}
+			});
+
+			app.MapGet("/inventory/updateInventoryObj.do", (HttpRequest req) => {
+				lock (st)
+				{
+					PlacedObject o = OwnObject(req, st);
+					if (o == null) return Fail("Not your object");
+					Place(req, o);
+					return Ok(o.Id);
+				}
+			});
+
+			app.MapGet("/inventory/removeInventoryObj.do", (HttpRequest req) => {
+				lock (st)
+				{
+					PlacedObject o = OwnObject(req, st);
+					if (o == null) return Fail("Not your object");
+					st.data.InventoryObjects.Remove(o);
+					return Ok(true);
+				}
+			});
+		}
+
+		const string BlankPng = "iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAYAAAAf8/9hAAAAFklEQVR42mP4TyFgGDVg1IBRA4aLAQBdePwurSGpXgAAAABJRU5ErkJggg==";
+
+		static int Int(HttpRequest req, string name)
+		{
+			return int.Parse(req.Query[name], CultureInfo.InvariantCulture);
+		}
+
+		static Account SessionUser(HttpRequest req, PortalState st)
+		{
+			Account a;
+			string session = req.Query["sessionId"];
+			return session != null && st.sessions.TryGetValue(session, out a) ? a : null;
+		}
+
+		static CatalogueItem ItemOf(PortalState st, InventoryEntry e)
+		{
+			return st.data.Catalogue.First(x => x.Id == e.ItemId);
+		}
+
+		static PlacedObject OwnObject(HttpRequest req, PortalState st)
+		{
+			Account a = SessionUser(req, st);
+			PlacedObject o = st.data.InventoryObjects.FirstOrDefault(x => x.Id == Int(req, "inventoryObjId"));
+			if (a == null || o == null || st.data.Inventories.First(x => x.Id == o.InventoryId).UserId != a.Id) return null;
+			return o;
+		}
+
+		static void Place(HttpRequest req, PlacedObject o)
+		{
+			Func<string, double> d = n => double.Parse(req.Query[n], NumberStyles.Float, CultureInfo.InvariantCulture);
+			o.Px = d("px"); o.Py = d("py"); o.Pz = d("pz");
+			o.Rx = d("rx"); o.Ry = d("ry"); o.Rz = d("rz");
+		}
+
+		static object ResourceJson(Resource r)
+		{
+			return new { id = r.Id, type = r.Type, filePath = r.FilePath, url = r.Url };
+		}
+
+		static object CatalogueJson(PortalState st, CatalogueItem x)
+		{
+			return new { id = x.Id, name = x.Name, type = x.Type, theme = x.Theme, categoryId = x.CategoryId, iconId = x.IconId, maxAllow = x.MaxAllow, description = x.Description,
+				resourceSet = (x.Resources ?? new List<int>()).Select(r => ResourceJson(st.data.Resources.First(y => y.Id == r))).ToList() };
+		}
+
+		static object EntryJson(PortalState st, InventoryEntry e)
+		{
+			return new { id = e.Id, userId = e.UserId, itemId = e.ItemId, purchasedPrice = e.PurchasedPrice, inUse = false, item = CatalogueJson(st, ItemOf(st, e)), createDate = new { time = 0 } };
 		}
 
 		static object Setting(HttpRequest req, PortalState st)
@@ -367,6 +607,11 @@ namespace Portal
 		static IResult Reply(bool success, object result, string errorMessage)
 		{
 			return Results.Text(JsonSerializer.Serialize(new { success = success, result = result, errorMessage = errorMessage }), "application/json");
+		}
+
+		static IResult Reply(bool success, object result, string errorMessage, string errorCode)
+		{
+			return Results.Text(JsonSerializer.Serialize(new { success = success, result = result, errorMessage = errorMessage, errorCode = errorCode }), "application/json");
 		}
 	}
 }

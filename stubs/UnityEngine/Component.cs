@@ -13,33 +13,27 @@ namespace UnityEngine
 		public Transform transform { get { return go == null ? null : go.transform; } }
 		public override string name { get { return go == null ? base.name : go.name; } set { if (go == null) base.name = value; else go.name = value; } }
 		public string tag { get { return go.tag; } set { go.tag = value; } }
-		public bool CompareTag(string tag) { return go.tag == tag; }
 
 		public Component GetComponent(Type type) { return go.GetComponent(type); }
 		public T GetComponent<T>() where T : Component { return go.GetComponent<T>(); }
 		public Component GetComponent(string type) { return go.GetComponent(type); }
 		public Component GetComponentInChildren(Type type) { return go.GetComponentInChildren(type); }
-		public T GetComponentInChildren<T>() where T : Component { return go.GetComponentInChildren<T>(); }
 		public Component[] GetComponentsInChildren(Type type) { return go.GetComponentsInChildren(type); }
 
-		public Renderer renderer { get { return go.renderer; } }
-		public Rigidbody rigidbody { get { return go.rigidbody; } }
-		public Collider collider { get { return go.collider; } }
-		public Camera camera { get { return go.camera; } }
-		public Light light { get { return go.light; } }
-		public Animation animation { get { return go.animation; } }
+		public Renderer renderer { get { return GetComponent(typeof(Renderer)) as Renderer; } }
+		public Rigidbody rigidbody { get { return GetComponent(typeof(Rigidbody)) as Rigidbody; } }
+		public Collider collider { get { return GetComponent(typeof(Collider)) as Collider; } }
+		public Camera camera { get { return GetComponent(typeof(Camera)) as Camera; } }
+		public Light light { get { return GetComponent(typeof(Light)) as Light; } }
 
-		public void SendMessage(string methodName) { go.SendMessage(methodName); }
-		public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
-		public void SendMessage(string methodName, SendMessageOptions options) { go.SendMessage(methodName, options); }
+		public void SendMessage(string methodName) { go.SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+		public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
+		public void SendMessage(string methodName, SendMessageOptions options) { go.SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { go.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName) { go.BroadcastMessage(methodName); }
-		public void BroadcastMessage(string methodName, object parameter) { go.BroadcastMessage(methodName, parameter); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { go.BroadcastMessage(methodName, options); }
+		public void BroadcastMessage(string methodName) { go.BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+		public void BroadcastMessage(string methodName, object parameter) { go.BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
+		public void BroadcastMessage(string methodName, SendMessageOptions options) { go.BroadcastMessage(methodName, null, options); }
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { go.BroadcastMessage(methodName, parameter, options); }
-		public void SendMessageUpwards(string methodName) { go.SendMessageUpwards(methodName); }
-		public void SendMessageUpwards(string methodName, object value) { go.SendMessageUpwards(methodName, value); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { go.SendMessageUpwards(methodName, options); }
 		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { go.SendMessageUpwards(methodName, value, options); }
 	}
 

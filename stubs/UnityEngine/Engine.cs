@@ -294,8 +294,12 @@ namespace UnityEngine
 			if (!additive)
 				foreach (GameObject go in objects.ToArray())
 					if (!go.destroyed && go.transform.parent == null && !go.keepOnLoad) DestroyTree(go);
-			Application.loadedLevelName = name;
-			Application.loadedLevel = sceneNames.IndexOf(name);
+			// As in Unity, an additive load leaves loadedLevelName at the level it joins.
+			if (!additive)
+			{
+				Application.loadedLevelName = name;
+				Application.loadedLevel = sceneNames.IndexOf(name);
+			}
 			Console.WriteLine("scene: " + name);
 			using (DeferAwake())
 			{

@@ -45,7 +45,21 @@ namespace UnityEngine
 			Engine.scenes[name] = build;
 		}
 
-		public static void LoadFirstScene(string name) { Engine.LoadLevel(name, false, true); }
+		public static void LoadFirstScene(string name)
+		{
+			Screen.Restore();
+			Engine.LoadLevel(name, false, true);
+		}
+
+		// Makes a built object a prefab, as the assets a scene refers to are: it and its children stay
+		// inactive (no messages, not found), and Instantiate makes active copies of them.
+		public static GameObject Prefab(GameObject go)
+		{
+			go.prefab = true;
+			go.active = false;
+			foreach (Transform child in go.transform.children.ToArray()) Prefab(child.gameObject);
+			return go;
+		}
 
 		public static void Frame() { Engine.Frame(); }
 
@@ -104,7 +118,16 @@ namespace UnityEngine
 					GUI.pendingType[n] = s2 < 0 ? "" : rest.Substring(s2 + 1);
 					break;
 				}
-				case "key": Input.PressKey(Input.ParseKey(rest)); break;
+				case "key":
+				{
+					// Names separated by spaces (`key s ] ``) are held down together in one frame, when the
+					// whole text names no single key.
+					string[] names = { rest };
+					try { Input.ParseKey(rest); }
+					catch (ArgumentException) { names = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries); }
+					foreach (string n in names) Input.PressKey(Input.ParseKey(n));
+					break;
+				}
 				case "button": Input.PressButton(rest); break;
 				case "mouse":
 				{

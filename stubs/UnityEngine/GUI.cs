@@ -43,6 +43,7 @@ namespace UnityEngine
 		internal static string pendingClick;
 		internal static readonly Dictionary<int, string> pendingType = new Dictionary<int, string>();
 		static string activeClick;
+		static int activeClickIndex, clicksSeen;
 		static Dictionary<int, string> activeType = new Dictionary<int, string>();
 
 		internal static void Reset()
@@ -74,6 +75,11 @@ namespace UnityEngine
 		{
 			activeClick = pendingClick;
 			pendingClick = null;
+			// `click TEXT #N`: the N-th enabled control of that text, tooltip or style in the pass.
+			activeClickIndex = 1;
+			int hash = activeClick == null ? -1 : activeClick.LastIndexOf(" #");
+			if (hash > 0 && int.TryParse(activeClick.Substring(hash + 2), out activeClickIndex))
+				activeClick = activeClick.Substring(0, hash);
 			activeType = new Dictionary<int, string>(pendingType);
 			pendingType.Clear();
 			var events = new List<Event>();
@@ -85,7 +91,9 @@ namespace UnityEngine
 				Event.current = e;
 				drawn = new List<Drawn>();
 				textFields = 0;
+				GUILayoutUtility.nextX = 0f;
 				tooltip = "";
+				clicksSeen = 0;
 				onGui();
 			}
 			screen = drawn;
@@ -118,6 +126,7 @@ namespace UnityEngine
 			}
 			if (activeClick == null || !enabled || !Clickable(kind) || Event.current.type == EventType.Layout) return false;
 			if (activeClick != d.text && activeClick != d.tooltip && activeClick != d.style) return false;
+			if (++clicksSeen < activeClickIndex) return false;
 			activeClick = null;
 			return true;
 		}
@@ -143,10 +152,8 @@ namespace UnityEngine
 
 		public static void Label(Rect position, string text) { Control("Label", GUIContent.Of(text), skin.GetStyle("label"), position); }
 		public static void Label(Rect position, string text, GUIStyle style) { Control("Label", GUIContent.Of(text), style, position); }
-		public static void Label(Rect position, GUIContent content, GUIStyle style) { Control("Label", content, style, position); }
 		public static void Label(Rect position, Texture image, GUIStyle style) { Control("Label", GUIContent.Of(image), style, position); }
 
-		public static void Box(Rect position, string text) { Control("Box", GUIContent.Of(text), skin.GetStyle("box"), position); }
 		public static void Box(Rect position, Texture image) { Control("Box", GUIContent.Of(image), skin.GetStyle("box"), position); }
 
 		public static bool Button(Rect position, string text) { return Control("Button", GUIContent.Of(text), skin.GetStyle("button"), position); }
@@ -165,8 +172,12 @@ namespace UnityEngine
 		{
 			Control("Window", GUIContent.Of(text), style, null);
 			Push(new Vector2(clientRect.x, clientRect.y));
+			// Unity calls a window's function apart from the script's own controls, so what it sets
+			// (enabled, color) does not reach the controls drawn after the window.
+			bool wasEnabled = enabled;
+			Color wasColor = color;
 			try { func(id); }
-			finally { Pop(); }
+			finally { Pop(); enabled = wasEnabled; color = wasColor; }
 			return clientRect;
 		}
 		public static void BringWindowToFront(int windowID) { }
@@ -177,11 +188,6 @@ namespace UnityEngine
 		public static void BeginGroup(Rect position, GUIStyle style) { Push(new Vector2(position.x, position.y)); }
 		public static void EndGroup() { Pop(); }
 
-		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect)
-		{
-			Push(new Vector2(position.x - scrollPosition.x, position.y - scrollPosition.y));
-			return scrollPosition;
-		}
-		public static void EndScrollView() { Pop(); }
+		public static void EndScrollView() { }
 	}
 }

@@ -1,11 +1,17 @@
 // Stand-in for the Unity engine: GUILayout, the same recorded controls without fixed places; areas, groups and scroll views only nest.
 namespace UnityEngine
 {
-	// Nothing is laid out: a rect asked for has its size at the origin.
+	// Nothing is laid out: the rects asked for in a pass sit side by side from the origin, in the order asked.
 	public static class GUILayoutUtility
 	{
+		internal static float nextX;
+
 		public static Rect GetLastRect() { return new Rect(0f, 0f, 1f, 1f); }
-		public static Rect GetRect(float width, float height, GUIStyle style, params GUILayoutOption[] options) { return new Rect(0f, 0f, width, height); }
+		public static Rect GetRect(float width, float height, GUIStyle style, params GUILayoutOption[] options)
+		{
+			nextX += width;
+			return new Rect(nextX - width, 0f, width, height);
+		}
 	}
 
 	public static class GUILayout
@@ -20,13 +26,9 @@ namespace UnityEngine
 		public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { GUI.Control("Label", content, style, null); }
 
 		public static void Box(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Control("Box", GUIContent.Of(text), style, null); }
-		public static void Box(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { GUI.Control("Box", content, style, null); }
 
 		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Control("Button", GUIContent.Of(text), Skin("button"), null); }
 		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Control("Button", GUIContent.Of(text), style, null); }
-		public static bool Button(Texture image, params GUILayoutOption[] options) { return GUI.Control("Button", GUIContent.Of(image), Skin("button"), null); }
-		public static bool Button(Texture image, GUIStyle style, params GUILayoutOption[] options) { return GUI.Control("Button", GUIContent.Of(image), style, null); }
-		public static bool Button(GUIContent content, params GUILayoutOption[] options) { return GUI.Control("Button", content, Skin("button"), null); }
 		public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return GUI.Control("Button", content, style, null); }
 
 		public static bool RepeatButton(string text, params GUILayoutOption[] options) { return GUI.Control("RepeatButton", GUIContent.Of(text), Skin("button"), null); }
@@ -54,16 +56,14 @@ namespace UnityEngine
 				if (GUI.Control("SelectionGrid", contents[i], style, null)) selected = i;
 			return selected;
 		}
-		public static int SelectionGrid(int selected, string[] texts, int xCount, GUIStyle style, params GUILayoutOption[] options)
-		{
-			var contents = new GUIContent[texts.Length];
-			for (int i = 0; i < texts.Length; i++) contents[i] = GUIContent.Of(texts[i]);
-			return SelectionGrid(selected, contents, xCount, style, options);
-		}
 
+		// Counted with the text fields: `type N NUMBER` moves it to that value (kept between its ends).
 		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options)
 		{
-			GUI.Control("HorizontalSlider", GUIContent.Of(value.ToString(System.Globalization.CultureInfo.InvariantCulture)), Skin("horizontalslider"), null);
+			string typed = GUI.TextControl("HorizontalSlider", null, value.ToString(System.Globalization.CultureInfo.InvariantCulture), Skin("horizontalslider"));
+			float v;
+			if (typed != null && float.TryParse(typed, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v))
+				value = Mathf.Clamp(v, Mathf.Min(leftValue, rightValue), Mathf.Max(leftValue, rightValue));
 			return value;
 		}
 

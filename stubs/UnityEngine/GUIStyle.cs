@@ -9,7 +9,6 @@ namespace UnityEngine
 		public Texture image;
 		public string tooltip = "";
 
-		public GUIContent() { }
 		public GUIContent(string text) { this.text = text ?? ""; }
 		public GUIContent(string text, string tooltip) : this(text) { this.tooltip = tooltip ?? ""; }
 		public GUIContent(string text, Texture image) : this(text) { this.image = image; }

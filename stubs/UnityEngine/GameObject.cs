@@ -11,12 +11,12 @@ namespace UnityEngine
 		internal readonly List<Component> components = new List<Component>();
 		internal bool activeFlag = true;
 		internal bool keepOnLoad;
+		internal bool prefab;
 		readonly Transform tr;
 
 		public string tag = "Untagged";
 		public int layer;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name, params Type[] components)
 		{
 			this.name = name;
@@ -103,26 +103,19 @@ namespace UnityEngine
 
 		// ---- shortcuts ----
 
-		public Renderer renderer { get { return GetComponent(typeof(Renderer)) as Renderer; } }
 		public Rigidbody rigidbody { get { return GetComponent(typeof(Rigidbody)) as Rigidbody; } }
-		public Collider collider { get { return GetComponent(typeof(Collider)) as Collider; } }
 		public Camera camera { get { return GetComponent(typeof(Camera)) as Camera; } }
-		public Light light { get { return GetComponent(typeof(Light)) as Light; } }
-		public Animation animation { get { return GetComponent(typeof(Animation)) as Animation; } }
 
 		// ---- messages ----
 
 		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			Engine.Require(Deliver(methodName, value), methodName, this, options);
 		}
 
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
 		{
 			Engine.Require(Broadcast(methodName, parameter), methodName, this, options);
@@ -134,9 +127,6 @@ namespace UnityEngine
 			return got;
 		}
 
-		public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
 		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
 		{
 			bool got = false;

@@ -68,7 +68,7 @@ namespace UnityEngine
 		static GameObject CopyTree(GameObject src, Transform parent, Dictionary<Object, Object> map)
 		{
 			var go = new GameObject(src.name);
-			go.tag = src.tag; go.layer = src.layer; go.activeFlag = src.activeFlag;
+			go.tag = src.tag; go.layer = src.layer; go.activeFlag = src.activeFlag || src.prefab;
 			map[src] = go;
 			Transform t = go.transform, st = src.transform;
 			map[st] = t;

@@ -58,10 +58,16 @@ namespace UnityEngine
 		}
 	}
 
-	// Bundles hold no assets here.
+	// A bundle downloaded from a PNG holds a blank Texture2D of its size as its main asset; any other holds none.
 	public class AssetBundle : Object
 	{
-		public Object mainAsset { get { return null; } }
+		readonly Object main;
+		internal AssetBundle(byte[] b)
+		{
+			if (b.Length >= 24 && b[0] == 0x89 && b[1] == 'P' && b[2] == 'N' && b[3] == 'G') main = Texture2D.FromImage(b);
+		}
+
+		public Object mainAsset { get { return main; } }
 		public void Unload(bool unloadAllLoadedObjects) { destroyed = true; }
 	}
 }

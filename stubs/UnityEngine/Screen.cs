@@ -25,11 +25,22 @@ namespace UnityEngine
 			}
 		}
 
+		// As Unity's player does, the resolution set is kept in the PlayerPrefs for the next start.
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{
 			Screen.width = width;
 			Screen.height = height;
 			fullScreen = fullscreen;
+			PlayerPrefs.SetInt("Screenmanager Resolution Width", width);
+			PlayerPrefs.SetInt("Screenmanager Resolution Height", height);
+			PlayerPrefs.SetInt("Screenmanager Is Fullscreen mode", fullscreen ? 1 : 0);
+		}
+
+		internal static void Restore()
+		{
+			width = PlayerPrefs.GetInt("Screenmanager Resolution Width", width);
+			height = PlayerPrefs.GetInt("Screenmanager Resolution Height", height);
+			fullScreen = PlayerPrefs.GetInt("Screenmanager Is Fullscreen mode", fullScreen ? 1 : 0) > 0;
 		}
 
 		internal static void Reset() { width = 1024; height = 768; fullScreen = lockCursor = false; }

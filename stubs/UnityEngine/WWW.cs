@@ -86,7 +86,7 @@ namespace UnityEngine
 			}
 		}
 		public Texture2D texture { get { return Texture2D.FromImage(bytes); } }
-		public AssetBundle assetBundle { get { return done && err == null ? new AssetBundle() : null; } }
+		public AssetBundle assetBundle { get { return done && err == null ? new AssetBundle(bytes) : null; } }
 
 		public void Dispose() { }
 

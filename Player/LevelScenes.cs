@@ -1,0 +1,328 @@
+// The engine's host part for the levels: the objects of every level scene that IcarusLevel names (one
+// builder serves them all; MissionManager reads the level's own values from IcarusLevel) and of "ship",
+// the player's airship that ShipLoader loads additively into each of them. The art is blank.
+using System;
+using UnityEngine;
+
+namespace Player
+{
+	public static class LevelScenes
+	{
+		// Where the ship scene puts the airship: the level's fleets aim at a stand-in object here.
+		static readonly Vector3 shipPosition = Vector3.zero;
+
+		static GameObject Child(GameObject parent, string name, Vector3 localPosition)
+		{
+			GameObject go = new GameObject(name);
+			go.transform.parent = parent.transform;
+			go.transform.localPosition = localPosition;
+			return go;
+		}
+
+		static AudioClip Clip(string name, float length)
+		{
+			AudioClip clip = new AudioClip();
+			clip.name = name;
+			clip.length = length;
+			return clip;
+		}
+
+		// ---- the level ----
+
+		public static void BuildLevel()
+		{
+			IcarusLevel level = new IcarusLevel(Application.loadedLevelName);
+
+			new GameObject("ShipLoader").AddComponent<ShipLoader>();
+			new GameObject("ShipConfig").AddComponent<ShipConfig>();
+			GameObject icarus = new GameObject("IcarusCourse");
+			icarus.transform.position = shipPosition;
+
+			GameObject formation = new GameObject("PirateFormation");
+			formation.AddComponent<Formation>();
+			formation.AddComponent<Strafer>().preferredRange = 150;
+			EngineHost.Prefab(formation);
+			GameObject enemy = Enemy("PirateDuster", 30);
+
+			GameObject mission = new GameObject("Mission");
+			MissionManager manager = mission.AddComponent<MissionManager>();
+			manager.waveSpacing = 30;
+			// Harder levels send bigger fleets; the survival level's fleet grows without end.
+			int fleetSize = Math.Min(2 + (int)level.difficulty, 6);
+			SpawnPoint first = Fleet(mission, "Fleet1", new Vector3(0, 20, 800), enemy, formation, icarus.transform, fleetSize, StrafeMode.Circular, level);
+			SpawnPoint second = Fleet(mission, "Fleet2", new Vector3(300, 40, 700), enemy, formation, icarus.transform, fleetSize, StrafeMode.Triangular, level);
+			manager.waves = new Wave[] { Wave(first, 5, 0), Wave(second, 10, 5) };
+			manager.upgrades1 = new Upgrade[] { new Upgrade(UpgradeType.Gun, Guns.Type.Cannon, 2), new Upgrade(UpgradeType.Armor, Guns.Type.None, 1) };
+			manager.upgrades2 = new Upgrade[] { new Upgrade(UpgradeType.Gun, Guns.Type.SuperGatling, 2), new Upgrade(UpgradeType.Gun, Guns.Type.SuperLightning, 1) };
+			Child(mission, "Tutorial", Vector3.zero).AddComponent<SpriteTutorial>();
+
+			GameObject sky = new GameObject("Sky");
+			sky.AddComponent<MeshRenderer>();
+			SkyManager skyManager = sky.AddComponent<SkyManager>();
+			SkyPhase day = new SkyPhase();
+			day.skyDomeTop = new Color(0.2f, 0.4f, 0.8f, 1f);
+			day.skyDomeMid = new Color(0.5f, 0.7f, 0.9f, 1f);
+			day.skyDomeGround = new Color(0.6f, 0.5f, 0.4f, 1f);
+			day.cloudTint = Color.white;
+			day.ambientLight = new Color(0.5f, 0.5f, 0.5f, 1f);
+			day.fogColor = new Color(0.7f, 0.8f, 0.9f, 1f);
+			day.duration = 60;
+			skyManager.transitions = new SkyPhase[] { day };
+			skyManager.cloudTimer = 5;
+
+			GameObject music = new GameObject("Music");
+			music.AddComponent<MusicManager>().tracks = new AudioClip[] { Clip("flight", 180), Clip("survived", 30), Clip("lost", 30) };
+			IcarusMusic cues = music.AddComponent<IcarusMusic>();
+			cues.sceneTrack = "flight";
+			cues.survivedSequence = new int[] { 1 };
+			cues.lostSequence = new int[] { 2 };
+
+			new GameObject("SoundEffects").AddComponent<SoundEffects>();
+			GameObject explosions = new GameObject("Explosions");
+			explosions.AddComponent<ParticleEmitter>().emit = false;
+			ExplosionSystem boom = explosions.AddComponent<ExplosionSystem>();
+			boom.nearExplosion = Clip("explosionNear", 2);
+			boom.nearRolloff = 0.002f;
+			boom.distantExplosion = Clip("explosionFar", 3);
+			boom.distantRolloff = 0.0005f;
+			boom.thunderclap = Clip("thunder", 3);
+
+			// The tesla gun's arcs are drawn by the trail renderer named "lit".
+			GameObject trails = new GameObject("LightningTrails");
+			MultiTrailRenderer lit = trails.AddComponent<MultiTrailRenderer>();
+			lit.identifier = "lit";
+			lit.colors = new Color[] { Color.white, new Color(0.5f, 0.6f, 1f, 0f) };
+
+			new GameObject("PopupHelp").AddComponent<PopupHelp>().helpWindow = new Rect(0, 0, 340, 420);
+			new GameObject("LockCursor").AddComponent<LockCursor>();
+			ModalConfirmation confirm = new GameObject("ModalConfirmation").AddComponent<ModalConfirmation>();
+			confirm.confirmRect = new Rect(0, 0, 400, 200);
+			confirm.windowStyle = "window";
+			confirm.buttonStyle = "button";
+			confirm.textStyle = "label";
+			new GameObject("Achievements").AddComponent<Achievements>().gameId = Levels.GameId;
+		}
+
+		static GameObject Enemy(string type, float life)
+		{
+			GameObject enemy = new GameObject(type);
+			FormationFlyer flyer = enemy.AddComponent<FormationFlyer>();
+			flyer.typeKey = type;
+			flyer.speed = 1;
+			flyer.turnSpeed = 1;
+			flyer.damping = 1;
+			flyer.useGravity = false;
+			Target target = enemy.AddComponent<Target>();
+			target.side = Allegiance.Pirate;
+			target.life = life;
+			enemy.AddComponent<CapsuleCollider>().radius = 3;
+			DamageSource ram = enemy.AddComponent<DamageSource>();
+			ram.side = Allegiance.Pirate;
+			ram.damage = 20;
+			return EngineHost.Prefab(enemy);
+		}
+
+		static SpawnPoint Fleet(GameObject mission, string name, Vector3 position, GameObject enemy, GameObject formation, Transform target, int size, StrafeMode attack, IcarusLevel level)
+		{
+			GameObject go = Child(mission, name, position);
+			go.transform.rotation = Quaternion.Euler(0, 180, 0);
+			SpawnPoint spawn = go.AddComponent<SpawnPoint>();
+			spawn.spawned = enemy;
+			spawn.defaultTarget = target;
+			spawn.ellipsoid = new Vector3(30, 10, 30);
+			EnemyFleet fleet = go.AddComponent<EnemyFleet>();
+			fleet.enemyCount = size;
+			fleet.formation = formation;
+			fleet.attackBehaviour = attack;
+			fleet.maxReinforcements = 2 * size;
+			fleet.infiniteEnemies = level.scoringMode == ScoringMode.Survival;
+			return spawn;
+		}
+
+		static Wave Wave(SpawnPoint fleet, float preWaveDelay, float activateDelay)
+		{
+			Wave wave = new Wave();
+			wave.activated = new SpawnPoint[] { fleet };
+			wave.activateDelays = new float[] { activateDelay };
+			wave.preWaveDelay = preWaveDelay;
+			wave.spawnTime = 30;
+			return wave;
+		}
+
+		// ---- the ship ----
+
+		public static void BuildShip()
+		{
+			GameObject player = new GameObject("PlayerCharacter");
+			player.tag = "Player";
+			player.AddComponent<CharacterController>();
+			player.AddComponent<CharacterWalker>();
+			player.AddComponent<MouseLook>().axes = MouseLook.RotationAxes.MouseX;
+			EngineHost.Prefab(player);
+
+			GameObject round = new GameObject("GatlingRound");
+			round.AddComponent<BulletPhysics>().useGravity = false;
+			DamageSource bullet = round.AddComponent<DamageSource>();
+			bullet.damage = 10;
+			bullet.destroyAfterHit = 0;
+			bullet.showHitsInHUD = true;
+			CapsuleCollider roundCollider = round.AddComponent<CapsuleCollider>();
+			roundCollider.isTrigger = true;
+			roundCollider.radius = 0.5f;
+			EngineHost.Prefab(round);
+
+			GameObject arc = new GameObject("TeslaArc");
+			arc.AddComponent<LightningArc>();
+			arc.AddComponent<ContinuousDamage>();
+			arc.AddComponent<DamageSource>().damage = 15;
+			EngineHost.Prefab(arc);
+
+			SpawnPoint muzzle;
+			GunSeat gatling = Gun<GunSeat>("Gatling", Guns.Type.Gatling, round, "GatlingTip", out muzzle);
+			gatling.ammunition = 50;
+			gatling.reloadTime = 3;
+			gatling.shake = 0.2f;
+			muzzle.delay = 0.1f;
+			muzzle.initialSpeed = 400;
+			LightningGunSeat tesla = Gun<LightningGunSeat>("Tesla", Guns.Type.Lightning, arc, "TeslaTip", out muzzle);
+			tesla.ammunition = 1;
+			tesla.reloadTime = 2;
+			tesla.reticleType = GunSeat.ReticleType.Circle;
+			muzzle.continuousEmission = false;
+			muzzle.spawnParticles = muzzle.gameObject.AddComponent<ParticleEmitter>();
+			muzzle.spawnParticles.emit = false;
+
+			GameObject ship = new GameObject("Icarus");
+			ship.transform.position = shipPosition;
+			ShipManager manager = ship.AddComponent<ShipManager>();
+			Guns guns = ship.AddComponent<Guns>();
+			guns.gunPrefabs = new GameObject[] { EngineHost.Prefab(gatling.gameObject), EngineHost.Prefab(tesla.gameObject) };
+			guns.mounted = new Guns.Pair[] {
+				Pair(Guns.Location.ForeLeft, Guns.Type.Gatling), Pair(Guns.Location.ForeRight, Guns.Type.Gatling),
+				Pair(Guns.Location.AftLeft, Guns.Type.Gatling), Pair(Guns.Location.AftRight, Guns.Type.Gatling),
+				Pair(Guns.Location.Fore, Guns.Type.Lightning)
+			};
+			Mount(ship, Guns.Location.ForeLeft, new Vector3(-4, 1, 10), -45);
+			Mount(ship, Guns.Location.ForeRight, new Vector3(4, 1, 10), 45);
+			Mount(ship, Guns.Location.AftLeft, new Vector3(-4, 1, -10), -135);
+			Mount(ship, Guns.Location.AftRight, new Vector3(4, 1, -10), 135);
+			Mount(ship, Guns.Location.Fore, new Vector3(0, 1, 14), 0);
+			Mount(ship, Guns.Location.Aft, new Vector3(0, 1, -14), 180);
+
+			// The hit zones under the names the HUD's dials look for, each with its repair point
+			// under the name the HUD labels it by.
+			// A half-lost engine brings up the tip on repairs.
+			Target leftEngine = HitZone(ship, "engine_left_hitbox", new Vector3(-8, 0, -5), "L. Engine", "RepairTip");
+			Target rightEngine = HitZone(ship, "engine_right_hitbox", new Vector3(8, 0, -5), "R. Engine", "RepairTip");
+			Target zeppelin = HitZone(ship, "zeppelin_hitbox", new Vector3(0, 12, 0), "Zeppelin", "");
+			Target rigging = HitZone(ship, "rigging_hitbox", new Vector3(0, 6, 0), "Rigging", "");
+			Target hull = HitZone(ship, "hull_hitbox", new Vector3(0, -2, 0), "Cargo Bay", "");
+			hull.gameObject.AddComponent<CargoBay>();
+			// Lost engines slow the ship and tip it; a lost gas bag brings it down.
+			manager.damageMotions = new DamageMotion[] {
+				Motion(leftEngine, new Vector3(0, 0, -35), new Vector3(0, 0, 5), 5, false),
+				Motion(rightEngine, new Vector3(0, 0, -35), new Vector3(0, 0, -5), 5, false),
+				Motion(zeppelin, new Vector3(0, 0, -10), Vector3.zero, 20, true),
+				Motion(rigging, new Vector3(0, 0, -10), new Vector3(3, 0, 0), 0, false),
+				Motion(hull, Vector3.zero, Vector3.zero, 5, false)
+			};
+			manager.RespawnPoint = Child(ship, "Respawn", new Vector3(0, 1, 0)).transform;
+
+			GameObject crew = Child(ship, "Crew", Vector3.zero);
+			Child(crew, "Start1", new Vector3(0, 1, 2));
+			crew.AddComponent<MultiplayerGame>().localPlayerObject = player;
+			LobbyScenes.BuildGame(crew);
+
+			GameObject cam = new GameObject("Main Camera");
+			cam.tag = "MainCamera";
+			cam.transform.position = new Vector3(0, 3, -6);
+			cam.AddComponent<Camera>();
+			PlayerCamera view = cam.AddComponent<PlayerCamera>();
+			view.overviewFocusWin = Child(ship, "OverviewWin", new Vector3(0, 30, 80)).transform;
+			view.overviewFocusLose = Child(ship, "OverviewLose", new Vector3(0, -40, 60)).transform;
+
+			GameObject hud = new GameObject("HUD");
+			hud.AddComponent<UISpriteManager>();
+			hud.AddComponent<HUDSprites>();
+			hud.AddComponent<SpriteHUD>();
+
+			GameObject windows = new GameObject("GameWindows");
+			IcarusGameWindows end = windows.AddComponent<IcarusGameWindows>();
+			end.armorIcon = new Texture2D(64, 64);
+			end.selectionGlow = new Texture2D(64, 64);
+			windows.AddComponent<GuiControl>();
+			EffectScenes.Add();
+		}
+
+		// A gun: the seat's box at its root, turning on a yaw and a pitch joint, the muzzle and the
+		// gunner's view on the pitch joint.
+		static T Gun<T>(string name, Guns.Type type, GameObject shot, string tip, out SpawnPoint muzzle) where T : GunSeat
+		{
+			GameObject gun = new GameObject(name);
+			GameObject yaw = Child(gun, "Yaw", new Vector3(0, 1, 0));
+			GameObject pitch = Child(yaw, "Pitch", Vector3.zero);
+			muzzle = Child(pitch, "Muzzle", new Vector3(0, 0, 2)).AddComponent<SpawnPoint>();
+			muzzle.spawned = shot;
+			GameObject focus = Child(pitch, "Focus", new Vector3(0, 0.5f, -1));
+			T seat = gun.AddComponent<T>();
+			seat.gunType = type;
+			seat.yawTransform = yaw.transform;
+			seat.pitchTransform = pitch.transform;
+			seat.focus = focus.transform;
+			seat.maxAngles = new Vector3(25, 50, 0);
+			seat.invert = 1;
+			seat.tipKey = tip;
+			CapsuleCollider area = gun.GetComponent<CapsuleCollider>();
+			area.isTrigger = true;
+			area.center = new Vector3(0, 1, -1.5f);
+			area.radius = 1.5f;
+			return seat;
+		}
+
+		static Guns.Pair Pair(Guns.Location location, Guns.Type type)
+		{
+			Guns.Pair pair = new Guns.Pair();
+			pair.location = location;
+			pair.type = type;
+			return pair;
+		}
+
+		static void Mount(GameObject ship, Guns.Location location, Vector3 position, float heading)
+		{
+			GameObject go = Child(ship, location + "Mount", position);
+			go.transform.localRotation = Quaternion.Euler(0, heading, 0);
+			GunMount mount = go.AddComponent<GunMount>();
+			mount.location = location;
+			mount.dismountPoint = new Vector3(0, 0, -2.5f);
+		}
+
+		static Target HitZone(GameObject ship, string name, Vector3 position, string repairName, string tip)
+		{
+			GameObject zone = Child(ship, name, position);
+			zone.tag = "AutoTurretTarget";
+			Target target = zone.AddComponent<Target>();
+			target.helpKey = tip;
+			target.helpAtHealth = 0.5f;
+			CapsuleCollider box = zone.AddComponent<CapsuleCollider>();
+			box.isTrigger = true;
+			box.radius = 3;
+
+			GameObject station = Child(ship, repairName, position + new Vector3(0, 1, 2));
+			station.AddComponent<RepairPoint>().repairTarget = target;
+			station.AddComponent<CapsuleCollider>().isTrigger = true;
+			Child(station, "Indicator", Vector3.zero).AddComponent<MeshRenderer>();
+			return target;
+		}
+
+		static DamageMotion Motion(Target target, Vector3 velocity, Vector3 rotation, float lostHeight, bool killsShip)
+		{
+			DamageMotion motion = new DamageMotion();
+			motion.t = target;
+			motion.velocity = velocity;
+			motion.rotation = rotation;
+			motion.lostHeight = lostHeight;
+			motion.killsShip = killsShip;
+			return motion;
+		}
+	}
+}

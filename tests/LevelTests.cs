@@ -1,0 +1,398 @@
+using System;
+using System.IO;
+using System.Linq;
+using MelbeTix;
+using Microsoft.AspNetCore.Builder;
+using Portal;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// A level played in the Player's level and ship scenes: the mission, damage and repair, the guns,
+/// the tips, the pause and end windows. The engine sends no trigger messages, so where the code waits
+/// for one (a hit, the player stepping into a seat or a repair point), the test sends it as the
+/// engine would.
+/// </summary>
+public class LevelTests
+{
+	// From the menu (as the map does) into the level; the ship loads into it the next frame.
+	static void Play(string level, string prefs = null)
+	{
+		EngineHost.Reset();
+		EngineHost.PlayerPrefsPath = prefs ?? Path.GetTempFileName();
+		string dir = AppContext.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(dir, "Assets")))
+			dir = Path.GetDirectoryName(dir);
+		EngineHost.DataPath = Path.Combine(dir, "Assets");
+		Player.Scenes.Register();
+		EngineHost.LoadFirstScene(Player.Scenes.First);
+		PlayerStartTests.Until(() => Application.loadedLevelName == "upsellScreen" || Application.loadedLevelName == "menu");
+		if (Application.loadedLevelName == "upsellScreen") {
+			EngineHost.Step(3);
+			EngineHost.Command("click > or continue to the lite version <");
+		}
+		EngineHost.Step(1);
+		Assert.Equal("menu", Application.loadedLevelName);
+		Application.LoadLevel(level);
+		EngineHost.Step(0.5f);
+		Assert.Equal(level, Application.loadedLevelName);
+		Assert.True(ShipManager.Instance && MissionManager.Instance.MissionStarted);
+	}
+
+	static T Named<T>(string name) where T : Component
+	{
+		return Object.FindObjectsOfType(typeof(T)).Cast<T>().First(c => c.name == name);
+	}
+
+	// Enters the trigger and leaves it again, as the engine does when a shot or a ship passes through.
+	static void Hit(Component target, Collider by)
+	{
+		target.SendMessage("OnTriggerEnter", by);
+		target.SendMessage("OnTriggerExit", by);
+	}
+
+	static UISprite[] Hud(Sprite shows)
+	{
+		UISpriteManager ui = (UISpriteManager)Object.FindObjectOfType(typeof(UISpriteManager));
+		return ui.UISprites.Where(s => s.Sprite == shows || shows == null).ToArray();
+	}
+
+	// A HUD counter read from its digit sprites, left to right: the distance counter sits at y -18,
+	// the ammunition counter next to the reticle.
+	static int Counter(bool distance)
+	{
+		return Hud(null).Where(s => s.Active && Array.IndexOf(HUDSprites.SmallDigits, s.Sprite) >= 0 && (s.position.y == -18) == distance)
+			.OrderBy(s => s.position.x).Aggregate(0, (n, s) => n * 10 + Array.IndexOf(HUDSprites.SmallDigits, s.Sprite));
+	}
+
+	static void Until(Func<bool> done, float seconds)
+	{
+		for (float t = 0; t < seconds && !done(); t += 0.5f)
+			EngineHost.Step(0.5f);
+		Assert.True(done());
+	}
+
+	static WWW Done(WWW www)
+	{
+		PlayerStartTests.Until(() => www.isDone);
+		Assert.Null(www.error);
+		return www;
+	}
+
+	[Fact]
+	public void MissionFlownToItsDistanceEndsInTheEndWindowSavesTheCampaignAndPostsScoreAndAchievements()
+	{
+		WebApplication portal = PortalApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
+		portal.StartAsync().Wait();
+		string proxy = Environment.GetEnvironmentVariable("http_proxy");
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		try {
+			Environment.SetEnvironmentVariable("http_proxy", portal.Urls.First());
+			EngineHost.Reset();
+			string prefs = Path.GetTempFileName();
+			EngineHost.PlayerPrefsPath = prefs;
+			Assert.True(SolraLio.Init(Done(SolraLio.Load()).data));
+			Assert.True(AccountManager.IsLoginSuccess(Done(AccountManager.Login("pilot", "skyward"))));
+			PlayerPrefs.Save();
+			Console.SetOut(log);
+			Play("clearskies", prefs);
+
+			// The intro hints come up one after another and are all gone again after 20 s.
+			EngineHost.Step(1);
+			Assert.True(Hud(HUDSprites.Welcome).Single().Active);
+			Until(() => Object.FindObjectsOfType(typeof(FormationFlyer)).Length == 4, 10);
+			FormationFlyer pirate = (FormationFlyer)Object.FindObjectOfType(typeof(FormationFlyer));
+			Vector3 seen = pirate.transform.position;
+			int ahead = Counter(true);
+			Assert.Equal(Mathf.FloorToInt(MissionManager.Instance.DistanceToDestination), ahead);
+			EngineHost.Step(14);
+			Assert.NotEqual(seen, pirate.transform.position);
+			Assert.True(Vector3.Distance(pirate.transform.position, ShipManager.Instance.transform.position) < 1500);
+			Assert.InRange(ahead - Counter(true), 1398, 1402);
+
+			// Three gatling rounds down one pirate.
+			SpawnPoint muzzle = Named<SpawnPoint>("Muzzle");
+			for (int i = 0; i < 3; i++)
+				Hit(pirate, muzzle.Spawn().GetComponent<Collider>());
+			EngineHost.Step(1);
+			Assert.False(pirate);
+			Assert.Equal(1, MissionManager.Instance.kills["PirateDuster"]);
+			EngineHost.Step(1);
+			Assert.DoesNotContain(Hud(null).Where(s => s.Active), s => s.Sprite == HUDSprites.Welcome || s.Sprite == HUDSprites.CountMeters);
+
+			Until(() => MissionManager.Instance.MissionComplete, 150);
+			Assert.True(MissionManager.Instance.DestinationReached);
+			EngineHost.Step(1);
+			int score = Mathf.FloorToInt((MissionManager.Instance.MaxTime - MissionManager.Instance.missionTime) * 8) + 40 * 2 + 2000 / 4;
+			Assert.Equal(score, Scoring.FinalScore);
+			string end = EngineHost.Command("screen");
+			foreach (string shown in new[] { "You Survived", "2000/2000 kilos", "Armor", "Super Gatling x2", "PirateDuster", "x1", "Time spent", "Total Score", score.ToString(), "Replay level", "Next level" })
+				Assert.Contains(shown, end);
+			Assert.DoesNotContain("Return to map", end);
+
+			// The score and the kills (Gunner) reach the portal.
+			PlayerStartTests.Until(() => log.ToString().Contains("Unlocked Gunner"));
+			Gamer best = (Gamer)ScoreAction.ParseGamers(Done(ScoreAction.GetTop10(MissionManager.Instance.Level.levelNumber)).data)[0];
+			Assert.Equal("pilot", best.Name);
+			Assert.Equal(score, best.Score);
+
+			// Trading the cargo for armour and going on: the map shows the level beaten and its leads open.
+			EngineHost.Command("click Armor");
+			EngineHost.Frame();
+			EngineHost.Command("click Next level");
+			EngineHost.Step(1);
+			Assert.Equal("menu", Application.loadedLevelName);
+			// The menu has read the campaign back from the PlayerPrefs.
+			Assert.Contains("clearskies", Campaign.Instance.unlocked);
+			Assert.Equal(1, Campaign.Instance.armorLevel);
+			Assert.Equal(100, Campaign.Instance.cargoPercent["clearskies"]);
+			string[] map = ((Menu)Object.FindObjectOfType(typeof(Menu))).unlocked;
+			Assert.Contains("sunset", map);
+			Assert.Contains("gathering", map);
+		}
+		finally {
+			Console.SetOut(console);
+			Environment.SetEnvironmentVariable("http_proxy", proxy);
+			portal.StopAsync().Wait();
+		}
+	}
+
+	[Fact]
+	public void ShipLostEndsTheMissionAsFailedWithoutSavingIt()
+	{
+		Play("sunset");
+		EngineHost.Step(7);
+		Collider ram = ((FormationFlyer)Object.FindObjectOfType(typeof(FormationFlyer))).collider;
+		Target gasBag = Named<Target>("zeppelin_hitbox");
+		for (int i = 0; i < 5; i++)
+			Hit(gasBag, ram);
+		Until(() => MissionManager.Instance.MissionComplete, 5);
+		Assert.False(ShipManager.Instance.IsAlive);
+		Assert.Equal(0, ShipManager.Instance.ForwardSpeed);
+		EngineHost.Step(2);
+		Assert.Equal(PointOfView.Overview, PlayerCamera.playerCam.View);
+		Assert.Equal(Mathf.FloorToInt(ShipManager.Instance.cargo.currentCargo * 0.25f), Scoring.FinalScore);
+		string end = EngineHost.Command("screen");
+		Assert.Contains("You Perished", end);
+		Assert.DoesNotContain("Time spent", end);
+		Assert.DoesNotContain("Next level", end);
+
+		EngineHost.Command("click Return to map");
+		EngineHost.Step(1);
+		Assert.Equal("menu", Application.loadedLevelName);
+		Assert.DoesNotContain("sunset", Campaign.Instance.unlocked);
+	}
+
+	[Fact]
+	public void SurvivalScoresTheDistanceFlownAndTheKillsButNoCargoOnceTheShipIsLost()
+	{
+		Play("thebreach");
+		Until(() => Object.FindObjectsOfType(typeof(FormationFlyer)).Length > 0, 10);
+		Object[] pirates = Object.FindObjectsOfType(typeof(FormationFlyer));
+		Collider ram = ((Component)pirates[2]).collider;
+		Target gasBag = Named<Target>("zeppelin_hitbox");
+		SpawnPoint muzzle = Named<SpawnPoint>("Muzzle");
+		foreach (FormationFlyer pirate in pirates.Take(2))
+			for (int i = 0; i < 3; i++)
+				Hit(pirate, muzzle.Spawn().GetComponent<Collider>());
+		EngineHost.Step(1);
+		Assert.Equal(2, MissionManager.Instance.kills["PirateDuster"]);
+		Assert.Equal(Mathf.FloorToInt(MissionManager.Instance.distanceTraveled), Counter(true));
+
+		for (int i = 0; i < 5; i++)
+			Hit(gasBag, ram);
+		Until(() => MissionManager.Instance.MissionComplete, 5);
+		float flown = MissionManager.Instance.distanceTraveled;
+		Assert.Equal(0, ShipManager.Instance.cargo.currentCargo);
+		Assert.Equal(Mathf.FloorToInt(flown * 0.25f) + 2 * 40 * 2, Scoring.FinalScore);
+		EngineHost.Step(1);
+		string end = EngineHost.Command("screen");
+		Assert.Contains(" meters", end);
+		Assert.Contains("Distance", end);
+		Assert.Contains("Return to map", end);
+	}
+
+	[Fact]
+	public void DamageSlowsTheShipAndMovesItsDialAndARepairPointRestoresIt()
+	{
+		Play("night");
+		EngineHost.Step(7);
+		Collider ram = ((FormationFlyer)Object.FindObjectOfType(typeof(FormationFlyer))).collider;
+		Target engine = Named<Target>("engine_right_hitbox");
+		UISprite dial = Hud(HUDSprites.Dial)[0];
+		float needle = dial.rotation.eulerAngles.z;
+		for (int i = 0; i < 3; i++)
+			Hit(engine, ram);
+		EngineHost.Step(1);
+
+		// Below half its life the engine brings up the one-time tip on repairs; it pauses the game
+		// until closed.
+		Assert.Equal("RepairTip", PopupHelp.Instance.showing);
+		Assert.Equal(0, Time.timeScale);
+		EngineHost.Command("click CloseHelp");
+		EngineHost.Step(0.5f);
+		Assert.False(PopupHelp.ShowingTip);
+		Assert.Equal(1, Time.timeScale);
+		Assert.Equal(0.4, engine.NormalizedLife, 3);
+		Assert.True(ShipManager.Instance.ForwardSpeed < 80);
+		Assert.NotEqual(needle, dial.rotation.eulerAngles.z);
+
+		// The player steps onto the engine's repair point and uses it: the repair meter shows until
+		// the engine is whole again.
+		Named<RepairPoint>("R. Engine").SendMessage("OnTriggerEnter", GameObject.FindWithTag("Player").GetComponent<Collider>());
+		Assert.True(Hud(HUDSprites.ClickToRepair)[0].Active);
+		EngineHost.Command("button Use");
+		EngineHost.Step(1);
+		Assert.True(Hud(HUDSprites.RepairMeter)[0].Active);
+		Until(() => engine.NormalizedLife == 1, 10);
+		EngineHost.Step(1);
+		Assert.Equal(100, ShipManager.Instance.ForwardSpeed);
+		Assert.False(Hud(HUDSprites.Repairing)[0].Active);
+		Assert.True(RepairPoint.AnyRepairPointUsed);
+
+		// Hits on a damaged hull cost cargo, and the cargo bar shrinks with it.
+		Target hull = Named<Target>("hull_hitbox");
+		for (int i = 0; i < 2; i++) {
+			Hit(hull, ram);
+			EngineHost.Step(1);
+		}
+		Hit(hull, ram);
+		EngineHost.Step(1);
+		Assert.Equal(5000 - 243, ShipManager.Instance.cargo.currentCargo);
+		Assert.Equal(95 * (5000 - 243) / 5000.0, Hud(HUDSprites.RedBar)[0].scale.x, 3);
+	}
+
+	[Fact]
+	public void GunSeatTakesThePlayerWhoAimsFiresFromTheMuzzleAndReloadsWhenEmpty()
+	{
+		Play("night");
+		GunSeat gun = Named<GunSeat>("ForeLeftMount_Gatling");
+		GameObject player = GameObject.FindWithTag("Player");
+		gun.SendMessage("OnTriggerStay", player.GetComponent<Collider>());
+		Assert.True(Hud(HUDSprites.ClickToMountGun)[0].Active);
+		EngineHost.Command("button Use");
+		EngineHost.Step(0.1f);
+		Assert.True(gun.InUse);
+		Assert.Equal(PointOfView.First, PlayerCamera.playerCam.View);
+		Assert.True(player.GetComponent<CharacterWalker>().seated);
+		Assert.False(Hud(HUDSprites.ClickToMountGun)[0].Active);
+
+		// The gun's one-time tip; a click closes it.
+		EngineHost.Step(0.5f);
+		Assert.Equal("GatlingTip", PopupHelp.Instance.showing);
+		EngineHost.Command("button Fire1");
+		EngineHost.Step(0.5f);
+		Assert.False(PopupHelp.ShowingTip);
+		Assert.Equal(50, Counter(false));
+
+		// The mouse swings the gun to the right, as far as it turns.
+		Transform yaw = gun.transform.Find("Yaw");
+		EngineHost.Command("mouse 700 384");
+		EngineHost.Step(1);
+		Assert.InRange(yaw.localEulerAngles.y, 45, 50);
+
+		Transform barrel = gun.GetComponentInChildren(typeof(SpawnPoint)).transform;
+		EngineHost.Command("press");
+		EngineHost.Step(1);
+		BulletPhysics round = (BulletPhysics)Object.FindObjectOfType(typeof(BulletPhysics));
+		Assert.True(Vector3.Dot(round.velocity.normalized, barrel.forward) > 0.999f);
+		int left = Counter(false);
+		Assert.InRange(left, 30, 45);
+		Assert.Equal(50 - left, Object.FindObjectsOfType(typeof(BulletPhysics)).Length);
+		EngineHost.Step(7);
+		Assert.Equal(50, Object.FindObjectsOfType(typeof(BulletPhysics)).Length);
+		Assert.True(Hud(HUDSprites.Reloading)[0].Active);
+		EngineHost.Command("release");
+		EngineHost.Step(3.5f);
+		Assert.False(Hud(HUDSprites.Reloading)[0].Active);
+		Assert.Equal(50, Counter(false));
+
+		// Walking off leaves the seat; at the next gun of the kind the tip does not come again.
+		EngineHost.Command("key w");
+		EngineHost.Step(0.2f);
+		EngineHost.Command("key w");
+		EngineHost.Step(0.2f);
+		Assert.False(gun.InUse);
+		Assert.Equal(PointOfView.Third, PlayerCamera.playerCam.View);
+		gun.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
+		GunSeat next = Named<GunSeat>("ForeRightMount_Gatling");
+		next.SendMessage("OnTriggerStay", player.GetComponent<Collider>());
+		EngineHost.Command("button Use");
+		EngineHost.Step(0.5f);
+		Assert.True(next.InUse);
+		Assert.False(PopupHelp.ShowingTip);
+	}
+
+	[Fact]
+	public void TeslaSeatChargesOnATargetThenReleasesItsArcsAndCoolsDown()
+	{
+		Play("night");
+		LightningGunSeat tesla = Named<LightningGunSeat>("ForeMount_Tesla");
+		tesla.SendMessage("OnTriggerStay", GameObject.FindWithTag("Player").GetComponent<Collider>());
+		EngineHost.Command("button Use");
+		EngineHost.Step(0.5f);
+		EngineHost.Command("button Fire1");
+		EngineHost.Step(0.2f);
+		Assert.False(PopupHelp.ShowingTip);
+
+		// A pirate straight ahead of the gunner.
+		GameObject dummy = new GameObject("TargetDummy");
+		dummy.transform.position = PlayerCamera.Main.transform.position + PlayerCamera.Main.transform.forward * 100;
+		dummy.AddComponent<Target>().side = Allegiance.Pirate;
+		dummy.AddComponent<CapsuleCollider>().radius = 3;
+		EngineHost.Step(0.5f);
+
+		ParticleEmitter charge = (ParticleEmitter)tesla.GetComponentInChildren(typeof(ParticleEmitter));
+		EngineHost.Command("press");
+		EngineHost.Step(1);
+		Assert.True(charge.emit);
+		Assert.Empty(Object.FindObjectsOfType(typeof(LightningArc)));
+		EngineHost.Step(1.5f);
+		Assert.False(charge.emit);
+		LightningArc[] arcs = Object.FindObjectsOfType(typeof(LightningArc)).Cast<LightningArc>().ToArray();
+		Assert.Equal(3, arcs.Length);
+		Assert.All(arcs, a => Assert.Equal(Allegiance.Pirate, a.end.GetComponent<Target>().side));
+
+		EngineHost.Command("release");
+		EngineHost.Step(0.5f);
+		Assert.Empty(Object.FindObjectsOfType(typeof(LightningArc)));
+		Assert.Contains(Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>(), a => a.isPlaying && a.clip.name == "thunder");
+		Assert.True(Hud(HUDSprites.Reloading)[0].Active);
+		Until(() => !Hud(HUDSprites.Reloading)[0].Active, 10);
+		Assert.Equal(1, Counter(false));
+	}
+
+	[Fact]
+	public void EscapePausesTheGameWithRestartAndReturnToMenu()
+	{
+		Play("clearskies");
+		EngineHost.Step(2);
+		EngineHost.Command("key Escape");
+		EngineHost.Step(0.5f);
+		Assert.Equal(0, Time.timeScale);
+		float flown = MissionManager.Instance.distanceTraveled;
+		EngineHost.Step(1);
+		Assert.Equal(flown, MissionManager.Instance.distanceTraveled);
+		string paused = EngineHost.Command("screen");
+		foreach (string shown in new[] { "Paused", "(Press Esc to pause)", "Return to Menu", "Restart Level" })
+			Assert.Contains(shown, paused);
+
+		EngineHost.Command("click Restart Level");
+		EngineHost.Step(1);
+		Assert.Equal("clearskies", Application.loadedLevelName);
+		Assert.Equal(1, Time.timeScale);
+		Assert.True(MissionManager.Instance.distanceTraveled < flown);
+
+		EngineHost.Command("key Escape");
+		EngineHost.Step(0.5f);
+		EngineHost.Command("click Return to Menu");
+		EngineHost.Step(0.5f);
+		Assert.Contains("Are you sure you want to leave?", EngineHost.Command("screen"));
+		EngineHost.Command("click Leave");
+		EngineHost.Step(1);
+		Assert.Equal("menu", Application.loadedLevelName);
+		Assert.Equal(1, Time.timeScale);
+	}
+}
