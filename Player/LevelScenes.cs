@@ -95,11 +95,7 @@ namespace Player
 
 			new GameObject("PopupHelp").AddComponent<PopupHelp>().helpWindow = new Rect(0, 0, 340, 420);
 			new GameObject("LockCursor").AddComponent<LockCursor>();
-			ModalConfirmation confirm = new GameObject("ModalConfirmation").AddComponent<ModalConfirmation>();
-			confirm.confirmRect = new Rect(0, 0, 400, 200);
-			confirm.windowStyle = "window";
-			confirm.buttonStyle = "button";
-			confirm.textStyle = "label";
+			Scenes.Confirmation();
 			new GameObject("Achievements").AddComponent<Achievements>().gameId = Levels.GameId;
 		}
 

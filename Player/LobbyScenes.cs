@@ -24,11 +24,7 @@ namespace Player
 			sounds.AddComponent<AudioSource>();
 			sounds.AddComponent<MenuSounds>();
 
-			ModalConfirmation confirm = new GameObject("ModalConfirmation").AddComponent<ModalConfirmation>();
-			confirm.confirmRect = new Rect(0, 0, 400, 200);
-			confirm.windowStyle = "window";
-			confirm.buttonStyle = "button";
-			confirm.textStyle = "label";
+			Scenes.Confirmation();
 
 			new GameObject("Dropdown").AddComponent<Dropdown>();
 

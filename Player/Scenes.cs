@@ -104,6 +104,16 @@ namespace Player
 			upsell.proceedButton = new Rect(250, 540, 300, 40);
 		}
 
+		// The confirmation dialog that menu, lobby and level each hold.
+		public static void Confirmation()
+		{
+			ModalConfirmation confirm = new GameObject("ModalConfirmation").AddComponent<ModalConfirmation>();
+			confirm.confirmRect = new Rect(0, 0, 400, 200);
+			confirm.windowStyle = "window";
+			confirm.buttonStyle = "button";
+			confirm.textStyle = "label";
+		}
+
 		static GameObject Spline(string name, params Vector3[] points)
 		{
 			GameObject root = new GameObject(name);
@@ -133,11 +143,7 @@ namespace Player
 			sounds.AddComponent<MenuSounds>();
 			new GameObject("Music").AddComponent<MusicManager>();
 
-			ModalConfirmation confirm = new GameObject("ModalConfirmation").AddComponent<ModalConfirmation>();
-			confirm.confirmRect = new Rect(0, 0, 400, 200);
-			confirm.windowStyle = "window";
-			confirm.buttonStyle = "button";
-			confirm.textStyle = "label";
+			Scenes.Confirmation();
 
 			cam.GetComponent<Camera>().orthographicSize = 5;
 			// The ship on the customizer's stand, in front of the camera at the customizer's end of

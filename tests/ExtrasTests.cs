@@ -44,12 +44,7 @@ public class ExtrasTests : IDisposable
 	// in the PlayerPrefs as the login window stores it.
 	static void Start(string scene, string user, string password)
 	{
-		EngineHost.Reset();
-		EngineHost.PlayerPrefsPath = Path.GetTempFileName();
-		string dir = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(dir, "Assets")))
-			dir = Path.GetDirectoryName(dir);
-		EngineHost.DataPath = Path.Combine(dir, "Assets");
+		PlayerStartTests.Fresh();
 		// The boot's config, which also makes the user a guest again.
 		SolraLio.Init(Done(SolraLio.Load()).data);
 		if (user != null)

@@ -19,12 +19,7 @@ public class LevelTests
 	// From the menu (as the map does) into the level; the ship loads into it the next frame.
 	static void Play(string level, string prefs = null)
 	{
-		EngineHost.Reset();
-		EngineHost.PlayerPrefsPath = prefs ?? Path.GetTempFileName();
-		string dir = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(dir, "Assets")))
-			dir = Path.GetDirectoryName(dir);
-		EngineHost.DataPath = Path.Combine(dir, "Assets");
+		PlayerStartTests.Fresh(prefs);
 		Player.Scenes.Register();
 		EngineHost.LoadFirstScene(Player.Scenes.First);
 		PlayerStartTests.Until(() => Application.loadedLevelName == "upsellScreen" || Application.loadedLevelName == "menu");

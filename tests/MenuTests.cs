@@ -19,19 +19,11 @@ public class MenuTests : IDisposable
 {
 	const string Lite = "click > or continue to the lite version <";
 	const string Store = "OpenURL: http://gameportal.example/store/";
-	static readonly string root = Root();
+	static readonly string root = PlayerStartTests.Root;
 	readonly string proxy = Environment.GetEnvironmentVariable("http_proxy");
 	readonly string prefs = Path.Combine(Path.GetTempPath(), "menu-tests-" + Guid.NewGuid().ToString("N") + ".prefs");
 	WebApplication portal;
 	string url = "http://127.0.0.1:0";
-
-	static string Root()
-	{
-		string dir = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(dir, "Assets")))
-			dir = Path.GetDirectoryName(dir);
-		return dir;
-	}
 
 	public MenuTests()
 	{

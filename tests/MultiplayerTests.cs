@@ -21,19 +21,11 @@ using Xunit;
 /// </summary>
 public class MultiplayerTests : IDisposable
 {
-	static readonly string root = Root();
+	static readonly string root = PlayerStartTests.Root;
 	readonly string proxy = Environment.GetEnvironmentVariable("http_proxy");
 	readonly WebApplication portal;
 	readonly Process server;
 	OtherPlayer other;
-
-	static string Root()
-	{
-		string dir = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(dir, "Assets")))
-			dir = Path.GetDirectoryName(dir);
-		return dir;
-	}
 
 	static Process Run(string dll, string args, string prefs, string portalUrl)
 	{

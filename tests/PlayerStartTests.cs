@@ -9,15 +9,29 @@ using Xunit;
 
 public class PlayerStartTests
 {
-	// Starts the Player's first scene with fresh engine state, own PlayerPrefs and the repo's Assets.
-	public static void StartPlayer()
+	// The repository root, which holds Assets/.
+	public static readonly string Root = FindRoot();
+
+	static string FindRoot()
 	{
-		EngineHost.Reset();
-		EngineHost.PlayerPrefsPath = Path.GetTempFileName();
 		string dir = AppContext.BaseDirectory;
 		while (!Directory.Exists(Path.Combine(dir, "Assets")))
 			dir = Path.GetDirectoryName(dir);
-		EngineHost.DataPath = Path.Combine(dir, "Assets");
+		return dir;
+	}
+
+	// Fresh engine state with the repo's Assets and the given (else a new) PlayerPrefs file.
+	public static void Fresh(string prefs = null)
+	{
+		EngineHost.Reset();
+		EngineHost.PlayerPrefsPath = prefs ?? Path.GetTempFileName();
+		EngineHost.DataPath = Path.Combine(Root, "Assets");
+	}
+
+	// Starts the Player's first scene with fresh engine state.
+	public static void StartPlayer()
+	{
+		Fresh();
 		Player.Scenes.Register();
 		EngineHost.LoadFirstScene(Player.Scenes.First);
 	}
