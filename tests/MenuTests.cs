@@ -113,6 +113,13 @@ public class MenuTests : IDisposable
 			return null;
 		}
 
+		// Waits for the upsell scene (the config request before it takes real time), then for its fade.
+		public void AtUpsell()
+		{
+			Until("scene: upsellScreen");
+			Send("wait 2");
+		}
+
 		// The controls of the last frame, as `screen` lists them (the unknown line after it marks the end).
 		public string Screen()
 		{
@@ -146,7 +153,8 @@ public class MenuTests : IDisposable
 	public void SignInRefusesAWrongPasswordThenSignsInByItselfOfflineAndOutAfterAnInvalidSession()
 	{
 		using (Run run = new Run(prefs, url, "login")) {
-			run.Send("wait 2", Lite, "wait 1", "type 1 pilot", "type 2 wrong", "wait 0.2", "click Login", "wait 1");
+			run.AtUpsell();
+			run.Send(Lite, "wait 1", "type 1 pilot", "type 2 wrong", "wait 0.2", "click Login", "wait 1");
 			Assert.Contains("Label\tUsername and password combination not found.\t\tStatusText", run.Screen());
 			run.Send("type 2 skyward", "wait 0.2", "click Login", "wait 1");
 			Assert.Contains("Label\tWelcome, pilot\t\tLoginWelcome", run.Screen());
@@ -173,7 +181,8 @@ public class MenuTests : IDisposable
 
 		// Logged out: the next start signs in no more, the name stays in the form.
 		using (Run run = new Run(prefs, url, "login")) {
-			run.Send("wait 2", Lite, "wait 1");
+			run.AtUpsell();
+			run.Send(Lite, "wait 1");
 			string form = run.Screen();
 			Assert.Contains("TextField\tpilot\t\tLoginTextBox", form);
 			Assert.DoesNotContain("Welcome, pilot", form);
@@ -184,7 +193,8 @@ public class MenuTests : IDisposable
 	public void LoginWithAnEmptyNameIsNotSentAndPlayDemoClosesTheForm()
 	{
 		using (Run run = new Run(prefs, url, "login")) {
-			run.Send("wait 2", Lite, "wait 1", "type 2 skyward", "wait 0.2", "click Login", "key Return", "wait 0.5");
+			run.AtUpsell();
+			run.Send(Lite, "wait 1", "type 2 skyward", "wait 0.2", "click Login", "key Return", "wait 0.5");
 			Assert.Contains("Button\tLogin\t\tLoginButton\tdisabled", run.Screen());
 			run.Send("click Play Demo", "wait 0.5");
 			string menu = run.Screen();
@@ -198,7 +208,8 @@ public class MenuTests : IDisposable
 	public void SerialStageSendsAReminderRefusesAnUnknownCodeAndActivatesAKnownOne()
 	{
 		using (Run run = new Run(prefs, url)) {
-			run.Send("wait 2", "click BoughtButton", "wait 1", "click I forgot this", "wait 0.2", "type 1 pilot@example.com", "wait 0.2", "click Send Reminder", "wait 1");
+			run.AtUpsell();
+			run.Send("click BoughtButton", "wait 1", "click I forgot this", "wait 0.2", "type 1 pilot@example.com", "wait 0.2", "click Send Reminder", "wait 1");
 			Assert.Contains("Your serial code has been sent to pilot@example.com", run.Screen());
 			run.Send("click Back", "wait 0.2", "type 1 NOPE-0000", "wait 0.2", "click GrayButton", "wait 0.2", "type 1 pilot", "type 2 skyward", "wait 0.2", "click Finish", "wait 1");
 			Assert.Contains("'NOPE-0000' is not a valid serial code", run.Screen());
@@ -212,7 +223,8 @@ public class MenuTests : IDisposable
 	{
 		SavedCampaign("\"clearskies\",\"gathering\",\"broadsides\"", "");
 		using (Run run = new Run(prefs, url, "login")) {
-			run.Send("wait 2", Lite, "wait 1", "type 1 pilot", "type 2 skyward", "wait 0.2", "click Login", "wait 1.5");
+			run.AtUpsell();
+			run.Send(Lite, "wait 1", "type 1 pilot", "type 2 skyward", "wait 0.2", "click Login", "wait 1.5");
 			string menu = run.Screen();
 			Assert.Contains("Label\t\t\tBreachLock", menu);
 			run.Send("click BuyNow", "click SinglePlayer", "wait 3");
@@ -238,7 +250,8 @@ public class MenuTests : IDisposable
 	public void UpsellBuysInTheStoreOrGoesOnToTheLiteVersion()
 	{
 		using (Run run = new Run(prefs, url)) {
-			run.Send("wait 2", "click BuyButton", "wait 0.5", Lite, "wait 1");
+			run.AtUpsell();
+			run.Send("click BuyButton", "wait 0.5", Lite, "wait 1");
 			Assert.Contains(Store, run.Until("scene: menu"));
 			string menu = run.Screen();
 			Assert.Contains("Label\tWelcome, Guest\t\tLoginWelcome", menu);
@@ -251,7 +264,8 @@ public class MenuTests : IDisposable
 	public void AnOutOfDateBuildOffersTheDownloadAndKeepsMultiplayerDisabled()
 	{
 		using (Run run = new Run(prefs, url)) {
-			run.Send("wait 2", Lite, "wait 1.5");
+			run.AtUpsell();
+			run.Send(Lite, "wait 1.5");
 			string menu = run.Screen();
 			Assert.Contains("Button\t\t\tMultiPlayer\n", menu);
 			Assert.DoesNotContain("A new version is available", menu);
@@ -264,7 +278,8 @@ public class MenuTests : IDisposable
 		File.WriteAllText(newer, data.ToJsonString());
 		StartPortal("--data", newer);
 		using (Run run = new Run(prefs, url)) {
-			run.Send("wait 2", Lite, "wait 1.5");
+			run.AtUpsell();
+			run.Send(Lite, "wait 1.5");
 			string menu = run.Screen();
 			Assert.Contains("A new version is available", menu);
 			Assert.Contains("Button\t\t\tMultiPlayer\tdisabled", menu);
@@ -281,7 +296,8 @@ public class MenuTests : IDisposable
 	public void MainMenuFliesToTheMapOpensOptionsAndCreditsAndQuits()
 	{
 		using (Run run = new Run(prefs, url)) {
-			run.Send("wait 2", Lite, "wait 1", "click SinglePlayer", "wait 1");
+			run.AtUpsell();
+			run.Send(Lite, "wait 1", "click SinglePlayer", "wait 1");
 			Assert.DoesNotContain("Select A Route", run.Screen());
 			run.Send("wait 2");
 			Assert.Contains("Select A Route", run.Screen());
@@ -304,7 +320,8 @@ public class MenuTests : IDisposable
 	public void CampaignsAreAddedSelectedDeletedAndKeptForTheNextRun()
 	{
 		using (Run run = new Run(prefs, url)) {
-			run.Send("wait 2", Lite, "wait 1", "click SinglePlayer", "wait 3", "mouse 330 370", "wait 0.2");
+			run.AtUpsell();
+			run.Send(Lite, "wait 1", "click SinglePlayer", "wait 3", "mouse 330 370", "wait 0.2");
 			string map = run.Screen();
 			Assert.Contains("Button\t\tclearskies\tnone", map);
 			Assert.DoesNotContain("Button\t\tsunset\tnone", map);
@@ -323,7 +340,8 @@ public class MenuTests : IDisposable
 		}
 
 		using (Run run = new Run(prefs, url)) {
-			run.Send("wait 2", Lite, "wait 1", "click SinglePlayer", "wait 3");
+			run.AtUpsell();
+			run.Send(Lite, "wait 1", "click SinglePlayer", "wait 3");
 			string map = run.Screen();
 			Assert.Contains("Button\tCampaign 1\t\tMapCurrentCampaignTxt", map);
 			Assert.Contains("Button\tCampaign 3\t\tMapCampaignTxt", map);
@@ -341,7 +359,8 @@ public class MenuTests : IDisposable
 	{
 		SavedCampaign("\"clearskies\",\"sunset\"", ",{\"name\":\"clearskies\",\"type\":\"Gun\",\"gun\":\"Cannon\",\"count\":2},{\"name\":\"sunset\",\"type\":\"Armor\",\"gun\":\"None\",\"count\":1}");
 		using (Run run = new Run(prefs, url)) {
-			run.Send("wait 2", Lite, "wait 1", "click SinglePlayer", "wait 3", "click night", "wait 1", "click Back to Map", "wait 1.5");
+			run.AtUpsell();
+			run.Send(Lite, "wait 1", "click SinglePlayer", "wait 3", "click night", "wait 1", "click Back to Map", "wait 1.5");
 			Assert.Contains("Select A Route", run.Screen());
 			run.Send("click night", "wait 1");
 			string customizer = run.Screen();
@@ -363,7 +382,8 @@ public class MenuTests : IDisposable
 	public void LevelLaunchFadesInTheSplashAndAClickLoadsTheLevel()
 	{
 		using (Run run = new Run(prefs, url)) {
-			run.Send("wait 2", Lite, "wait 1", "click SinglePlayer", "wait 3", "click clearskies", "wait 1");
+			run.AtUpsell();
+			run.Send(Lite, "wait 1", "click SinglePlayer", "wait 3", "click clearskies", "wait 1");
 			Assert.DoesNotContain("Click to continue", run.Screen());
 			run.Send("wait 1.5");
 			Assert.Contains("Label\tClick to continue\t\tSplashContinue", run.Screen());
@@ -376,14 +396,16 @@ public class MenuTests : IDisposable
 	public void OptionsAskAboutUnsavedChangesAndComeBackOnTheNextRun()
 	{
 		using (Run run = new Run(prefs, url)) {
-			run.Send("wait 2", Lite, "wait 1", "click Options", "wait 0.3", "type 1 0.25", "type 2 0.5", "click 1024x768", "wait 0.2", "click 1280x720", "click toggle #2", "click toggle #3", "wait 0.2", "click Back to Main Menu", "wait 0.5");
+			run.AtUpsell();
+			run.Send(Lite, "wait 1", "click Options", "wait 0.3", "type 1 0.25", "type 2 0.5", "click 1024x768", "wait 0.2", "click 1280x720", "click toggle #2", "click toggle #3", "wait 0.2", "click Back to Main Menu", "wait 0.5");
 			Assert.Contains("Apply unsaved changes?", run.Screen());
 			run.Send("click Yes", "wait 0.5");
 			Assert.Contains("Window\t\t\tMainWindow", run.Screen());
 		}
 
 		using (Run run = new Run(prefs, url)) {
-			run.Send("wait 2", Lite, "wait 1", "click Options", "wait 0.3");
+			run.AtUpsell();
+			run.Send(Lite, "wait 1", "click Options", "wait 0.3");
 			string options = run.Screen();
 			Assert.Contains("Label\tMusic Volume\t\tOptionsLabel\nHorizontalSlider\t0.25", options);
 			Assert.Contains("Label\tMaster Volume\t\tOptionsLabel\nHorizontalSlider\t0.5", options);
