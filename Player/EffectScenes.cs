@@ -10,14 +10,6 @@ namespace Player
 {
 	public static class EffectScenes
 	{
-		static GameObject Child(GameObject parent, string name, Vector3 localPosition)
-		{
-			GameObject go = new GameObject(name);
-			go.transform.parent = parent.transform;
-			go.transform.localPosition = localPosition;
-			return go;
-		}
-
 		// The height bands of a cloud's colour, as the renderers' editor defaults give them.
 		static CloudTransition[] CloudColors()
 		{
@@ -133,7 +125,7 @@ namespace Player
 			// Motion blur on the camera, for the spinning propellers.
 			PerObjectMotionBlur blur = cam.AddComponent<PerObjectMotionBlur>();
 			blur.useShader = new Shader();
-			Child(cam, "FadePlane", new Vector3(0, 0, 0.5f)).AddComponent<CameraPlane>();
+			LevelScenes.Child(cam, "FadePlane", new Vector3(0, 0, 0.5f)).AddComponent<CameraPlane>();
 
 			foreach (Target part in Object.FindObjectsOfType(typeof(Target))) {
 				if (part.side != Allegiance.Icarus)
@@ -146,8 +138,8 @@ namespace Player
 					continue;
 				// An engine's nacelle tips over and turns as it is damaged; its propeller spins with
 				// the engine's health.
-				GameObject nacelle = Child(part.gameObject, "Nacelle", Vector3.zero);
-				GameObject propeller = Child(nacelle, "Propeller", new Vector3(0, 0, -2));
+				GameObject nacelle = LevelScenes.Child(part.gameObject, "Nacelle", Vector3.zero);
+				GameObject propeller = LevelScenes.Child(nacelle, "Propeller", new Vector3(0, 0, -2));
 				propeller.AddComponent<MeshFilter>().mesh = ExtraScenes.Box(1);
 				propeller.AddComponent<MeshRenderer>();
 				propeller.AddComponent<MotionBlurObject>();
@@ -173,7 +165,7 @@ namespace Player
 			haze.AddComponent<ParticleEmitter>();
 			haze.AddComponent<EmitTimer>().stopAfter = 5;
 			if (sky != null) {
-				CounterRotate counter = Child(sky.gameObject, "Horizon", Vector3.zero).AddComponent<CounterRotate>();
+				CounterRotate counter = LevelScenes.Child(sky.gameObject, "Horizon", Vector3.zero).AddComponent<CounterRotate>();
 				counter.follow = sky.transform;
 				counter.multiplier = -0.5f;
 			}

@@ -11,8 +11,6 @@ namespace Player
 {
 	public static class ExtraScenes
 	{
-		static GUISkin skin = new GUISkin();
-
 		public static void BuildInventory()
 		{
 			// As a scene of the game, it comes after the boot has loaded the config: InventoryStorage
@@ -36,7 +34,7 @@ namespace Player
 		{
 			GameObject go = new GameObject("GUIConsole");
 			GUIConsole console = go.AddComponent<GUIConsole>();
-			console.consoleSkin = skin;
+			console.consoleSkin = Scenes.skin;
 			console.maxEntries = 100;
 			console.displayCount = 20;
 			console.versionString = "1.0";
@@ -78,9 +76,7 @@ namespace Player
 			}
 			avatar.dirty = true;
 
-			GameObject cam = new GameObject("Main Camera");
-			cam.tag = "MainCamera";
-			cam.AddComponent<Camera>();
+			GameObject cam = Scenes.Camera();
 			VWCamera follow = cam.AddComponent<VWCamera>();
 			follow.target = player.transform;
 			follow.targetBody = player.transform;

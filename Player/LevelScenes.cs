@@ -11,7 +11,7 @@ namespace Player
 		// Where the ship scene puts the airship: the level's fleets aim at a stand-in object here.
 		static readonly Vector3 shipPosition = Vector3.zero;
 
-		static GameObject Child(GameObject parent, string name, Vector3 localPosition)
+		internal static GameObject Child(GameObject parent, string name, Vector3 localPosition)
 		{
 			GameObject go = new GameObject(name);
 			go.transform.parent = parent.transform;
@@ -35,8 +35,8 @@ namespace Player
 
 			new GameObject("ShipLoader").AddComponent<ShipLoader>();
 			new GameObject("ShipConfig").AddComponent<ShipConfig>();
-			GameObject icarus = new GameObject("IcarusCourse");
-			icarus.transform.position = shipPosition;
+			GameObject course = new GameObject("ShipCourse");
+			course.transform.position = shipPosition;
 
 			GameObject formation = new GameObject("PirateFormation");
 			formation.AddComponent<Formation>();
@@ -49,8 +49,8 @@ namespace Player
 			manager.waveSpacing = 30;
 			// Harder levels send bigger fleets; the survival level's fleet grows without end.
 			int fleetSize = Math.Min(2 + (int)level.difficulty, 6);
-			SpawnPoint first = Fleet(mission, "Fleet1", new Vector3(0, 20, 800), enemy, formation, icarus.transform, fleetSize, StrafeMode.Circular, level);
-			SpawnPoint second = Fleet(mission, "Fleet2", new Vector3(300, 40, 700), enemy, formation, icarus.transform, fleetSize, StrafeMode.Triangular, level);
+			SpawnPoint first = Fleet(mission, "Fleet1", new Vector3(0, 20, 800), enemy, formation, course.transform, fleetSize, StrafeMode.Circular, level);
+			SpawnPoint second = Fleet(mission, "Fleet2", new Vector3(300, 40, 700), enemy, formation, course.transform, fleetSize, StrafeMode.Triangular, level);
 			manager.waves = new Wave[] { Wave(first, 5, 0), Wave(second, 10, 5) };
 			manager.upgrades1 = new Upgrade[] { new Upgrade(UpgradeType.Gun, Guns.Type.Cannon, 2), new Upgrade(UpgradeType.Armor, Guns.Type.None, 1) };
 			manager.upgrades2 = new Upgrade[] { new Upgrade(UpgradeType.Gun, Guns.Type.SuperGatling, 2), new Upgrade(UpgradeType.Gun, Guns.Type.SuperLightning, 1) };
@@ -188,7 +188,7 @@ namespace Player
 			muzzle.spawnParticles = muzzle.gameObject.AddComponent<ParticleEmitter>();
 			muzzle.spawnParticles.emit = false;
 
-			GameObject ship = new GameObject("Icarus");
+			GameObject ship = new GameObject("Ship");
 			ship.transform.position = shipPosition;
 			ShipManager manager = ship.AddComponent<ShipManager>();
 			Guns guns = ship.AddComponent<Guns>();
@@ -229,10 +229,8 @@ namespace Player
 			crew.AddComponent<MultiplayerGame>().localPlayerObject = player;
 			LobbyScenes.BuildGame(crew);
 
-			GameObject cam = new GameObject("Main Camera");
-			cam.tag = "MainCamera";
+			GameObject cam = Scenes.Camera();
 			cam.transform.position = new Vector3(0, 3, -6);
-			cam.AddComponent<Camera>();
 			PlayerCamera view = cam.AddComponent<PlayerCamera>();
 			view.overviewFocusWin = Child(ship, "OverviewWin", new Vector3(0, 30, 80)).transform;
 			view.overviewFocusLose = Child(ship, "OverviewLose", new Vector3(0, -40, 60)).transform;

@@ -5,34 +5,28 @@ namespace Player
 {
 	public static class LobbyScenes
 	{
-		static GUISkin skin = new GUISkin();
-
 		public static void BuildLobby()
 		{
-			GameObject cam = new GameObject("Main Camera");
-			cam.tag = "MainCamera";
-			cam.AddComponent<Camera>();
+			Scenes.Camera();
 
 			GameObject mp = new GameObject("MultiplayerManager");
 			UnityEventClient events = mp.AddComponent<UnityEventClient>();
-			events.application = "icarus";
+			events.application = "game";
 			events.LocalUdpPort = 0;
 			mp.AddComponent<MultiplayerManager>().playersPerGame = Players;
 			mp.AddComponent<IcarusMultiplayerLevels>();
 
-			GameObject sounds = new GameObject("MenuSounds");
-			sounds.AddComponent<AudioSource>();
-			sounds.AddComponent<MenuSounds>();
+			Scenes.MenuSounds();
 
 			Scenes.Confirmation();
 
 			new GameObject("Dropdown").AddComponent<Dropdown>();
 
 			LobbyScreen lobby = new GameObject("LobbyScreen").AddComponent<LobbyScreen>();
-			lobby.skin = skin;
+			lobby.skin = Scenes.skin;
 			lobby.open = true;
-			lobby.gameName = "Icarus";
-			lobby.gameUrlName = "icarus";
+			lobby.gameName = "this game";
+			lobby.gameUrlName = "game";
 			lobby.overlay = new Texture2D(800, 600);
 			new GameObject("InviteCodeHandler").AddComponent<InviteCodeHandler>();
 		}

@@ -62,14 +62,14 @@ namespace Player
 			}
 		}
 
-		static GUISkin skin = new GUISkin();
+		internal static GUISkin skin = new GUISkin();
 
 		static TextAsset Asset(string file)
 		{
 			return new TextAsset(File.ReadAllText(Path.Combine(EngineHost.DataPath, file)));
 		}
 
-		static GameObject Camera(string tag)
+		internal static GameObject Camera(string tag = "MainCamera")
 		{
 			GameObject go = new GameObject("Main Camera");
 			go.tag = tag;
@@ -102,6 +102,14 @@ namespace Player
 			upsell.buyButton = new Rect(500, 420, 200, 60);
 			upsell.boughtButton = new Rect(500, 490, 200, 40);
 			upsell.proceedButton = new Rect(250, 540, 300, 40);
+		}
+
+		// The click sounds that menu and lobby each hold.
+		internal static void MenuSounds()
+		{
+			GameObject sounds = new GameObject("MenuSounds");
+			sounds.AddComponent<AudioSource>();
+			sounds.AddComponent<global::MenuSounds>();
 		}
 
 		// The confirmation dialog that menu, lobby and level each hold.
@@ -138,9 +146,7 @@ namespace Player
 			GameObject cam = Camera("MainCamera");
 			cam.AddComponent<SplineController>();
 
-			GameObject sounds = new GameObject("MenuSounds");
-			sounds.AddComponent<AudioSource>();
-			sounds.AddComponent<MenuSounds>();
+			MenuSounds();
 			new GameObject("Music").AddComponent<MusicManager>();
 
 			Scenes.Confirmation();

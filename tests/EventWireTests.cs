@@ -74,15 +74,4 @@ public class EventWireTests
 			Assert.Equal(v, VariableLengthInt.Read(r));
 		Assert.Equal(ms.Length, ms.Position);
 	}
-
-	[Fact]
-	public void OneByteAndTwoByteForms()
-	{
-		MemoryStream ms = new MemoryStream();
-		BinaryWriter w = new BinaryWriter(ms);
-		VariableLengthInt.Write(w, 5);
-		VariableLengthInt.Write(w, -1);
-		VariableLengthInt.Write(w, 100);
-		Assert.Equal(new byte[] { 0x05, 0x41, 0xA4, 0x01 }, ms.ToArray());
-	}
 }

@@ -112,7 +112,7 @@ public class ExtrasTests : IDisposable
 	[Fact]
 	public void InviteCodeAfterTheHashOfThePageAddressIsTheGameTheLobbyJoins()
 	{
-		EngineHost.AbsoluteURL = "http://gameportal.example//icarus#1503096108";
+		EngineHost.AbsoluteURL = "http://gameportal.example//game#1503096108";
 		try {
 			Start("lobby", "pilot", "skyward");
 			PlayerStartTests.Until(() => MultiplayerManager.instance != null && MultiplayerManager.instance.joinKey != null && MultiplayerManager.instance.joinKey != "");

@@ -114,7 +114,6 @@ namespace Portal
 		internal int eventTcp, eventUdp;
 		internal Dictionary<string, Account> sessions = new Dictionary<string, Account>();
 		internal Dictionary<string, string> tokens = new Dictionary<string, string>();
-		internal Dictionary<string, long> activations = new Dictionary<string, long>();
 		internal HashSet<string> purchases = new HashSet<string>();
 		internal List<Score> scores = new List<Score>();
 		internal Dictionary<long, int> languages = new Dictionary<long, int>();
@@ -205,7 +204,6 @@ namespace Portal
 						a = new Account { Id = st.data.Accounts.Max(x => x.Id) + 1, Name = name, Email = "", Password = Field(p, "password1") };
 						st.data.Accounts.Add(a);
 					}
-					st.activations[code] = a.Id;
 					return Ok(true);
 				}
 			});

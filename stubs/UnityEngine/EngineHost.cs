@@ -37,8 +37,6 @@ namespace UnityEngine
 			set { absoluteUrl = value; }
 		}
 
-		public static bool QuitRequested { get { return Engine.quitPending; } }
-
 		public static void RegisterScene(string name, Action build)
 		{
 			if (!Engine.scenes.ContainsKey(name)) Engine.sceneNames.Add(name);

@@ -6,10 +6,8 @@ namespace UnityEngine
 	public static class Mathf
 	{
 		public const float PI = 3.14159274f;
-		public const float Infinity = float.PositiveInfinity;
 		public const float Deg2Rad = 0.0174532924f;
 		public const float Rad2Deg = 57.29578f;
-		public static readonly float Epsilon = float.Epsilon;
 
 		public static float Sin(float f) { return (float)Math.Sin(f); }
 		public static float Cos(float f) { return (float)Math.Cos(f); }
@@ -39,11 +37,6 @@ namespace UnityEngine
 		{
 			t = Repeat(t, length * 2f);
 			return length - Math.Abs(t - length);
-		}
-
-		public static bool Approximately(float a, float b)
-		{
-			return Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), 1.121039E-44f);
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's value types: Bounds (axis-aligned box) and Ray.
+// Stand-in for the Unity engine's value types: Bounds (axis-aligned box).
 namespace UnityEngine
 {
 	public struct Bounds
@@ -23,20 +23,5 @@ namespace UnityEngine
 		}
 
 		public override string ToString() { return "Center: " + center + ", Extents: " + extents; }
-	}
-
-	public struct Ray
-	{
-		Vector3 m_Origin;
-		Vector3 m_Direction;
-
-		public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
-
-		public Vector3 origin { get { return m_Origin; } set { m_Origin = value; } }
-		public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
-
-		public Vector3 GetPoint(float distance) { return m_Origin + m_Direction * distance; }
-
-		public override string ToString() { return "Origin: " + m_Origin + ", Dir: " + m_Direction; }
 	}
 }
