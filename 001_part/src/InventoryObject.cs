@@ -37,10 +37,7 @@ public class InventoryObject
 		position = new Vector3(j.px, j.py, j.pz);
 		rotation = Quaternion.Euler(j.rx, j.ry, j.rz);
 		userInventory = j.userInventory;
-		if(userInventory != null)
-		{
-			itemId = userInventory.itemId;
-		}
+		itemId = userInventory.itemId;
 	}
 	
 	public override string ToString ()

@@ -369,8 +369,7 @@ public partial class DraggableGun : Draggable {
   public DraggableGun(Guns.Type t) : base(new Rect(0, 0, 64, 64)) {
     type = t;
     style = "CustomizerGun";
-    if (Guns.GunIcon.ContainsKey(t))
-      icon = Guns.GunIcon[t];
+    icon = Guns.GunIcon[t];
     OnGUI = _OnGUI;
     OnGrab = _OnGrab;
     OnRelease = _OnRelease;
