@@ -112,6 +112,8 @@ namespace Player
 			target.side = Allegiance.Pirate;
 			target.life = life;
 			enemy.AddComponent<CapsuleCollider>().radius = 3;
+			// Flown by its script, so its body only reports the contacts.
+			enemy.AddComponent<Rigidbody>().isKinematic = true;
 			DamageSource ram = enemy.AddComponent<DamageSource>();
 			ram.side = Allegiance.Pirate;
 			ram.damage = 20;
@@ -162,9 +164,14 @@ namespace Player
 			bullet.damage = 10;
 			bullet.destroyAfterHit = 0;
 			bullet.showHitsInHUD = true;
+			round.AddComponent<Rigidbody>().isKinematic = true;
+			// As Bullet grows its own: the trigger spans two physics steps of travel behind the round.
 			CapsuleCollider roundCollider = round.AddComponent<CapsuleCollider>();
 			roundCollider.isTrigger = true;
 			roundCollider.radius = 0.5f;
+			roundCollider.direction = 2;
+			roundCollider.height = 400 * 0.02f * 2;
+			roundCollider.center = new Vector3(0, 0, -roundCollider.height * 0.5f);
 			EngineHost.Prefab(round);
 
 			GameObject arc = new GameObject("TeslaArc");
@@ -206,13 +213,13 @@ namespace Player
 			Mount(ship, Guns.Location.Aft, new Vector3(0, 1, -14), 180);
 
 			// The hit zones under the names the HUD's dials look for, each with its repair point
-			// under the name the HUD labels it by.
+			// on the deck under the name the HUD labels it by.
 			// A half-lost engine brings up the tip on repairs.
-			Target leftEngine = HitZone(ship, "engine_left_hitbox", new Vector3(-8, 0, -5), "L. Engine", "RepairTip");
-			Target rightEngine = HitZone(ship, "engine_right_hitbox", new Vector3(8, 0, -5), "R. Engine", "RepairTip");
-			Target zeppelin = HitZone(ship, "zeppelin_hitbox", new Vector3(0, 12, 0), "Zeppelin", "");
-			Target rigging = HitZone(ship, "rigging_hitbox", new Vector3(0, 6, 0), "Rigging", "");
-			Target hull = HitZone(ship, "hull_hitbox", new Vector3(0, -2, 0), "Cargo Bay", "");
+			Target leftEngine = HitZone(ship, "engine_left_hitbox", new Vector3(-8, 0, -5), "L. Engine", new Vector3(-6, 1, -5), "RepairTip");
+			Target rightEngine = HitZone(ship, "engine_right_hitbox", new Vector3(8, 0, -5), "R. Engine", new Vector3(6, 1, -5), "RepairTip");
+			Target zeppelin = HitZone(ship, "zeppelin_hitbox", new Vector3(0, 12, 0), "Zeppelin", new Vector3(3, 1, 2), "");
+			Target rigging = HitZone(ship, "rigging_hitbox", new Vector3(0, 6, 0), "Rigging", new Vector3(-3, 1, 2), "");
+			Target hull = HitZone(ship, "hull_hitbox", new Vector3(0, -2, 0), "Cargo Bay", new Vector3(0, 1, -5), "");
 			hull.gameObject.AddComponent<CargoBay>();
 			// Lost engines slow the ship and tip it; a lost gas bag brings it down.
 			manager.damageMotions = new DamageMotion[] {
@@ -225,7 +232,7 @@ namespace Player
 			manager.RespawnPoint = Child(ship, "Respawn", new Vector3(0, 1, 0)).transform;
 
 			GameObject crew = Child(ship, "Crew", Vector3.zero);
-			Child(crew, "Start1", new Vector3(0, 1, 2));
+			Child(crew, "Start1", new Vector3(0, 1, 6));
 			crew.AddComponent<MultiplayerGame>().localPlayerObject = player;
 			LobbyScenes.BuildGame(crew);
 
@@ -290,7 +297,7 @@ namespace Player
 			mount.dismountPoint = new Vector3(0, 0, -2.5f);
 		}
 
-		static Target HitZone(GameObject ship, string name, Vector3 position, string repairName, string tip)
+		static Target HitZone(GameObject ship, string name, Vector3 position, string repairName, Vector3 repairPosition, string tip)
 		{
 			GameObject zone = Child(ship, name, position);
 			zone.tag = "AutoTurretTarget";
@@ -301,9 +308,11 @@ namespace Player
 			box.isTrigger = true;
 			box.radius = 3;
 
-			GameObject station = Child(ship, repairName, position + new Vector3(0, 1, 2));
+			GameObject station = Child(ship, repairName, repairPosition);
 			station.AddComponent<RepairPoint>().repairTarget = target;
-			station.AddComponent<CapsuleCollider>().isTrigger = true;
+			CapsuleCollider area = station.AddComponent<CapsuleCollider>();
+			area.isTrigger = true;
+			area.radius = 1;
 			Child(station, "Indicator", Vector3.zero).AddComponent<MeshRenderer>();
 			return target;
 		}

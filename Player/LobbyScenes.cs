@@ -40,7 +40,7 @@ namespace Player
 			for (int i = crew.transform.childCount; i < Players; i++) {
 				GameObject start = new GameObject("Start" + (i + 1));
 				start.transform.parent = crew.transform;
-				start.transform.localPosition = new Vector3(2 * i, 1, 2);
+				start.transform.localPosition = new Vector3(2 * i, 1, 6);
 			}
 			MultiplayerGame game = crew.GetComponent<MultiplayerGame>();
 			Crewman(game.localPlayerObject);

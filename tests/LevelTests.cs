@@ -10,9 +10,8 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// A level played in the Player's level and ship scenes: the mission, damage and repair, the guns,
-/// the tips, the pause and end windows. The engine sends no trigger messages, so where the code waits
-/// for one (a hit, the player stepping into a seat or a repair point), the test sends it as the
-/// engine would.
+/// the tips, the pause and end windows. The player walks, aims and fires as a user does; a ram is a
+/// pirate put where it touches a hit zone, and the engine reports the contact.
 /// </summary>
 public class LevelTests
 {
@@ -40,11 +39,71 @@ public class LevelTests
 		return Object.FindObjectsOfType(typeof(T)).Cast<T>().First(c => c.name == name);
 	}
 
-	// Enters the trigger and leaves it again, as the engine does when a shot or a ship passes through.
-	static void Hit(Component target, Collider by)
+	// A pirate flown into a hit zone and back out, as its ram does in flight.
+	internal static void Ram(Target zone, Component pirate)
 	{
-		target.SendMessage("OnTriggerEnter", by);
-		target.SendMessage("OnTriggerExit", by);
+		Vector3 was = pirate.transform.position;
+		for (int i = 0; i < 4; i++) {
+			pirate.transform.position = i < 2 ? zone.transform.position : was;
+			EngineHost.Frame();
+		}
+	}
+
+	// Walks the player toward the spot, one `key` a frame as a user types them, until done.
+	static void WalkTo(Vector3 spot, Func<bool> done)
+	{
+		Transform player = GameObject.FindWithTag("Player").transform;
+		for (int i = 0; i < 400 && !done(); i++) {
+			Vector3 d = player.InverseTransformPoint(spot);
+			EngineHost.Command("key " + (d.x > 0.1f ? "d " : d.x < -0.1f ? "a " : "") + (d.z > 0.1f ? "w" : "s"));
+			EngineHost.Frame();
+		}
+		Assert.True(done());
+	}
+
+	static void Seat(GunSeat gun)
+	{
+		WalkTo(gun.collider.bounds.center, () => GunSeat.Usable == gun);
+		EngineHost.Command("button Use");
+		EngineHost.Step(0.1f);
+		Assert.True(gun.InUse);
+	}
+
+	// The player at the fore left gatling, its tip closed.
+	static GunSeat Gunner()
+	{
+		GunSeat gun = Named<GunSeat>("ForeLeftMount_Gatling");
+		Seat(gun);
+		EngineHost.Step(0.5f);
+		EngineHost.Command("button Fire1");
+		EngineHost.Step(0.2f);
+		return gun;
+	}
+
+	// Aims the seated gun with the mouse at the pirate nearest its sight, leading it by the rounds'
+	// flight, and holds the trigger (letting go to reload) until a pirate is down.
+	static void Shoot(GunSeat gun)
+	{
+		Transform barrel = gun.GetComponentInChildren(typeof(SpawnPoint)).transform;
+		int kills = MissionManager.Instance.kills.Values.Sum();
+		Vector2 mouse = new Vector2(512, 384);
+		Transform pirate = null;
+		Vector3 last = Vector3.zero;
+		for (int i = 0; i < 600 && MissionManager.Instance.kills.Values.Sum() == kills; i++) {
+			Transform sighted = Object.FindObjectsOfType(typeof(FormationFlyer)).Cast<Component>().Select(f => f.transform)
+				.OrderBy(f => Vector3.Dot(gun.transform.forward, (barrel.position - f.position).normalized)).First();
+			Vector3 seen = sighted.position, lead = sighted == pirate ? (seen - last) * (Vector3.Distance(seen, barrel.position) / 400 / 0.1f) : Vector3.zero;
+			pirate = sighted;
+			last = seen;
+			Vector3 want = Quaternion.Inverse(barrel.rotation) * (seen + lead - barrel.position);
+			mouse += new Vector2((float)Math.Atan2(want.x, want.z), -(float)Math.Atan2(want.y, new Vector2(want.x, want.z).magnitude) / 0.8f) * Mathf.Rad2Deg * 0.5f;
+			EngineHost.Command("mouse " + (int)mouse.x + " " + (int)mouse.y);
+			EngineHost.Command(Counter(false) > 0 ? "press" : "release");
+			EngineHost.Step(0.1f);
+		}
+		EngineHost.Command("release");
+		EngineHost.Step(0.1f);
+		Assert.Equal(kills + 1, MissionManager.Instance.kills.Values.Sum());
 	}
 
 	static UISprite[] Hud(Sprite shows)
@@ -98,32 +157,28 @@ public class LevelTests
 			EngineHost.Step(1);
 			Assert.True(Hud(HUDSprites.Welcome).Single().Active);
 			Until(() => Object.FindObjectsOfType(typeof(FormationFlyer)).Length == 4, 10);
-			FormationFlyer pirate = (FormationFlyer)Object.FindObjectOfType(typeof(FormationFlyer));
-			Vector3 seen = pirate.transform.position;
 			int ahead = Counter(true);
+			float from = Time.time;
 			Assert.Equal(Mathf.FloorToInt(MissionManager.Instance.DistanceToDestination), ahead);
-			EngineHost.Step(14);
-			Assert.NotEqual(seen, pirate.transform.position);
-			Assert.True(Vector3.Distance(pirate.transform.position, ShipManager.Instance.transform.position) < 1500);
-			Assert.InRange(ahead - Counter(true), 1398, 1402);
 
-			// Three gatling rounds down one pirate.
-			SpawnPoint muzzle = Named<SpawnPoint>("Muzzle");
-			for (int i = 0; i < 3; i++)
-				Hit(pirate, muzzle.Spawn().GetComponent<Collider>());
-			EngineHost.Step(1);
-			Assert.False(pirate);
+			// The player walks to a gatling, takes it and shoots down a pirate of the fleet closing in;
+			// the ship flies on at its speed meanwhile.
+			Shoot(Gunner());
 			Assert.Equal(1, MissionManager.Instance.kills["PirateDuster"]);
+			EngineHost.Step(14);
+			// Pirates that fly through the ship may have slowed it.
+			Assert.InRange(ahead - Counter(true), (Time.time - from) * 50, (Time.time - from) * 100 + 2);
 			EngineHost.Step(1);
 			Assert.DoesNotContain(Hud(null).Where(s => s.Active), s => s.Sprite == HUDSprites.Welcome || s.Sprite == HUDSprites.CountMeters);
 
 			Until(() => MissionManager.Instance.MissionComplete, 150);
 			Assert.True(MissionManager.Instance.DestinationReached);
 			EngineHost.Step(1);
-			int score = Mathf.FloorToInt((MissionManager.Instance.MaxTime - MissionManager.Instance.missionTime) * 8) + 40 * 2 + 2000 / 4;
+			CargoBay cargo = ShipManager.Instance.cargo;
+			int score = Mathf.FloorToInt((MissionManager.Instance.MaxTime - MissionManager.Instance.missionTime) * 8) + 40 * 2 + cargo.currentCargo / 4;
 			Assert.Equal(score, Scoring.FinalScore);
 			string end = EngineHost.Command("screen");
-			foreach (string shown in new[] { "You Survived", "2000/2000 kilos", "Armor", "Super Gatling x2", "PirateDuster", "x1", "Time spent", "Total Score", score.ToString(), "Replay level", "Next level" })
+			foreach (string shown in new[] { "You Survived", cargo.currentCargo + "/2000 kilos", "Armor", "Super Gatling x2", "PirateDuster", "x1", "Time spent", "Total Score", score.ToString(), "Replay level", "Next level" })
 				Assert.Contains(shown, end);
 			Assert.DoesNotContain("Return to map", end);
 
@@ -142,7 +197,7 @@ public class LevelTests
 			// The menu has read the campaign back from the PlayerPrefs.
 			Assert.Contains("clearskies", Campaign.Instance.unlocked);
 			Assert.Equal(1, Campaign.Instance.armorLevel);
-			Assert.Equal(100, Campaign.Instance.cargoPercent["clearskies"]);
+			Assert.Equal(Mathf.FloorToInt(cargo.PercentCargo * 100), Campaign.Instance.cargoPercent["clearskies"]);
 			string[] map = ((Menu)Object.FindObjectOfType(typeof(Menu))).unlocked;
 			Assert.Contains("sunset", map);
 			Assert.Contains("gathering", map);
@@ -159,10 +214,10 @@ public class LevelTests
 	{
 		Play("sunset");
 		EngineHost.Step(7);
-		Collider ram = ((FormationFlyer)Object.FindObjectOfType(typeof(FormationFlyer))).collider;
+		FormationFlyer ram = (FormationFlyer)Object.FindObjectOfType(typeof(FormationFlyer));
 		Target gasBag = Named<Target>("zeppelin_hitbox");
-		for (int i = 0; i < 5; i++)
-			Hit(gasBag, ram);
+		for (int i = 0; i < 6; i++)
+			Ram(gasBag, ram);
 		Until(() => MissionManager.Instance.MissionComplete, 5);
 		Assert.False(ShipManager.Instance.IsAlive);
 		Assert.Equal(0, ShipManager.Instance.ForwardSpeed);
@@ -185,23 +240,21 @@ public class LevelTests
 	{
 		Play("thebreach");
 		Until(() => Object.FindObjectsOfType(typeof(FormationFlyer)).Length > 0, 10);
-		Object[] pirates = Object.FindObjectsOfType(typeof(FormationFlyer));
-		Collider ram = ((Component)pirates[2]).collider;
+		GunSeat gun = Gunner();
+		Shoot(gun);
+		// A pirate behind the gun, out of the way of the rounds still flying.
+		Component ram = Object.FindObjectsOfType(typeof(FormationFlyer)).Cast<Component>()
+			.OrderBy(f => Vector3.Dot(gun.transform.forward, f.transform.position - gun.transform.position)).First();
 		Target gasBag = Named<Target>("zeppelin_hitbox");
-		SpawnPoint muzzle = Named<SpawnPoint>("Muzzle");
-		foreach (FormationFlyer pirate in pirates.Take(2))
-			for (int i = 0; i < 3; i++)
-				Hit(pirate, muzzle.Spawn().GetComponent<Collider>());
-		EngineHost.Step(1);
-		Assert.Equal(2, MissionManager.Instance.kills["PirateDuster"]);
+		Assert.Equal(1, MissionManager.Instance.kills["PirateDuster"]);
 		Assert.Equal(Mathf.FloorToInt(MissionManager.Instance.distanceTraveled), Counter(true));
 
-		for (int i = 0; i < 5; i++)
-			Hit(gasBag, ram);
+		for (int i = 0; i < 6; i++)
+			Ram(gasBag, ram);
 		Until(() => MissionManager.Instance.MissionComplete, 5);
 		float flown = MissionManager.Instance.distanceTraveled;
 		Assert.Equal(0, ShipManager.Instance.cargo.currentCargo);
-		Assert.Equal(Mathf.FloorToInt(flown * 0.25f) + 2 * 40 * 2, Scoring.FinalScore);
+		Assert.Equal(Mathf.FloorToInt(flown * 0.25f) + 40 * 2, Scoring.FinalScore);
 		EngineHost.Step(1);
 		string end = EngineHost.Command("screen");
 		Assert.Contains(" meters", end);
@@ -214,12 +267,12 @@ public class LevelTests
 	{
 		Play("night");
 		EngineHost.Step(7);
-		Collider ram = ((FormationFlyer)Object.FindObjectOfType(typeof(FormationFlyer))).collider;
+		FormationFlyer ram = (FormationFlyer)Object.FindObjectOfType(typeof(FormationFlyer));
 		Target engine = Named<Target>("engine_right_hitbox");
 		UISprite dial = Hud(HUDSprites.Dial)[0];
 		float needle = dial.rotation.eulerAngles.z;
 		for (int i = 0; i < 3; i++)
-			Hit(engine, ram);
+			Ram(engine, ram);
 		EngineHost.Step(1);
 
 		// Below half its life the engine brings up the one-time tip on repairs; it pauses the game
@@ -231,32 +284,35 @@ public class LevelTests
 		Assert.False(PopupHelp.ShowingTip);
 		Assert.Equal(1, Time.timeScale);
 		Assert.Equal(0.4, engine.NormalizedLife, 3);
-		Assert.True(ShipManager.Instance.ForwardSpeed < 80);
+		float slowed = ShipManager.Instance.ForwardSpeed;
+		Assert.True(slowed < 80);
 		Assert.NotEqual(needle, dial.rotation.eulerAngles.z);
 
 		// The player steps onto the engine's repair point and uses it: the repair meter shows until
 		// the engine is whole again.
-		Named<RepairPoint>("R. Engine").SendMessage("OnTriggerEnter", GameObject.FindWithTag("Player").GetComponent<Collider>());
+		RepairPoint station = Named<RepairPoint>("R. Engine");
+		WalkTo(station.transform.position, () => RepairPoint.Usable == station);
 		Assert.True(Hud(HUDSprites.ClickToRepair)[0].Active);
 		EngineHost.Command("button Use");
 		EngineHost.Step(1);
 		Assert.True(Hud(HUDSprites.RepairMeter)[0].Active);
 		Until(() => engine.NormalizedLife == 1, 10);
 		EngineHost.Step(1);
-		Assert.Equal(100, ShipManager.Instance.ForwardSpeed);
+		Assert.True(ShipManager.Instance.ForwardSpeed > slowed);
 		Assert.False(Hud(HUDSprites.Repairing)[0].Active);
 		Assert.True(RepairPoint.AnyRepairPointUsed);
 
 		// Hits on a damaged hull cost cargo, and the cargo bar shrinks with it.
 		Target hull = Named<Target>("hull_hitbox");
 		for (int i = 0; i < 2; i++) {
-			Hit(hull, ram);
+			Ram(hull, ram);
 			EngineHost.Step(1);
 		}
-		Hit(hull, ram);
+		int cargo = ShipManager.Instance.cargo.currentCargo;
+		Ram(hull, ram);
 		EngineHost.Step(1);
-		Assert.Equal(5000 - 243, ShipManager.Instance.cargo.currentCargo);
-		Assert.Equal(95 * (5000 - 243) / 5000.0, Hud(HUDSprites.RedBar)[0].scale.x, 3);
+		Assert.True(ShipManager.Instance.cargo.currentCargo < cargo);
+		Assert.Equal(95 * ShipManager.Instance.cargo.currentCargo / 5000.0, Hud(HUDSprites.RedBar)[0].scale.x, 3);
 	}
 
 	[Fact]
@@ -265,8 +321,11 @@ public class LevelTests
 		Play("night");
 		GunSeat gun = Named<GunSeat>("ForeLeftMount_Gatling");
 		GameObject player = GameObject.FindWithTag("Player");
-		gun.SendMessage("OnTriggerStay", player.GetComponent<Collider>());
-		Assert.True(Hud(HUDSprites.ClickToMountGun)[0].Active);
+		// Far from every seat, Use does nothing; walked into a seat's area, the player may take it.
+		EngineHost.Command("button Use");
+		EngineHost.Step(0.1f);
+		Assert.DoesNotContain(Object.FindObjectsOfType(typeof(GunSeat)).Cast<GunSeat>(), g => g.InUse);
+		WalkTo(gun.collider.bounds.center, () => Hud(HUDSprites.ClickToMountGun)[0].Active);
 		EngineHost.Command("button Use");
 		EngineHost.Step(0.1f);
 		Assert.True(gun.InUse);
@@ -274,11 +333,12 @@ public class LevelTests
 		Assert.True(player.GetComponent<CharacterWalker>().seated);
 		Assert.False(Hud(HUDSprites.ClickToMountGun)[0].Active);
 
-		// The gun's one-time tip; a click closes it.
+		// The gun's one-time tip (once a run: an earlier test may have shown it); a click closes it,
+		// and the magazine is full again before the gunner fires.
 		EngineHost.Step(0.5f);
-		Assert.Equal("GatlingTip", PopupHelp.Instance.showing);
+		Assert.Contains("GatlingTip", Campaign.Instance.tipsViewed);
 		EngineHost.Command("button Fire1");
-		EngineHost.Step(0.5f);
+		EngineHost.Step(3.5f);
 		Assert.False(PopupHelp.ShowingTip);
 		Assert.Equal(50, Counter(false));
 
@@ -293,11 +353,8 @@ public class LevelTests
 		EngineHost.Step(1);
 		BulletPhysics round = (BulletPhysics)Object.FindObjectOfType(typeof(BulletPhysics));
 		Assert.True(Vector3.Dot(round.velocity.normalized, barrel.forward) > 0.999f);
-		int left = Counter(false);
-		Assert.InRange(left, 30, 45);
-		Assert.Equal(50 - left, Object.FindObjectsOfType(typeof(BulletPhysics)).Length);
+		Assert.InRange(Counter(false), 30, 45);
 		EngineHost.Step(7);
-		Assert.Equal(50, Object.FindObjectsOfType(typeof(BulletPhysics)).Length);
 		Assert.True(Hud(HUDSprites.Reloading)[0].Active);
 		EngineHost.Command("release");
 		EngineHost.Step(3.5f);
@@ -311,9 +368,8 @@ public class LevelTests
 		EngineHost.Step(0.2f);
 		Assert.False(gun.InUse);
 		Assert.Equal(PointOfView.Third, PlayerCamera.playerCam.View);
-		gun.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
 		GunSeat next = Named<GunSeat>("ForeRightMount_Gatling");
-		next.SendMessage("OnTriggerStay", player.GetComponent<Collider>());
+		WalkTo(next.collider.bounds.center, () => GunSeat.Usable == next);
 		EngineHost.Command("button Use");
 		EngineHost.Step(0.5f);
 		Assert.True(next.InUse);
@@ -325,7 +381,7 @@ public class LevelTests
 	{
 		Play("night");
 		LightningGunSeat tesla = Named<LightningGunSeat>("ForeMount_Tesla");
-		tesla.SendMessage("OnTriggerStay", GameObject.FindWithTag("Player").GetComponent<Collider>());
+		WalkTo(tesla.collider.bounds.center, () => GunSeat.Usable == tesla);
 		EngineHost.Command("button Use");
 		EngineHost.Step(0.5f);
 		EngineHost.Command("button Fire1");

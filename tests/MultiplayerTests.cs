@@ -402,15 +402,12 @@ public class MultiplayerTests : IDisposable
 		Until(() => Application.loadedLevelName == level && MultiplayerGame.Current != null && MultiplayerGame.Current.Begun);
 		OtherDoes("screen", "scene: " + level, true);
 
-		// The owner's ship is lost (rammed where the gas bag is hit, as the engine's trigger would
-		// report it): the mission ends on both sides.
+		// The owner's ship is lost (rammed where the gas bag is hit): the mission ends on both sides.
 		Until(() => Object.FindObjectOfType(typeof(FormationFlyer)) != null);
-		Collider ram = ((FormationFlyer)Object.FindObjectOfType(typeof(FormationFlyer))).collider;
+		FormationFlyer ram = (FormationFlyer)Object.FindObjectOfType(typeof(FormationFlyer));
 		Target gasBag = Object.FindObjectsOfType(typeof(Target)).Cast<Target>().First(t => t.name == "zeppelin_hitbox");
-		for (int i = 0; i < 5; i++) {
-			gasBag.SendMessage("OnTriggerEnter", ram);
-			gasBag.SendMessage("OnTriggerExit", ram);
-		}
+		for (int i = 0; i < 6; i++)
+			LevelTests.Ram(gasBag, ram);
 		Until(() => MissionManager.Instance.MissionComplete && Shows("Return to Lobby"));
 		OtherSees("Return to Lobby");
 

@@ -259,6 +259,7 @@ namespace UnityEngine
 				Time.fixedTime += Time.fixedDeltaTime;
 				Time.inFixedStep = true;
 				Each("FixedUpdate", null, false, true);
+				Physics.Step();
 				Time.inFixedStep = false;
 			}
 			Each("Update", null, false, true);

@@ -1,5 +1,8 @@
-// Stand-in for the Unity engine: physics components and queries. Nothing is simulated: bodies and
-// colliders hold the values set on them, casts and overlaps find nothing, collisions never happen.
+// Stand-in for the Unity engine: physics components and queries. Nothing is simulated (no forces,
+// gravity or pushing apart): bodies hold the values set on them, while casts, overlaps and the contact
+// messages of each fixed step are answered from the colliders' world bounds.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public struct LayerMask
@@ -74,6 +77,9 @@ namespace UnityEngine
 
 	public class CharacterController : Collider
 	{
+		// Unity's default capsule: radius 0.5, height 2, about the object's position.
+		internal override Vector3 LocalSize() { return new Vector3(1f, 2f, 1f); }
+
 		// Nothing blocks the way: the object moves by the whole motion.
 		public void Move(Vector3 motion) { transform.position = transform.position + motion; }
 	}
@@ -96,10 +102,113 @@ namespace UnityEngine
 	{
 		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
-		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo) { hitInfo = new RaycastHit(); return false; }
-		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask) { hitInfo = new RaycastHit(); return false; }
-		public static Collider[] OverlapSphere(Vector3 position, float radius) { return new Collider[0]; }
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) { return new Collider[0]; }
-		public static void IgnoreCollision(Collider a, Collider b, bool ignore) { }
+		const int DefaultRaycastLayers = ~(1 << 2);
+		static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
+		static Dictionary<(Collider, Collider), bool> touching = new Dictionary<(Collider, Collider), bool>();
+
+		// The colliders of active objects on the layers of the mask.
+		static List<Collider> Colliders(int layerMask)
+		{
+			List<Collider> found = new List<Collider>();
+			foreach (GameObject go in Engine.Objects())
+				if (go.activeFlag && !go.destroyed && (layerMask & (1 << go.layer)) != 0)
+					foreach (Component c in go.components)
+						if (c is Collider && !c.destroyed) found.Add((Collider) c);
+			return found;
+		}
+
+		static float At(Vector3 v, int axis) { return axis == 0 ? v.x : axis == 1 ? v.y : v.z; }
+
+		// The segment crosses the nearest face of a box that it starts outside of at start + (end - start) * enter.
+		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo) { return Linecast(start, end, out hitInfo, DefaultRaycastLayers); }
+		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask)
+		{
+			hitInfo = new RaycastHit();
+			Vector3 d = end - start;
+			float nearest = 2f;
+			foreach (Collider c in Colliders(layerMask))
+			{
+				Bounds b = c.bounds;
+				float enter = 0f, exit = 1f;
+				int axis = -1;
+				for (int i = 0; i < 3; i++)
+				{
+					float s = At(start, i), v = At(d, i), lo = At(b.min, i), hi = At(b.max, i);
+					if (Mathf.Abs(v) < 1e-6f) { if (s < lo || s > hi) exit = -1f; continue; }
+					float t1 = (lo - s) / v, t2 = (hi - s) / v;
+					if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
+					if (t1 > enter) { enter = t1; axis = i; }
+					exit = Mathf.Min(exit, t2);
+				}
+				if (axis < 0 || enter > exit || enter >= nearest) continue;
+				nearest = enter;
+				hitInfo.point = start + d * enter;
+				hitInfo.normal = new Vector3(axis == 0 ? (d.x > 0f ? -1f : 1f) : 0f, axis == 1 ? (d.y > 0f ? -1f : 1f) : 0f, axis == 2 ? (d.z > 0f ? -1f : 1f) : 0f);
+				hitInfo.collider = c;
+			}
+			return hitInfo.collider != null;
+		}
+
+		public static Collider[] OverlapSphere(Vector3 position, float radius) { return OverlapSphere(position, radius, DefaultRaycastLayers); }
+		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
+		{
+			return Colliders(layerMask).FindAll(c => {
+				Bounds b = c.bounds;
+				Vector3 min = b.min, max = b.max;
+				Vector3 closest = new Vector3(Mathf.Clamp(position.x, min.x, max.x), Mathf.Clamp(position.y, min.y, max.y), Mathf.Clamp(position.z, min.z, max.z));
+				return (closest - position).sqrMagnitude <= radius * radius;
+			}).ToArray();
+		}
+
+		public static void IgnoreCollision(Collider a, Collider b, bool ignore)
+		{
+			if (ignore) { ignored.Add((a, b)); ignored.Add((b, a)); }
+			else { ignored.Remove((a, b)); ignored.Remove((b, a)); }
+		}
+
+		// What makes a collider take part in contacts: its own CharacterController, or the Rigidbody
+		// on its object or a parent.
+		static Component Body(Collider c)
+		{
+			if (c is CharacterController) return c;
+			for (Transform t = c.transform; t != null; t = t.parent)
+			{
+				Component body = t.GetComponent(typeof(Rigidbody));
+				if (body != null) return body;
+			}
+			return null;
+		}
+
+		static void Send(Collider a, Collider b, string message, bool trigger)
+		{
+			a.gameObject.SendMessage(message, trigger ? (object) b : new Collision { collider = b }, SendMessageOptions.DontRequireReceiver);
+			b.gameObject.SendMessage(message, trigger ? (object) a : new Collision { collider = a }, SendMessageOptions.DontRequireReceiver);
+		}
+
+		// One fixed step's contacts, where at least one side has a body: OnTriggerEnter, Stay and Exit
+		// where a trigger's bounds start, go on and stop overlapping another collider's (a destroyed
+		// or deactivated collider stops), OnCollisionEnter where two solid colliders start to.
+		internal static void Step()
+		{
+			List<Collider> all = Colliders(-1);
+			Bounds[] bounds = all.ConvertAll(c => c.bounds).ToArray();
+			Dictionary<(Collider, Collider), bool> now = new Dictionary<(Collider, Collider), bool>();
+			for (int i = 0; i < all.Count; i++)
+				for (int j = i + 1; j < all.Count; j++)
+				{
+					Collider a = all[i], b = all[j];
+					Component bodyA = Body(a), bodyB = Body(b);
+					if ((bodyA == null && bodyB == null) || bodyA == bodyB || ignored.Contains((a, b))) continue;
+					Vector3 minA = bounds[i].min, maxA = bounds[i].max, minB = bounds[j].min, maxB = bounds[j].max;
+					if (minA.x > maxB.x || minB.x > maxA.x || minA.y > maxB.y || minB.y > maxA.y || minA.z > maxB.z || minB.z > maxA.z) continue;
+					bool trigger = a.isTrigger || b.isTrigger, was = touching.ContainsKey((a, b));
+					now[(a, b)] = trigger;
+					if (trigger) Send(a, b, was ? "OnTriggerStay" : "OnTriggerEnter", true);
+					else if (!was) Send(a, b, "OnCollisionEnter", false);
+				}
+			foreach (KeyValuePair<(Collider, Collider), bool> pair in touching)
+				if (pair.Value && !now.ContainsKey(pair.Key)) Send(pair.Key.Item1, pair.Key.Item2, "OnTriggerExit", true);
+			touching = now;
+		}
 	}
 }
