@@ -431,4 +431,29 @@ public class MultiplayerTests : IDisposable
 		OtherClicks("Leave", "scene: lobby");
 		Until(() => theirs == null && MultiplayerGame.Current.Players.Length == 1);
 	}
+
+	[Fact]
+	public void APlayerWhoReachesTheLobbyAfterTheGameWasMadeSeesItsChangesJoinsAndLoadsItsLevel()
+	{
+		string prefs = SignedIn("gunner", "flak1234");
+		ToLobby(false);
+		Until(() => { Click("CREATE A GAME"); return Mgr.IsInLobby; });
+		Until(() => { Click("Create Game"); return !Mgr.Lobby.inGame; });
+		other = new OtherPlayer(prefs, portal.Urls.First());
+		OtherDoes("click > or continue to the lite version <", "scene: menu", true);
+		OtherDoes("click MultiPlayer", "scene: lobby", true);
+		OtherSees("pilot's Game");
+		Until(() => { Click("giMapName"); return Shows("giMapDropDown"); });
+		Until(() => { Click("Night Battle"); return Mgr.Lobby.level == Level("Night Battle"); });
+		OtherSees("Map: Night Battle");
+		OtherClicks("JoinGiantBox", "Joined " + Mgr.Lobby.uniqueKey);
+		Until(() => Mgr.GetLobbyPlayers().Length == 2);
+		Until(() => { Click("Edit game details"); return Shows("Apply Changes"); });
+		Until(() => { Click("Private game"); return Mgr.Lobby.isPrivate; });
+		Until(() => { Click("Apply Changes"); return !Shows("Apply Changes"); });
+		OtherSees("PRIVATE GAME");
+		StartTheGame();
+		Until(() => Mgr.Lobby.roomId > 0);
+		OtherDoes("screen", "Received room id from lobby owner: " + Mgr.Lobby.roomId, true);
+	}
 }

@@ -181,6 +181,9 @@ public class EventServer : IDisposable
 					foreach (VWCacheEntry entry in cache.GetState())
 						if (entry.Data.Channel == e.Channel)
 							Deliver(host, entry.Sent);
+					foreach (Control held in controls.Values)
+						if (held.Channel == e.Channel && held.Holder != 0)
+							Deliver(host, Stamp(VWCommonEvents.GiveControl(held.Subject, held.Holder, held.Channel)));
 				}
 				return;
 			case "Leave":
