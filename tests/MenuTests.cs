@@ -247,6 +247,23 @@ public class MenuTests : IDisposable
 	}
 
 	[Fact]
+	public void BoughtShowsTheSerialPopupOverTheMenuAndAnActivationStaysUnpaid()
+	{
+		SavedCampaign("\"clearskies\",\"gathering\",\"broadsides\"", "");
+		using (Run run = new Run(prefs, url)) {
+			run.AtUpsell();
+			run.Send("click BoughtButton", "wait 1", "click Breach", "wait 1");
+			string popup = run.Screen();
+			Assert.Contains("click: no enabled control Breach", popup);
+			Assert.Contains("Enter your Serial Code", popup);
+			run.Send("type 1 TEST-0001-AAAA", "wait 0.2", "click GrayButton", "wait 0.2", "type 1 pilot", "type 2 skyward", "wait 0.2", "click Finish", "wait 1.5");
+			string menu = run.Screen();
+			Assert.Contains("Label\t\t\tBreachLock", menu);
+			Assert.Contains("Button\t\t\tBuyNow", menu);
+		}
+	}
+
+	[Fact]
 	public void UpsellBuysInTheStoreOrGoesOnToTheLiteVersion()
 	{
 		using (Run run = new Run(prefs, url)) {

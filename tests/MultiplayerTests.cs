@@ -105,7 +105,7 @@ public class MultiplayerTests : IDisposable
 	}
 
 	/// <summary>
-	/// A PlayerPrefs file holding the session that signing in stores.
+	/// A PlayerPrefs file holding the session, name and password that signing in stores.
 	/// </summary>
 	static string SignedIn(string name, string password)
 	{
@@ -114,6 +114,8 @@ public class MultiplayerTests : IDisposable
 		EngineHost.PlayerPrefsPath = prefs;
 		Assert.True(SolraLio.Init(Done(SolraLio.Load()).data));
 		Assert.True(AccountManager.IsLoginSuccess(Done(AccountManager.Login(name, password))));
+		PlayerPrefs.SetString("MuseUsername", name);
+		PlayerPrefs.SetString("MusePassword", AES.Encrypt(password));
 		PlayerPrefs.Save();
 		return prefs;
 	}
@@ -227,13 +229,11 @@ public class MultiplayerTests : IDisposable
 		WebApplication earlier = PortalApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
 		earlier.StartAsync().Wait();
 		Environment.SetEnvironmentVariable("http_proxy", earlier.Urls.First());
-		string prefs = SignedIn("pilot", "skyward");
-		earlier.StopAsync().Wait();
-		Environment.SetEnvironmentVariable("http_proxy", portal.Urls.First());
-
-		ToMenu(prefs);
+		ToMenu(SignedIn("pilot", "skyward"));
 		Assert.True(AccountManager.IsUserLoggedIn());
 		Until(() => Shows("\tMultiPlayer\n"));
+		earlier.StopAsync().Wait();
+		Environment.SetEnvironmentVariable("http_proxy", portal.Urls.First());
 		Click("MultiPlayer");
 		Until(() => !AccountManager.IsUserLoggedIn());
 		EngineHost.Step(1);

@@ -82,6 +82,7 @@ public class MuseLoginWindow : MonoBehaviour
     private void Awake()
     {
         _instance = this;
+        loginWindow.windowRect = new Rect(0, 0, Screen.width, Screen.height);
         loginWindow.Vertical = MuseWindow.Position.Center;
         loginWindow.Horizontal = MuseWindow.Position.Center;
         loginWindow.Function = LoginPopup;

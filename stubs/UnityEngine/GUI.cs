@@ -45,6 +45,9 @@ namespace UnityEngine
 		static string activeClick;
 		static int activeClickIndex, clicksSeen;
 		static Dictionary<int, string> activeType = new Dictionary<int, string>();
+		// A window brought to the front that covers the screen takes every click: the one of the last
+		// pass (BringWindowToFront comes after GUI.Window), the one of this pass, the window being drawn.
+		static int front = -1, nextFront = -1, covering = -1, inWindow = -1;
 
 		internal static void Reset()
 		{
@@ -55,6 +58,7 @@ namespace UnityEngine
 			activeType = new Dictionary<int, string>();
 			currentSkin = null;
 			defaultSkin = null;
+			front = nextFront = -1;
 			BeginScript();
 			Event.current = null;
 		}
@@ -94,6 +98,8 @@ namespace UnityEngine
 				GUILayoutUtility.nextX = 0f;
 				tooltip = "";
 				clicksSeen = 0;
+				front = nextFront;
+				nextFront = covering = -1;
 				onGui();
 			}
 			screen = drawn;
@@ -116,7 +122,7 @@ namespace UnityEngine
 		// Records a control; answers true if it takes the pending click.
 		internal static bool Control(string kind, GUIContent content, GUIStyle style, Rect? rect)
 		{
-			var d = new Drawn { kind = kind, text = content.text ?? "", tooltip = content.tooltip ?? "", style = style == null ? "" : style.name, disabled = !enabled };
+			var d = new Drawn { kind = kind, text = content.text ?? "", tooltip = content.tooltip ?? "", style = style == null ? "" : style.name, disabled = !enabled || front != -1 && inWindow != front };
 			drawn.Add(d);
 			if (rect.HasValue)
 			{
@@ -124,7 +130,7 @@ namespace UnityEngine
 				Vector2 m = Input.GuiMouse - offset;
 				if (m.x >= r.x && m.y >= r.y && m.x < r.x + r.width && m.y < r.y + r.height && d.tooltip.Length > 0) tooltip = d.tooltip;
 			}
-			if (activeClick == null || !enabled || !Clickable(kind) || Event.current.type == EventType.Layout) return false;
+			if (activeClick == null || d.disabled || !Clickable(kind) || Event.current.type == EventType.Layout) return false;
 			if (activeClick != d.text && activeClick != d.tooltip && activeClick != d.style) return false;
 			if (++clicksSeen < activeClickIndex) return false;
 			activeClick = null;
@@ -170,6 +176,9 @@ namespace UnityEngine
 		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { return Window(id, clientRect, func, text, skin.GetStyle("window")); }
 		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style)
 		{
+			int outer = inWindow;
+			inWindow = id;
+			if (clientRect.x <= 0 && clientRect.y <= 0 && clientRect.xMax >= Screen.width && clientRect.yMax >= Screen.height) covering = id;
 			Control("Window", GUIContent.Of(text), style, null);
 			Push(new Vector2(clientRect.x, clientRect.y));
 			// Unity calls a window's function apart from the script's own controls, so what it sets
@@ -177,10 +186,10 @@ namespace UnityEngine
 			bool wasEnabled = enabled;
 			Color wasColor = color;
 			try { func(id); }
-			finally { Pop(); enabled = wasEnabled; color = wasColor; }
+			finally { Pop(); enabled = wasEnabled; color = wasColor; inWindow = outer; }
 			return clientRect;
 		}
-		public static void BringWindowToFront(int windowID) { }
+		public static void BringWindowToFront(int windowID) { if (windowID == covering) nextFront = windowID; }
 		public static void BringWindowToBack(int windowID) { }
 		public static void FocusWindow(int windowID) { }
 
