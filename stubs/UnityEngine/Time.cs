@@ -1,32 +1,34 @@
-// Stand-in for the Unity engine: Time, a game clock that advances 1/60 s (times timeScale) each frame.
+// Stand-in for the Unity engine: Time, a game clock that advances 1/60 s (times timeScale) each frame, and the real time since the start.
+using System.Diagnostics;
+
 namespace UnityEngine
 {
 	public static class Time
 	{
 		internal const float FrameStep = 1f / 60f;
-		internal static float fixedTime, unscaled;
+		internal static float fixedTime;
 		internal static bool inFixedStep;
 		static float dt = FrameStep;
+		static readonly Stopwatch clock = Stopwatch.StartNew();
 
 		public static float time { get; private set; }
 		public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : dt; } }
 		public static float timeScale = 1f;
 		public static float fixedDeltaTime = 0.02f;
 		public static int frameCount { get; private set; }
-		// The unscaled clock of the frames: the Player paces them in real time, tests step them.
-		public static float realtimeSinceStartup { get { return unscaled; } }
+		public static float realtimeSinceStartup { get { return (float) clock.Elapsed.TotalSeconds; } }
 
 		internal static void BeginFrame()
 		{
 			frameCount++;
-			unscaled += FrameStep;
 			dt = FrameStep * timeScale;
 			time += dt;
 		}
 
 		internal static void Reset()
 		{
-			time = fixedTime = unscaled = 0f;
+			time = fixedTime = 0f;
+			clock.Restart();
 			dt = FrameStep;
 			timeScale = 1f;
 			fixedDeltaTime = 0.02f;
