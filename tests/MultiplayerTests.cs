@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -430,6 +431,34 @@ public class MultiplayerTests : IDisposable
 		OtherClicks("Leave this game", "Are you sure you want to leave?");
 		OtherClicks("Leave", "scene: lobby");
 		Until(() => theirs == null && MultiplayerGame.Current.Players.Length == 1);
+	}
+
+	[Fact]
+	public void AGunSeatTheOtherPlayerTakesTurnsAndFiresHereUnderHisControlAndComesBackWhenHeLeavesItOrTheGame()
+	{
+		ToLobby(true);
+		BothInAGame();
+		StartTheGame();
+		GunSeat gun = (GunSeat)GameObject.Find("ForeRightMount_Gatling").GetComponent(typeof(GunSeat));
+		Transform yaw = gun.transform.Find("Yaw"), muzzle = gun.GetComponentInChildren(typeof(SpawnPoint)).transform;
+		FieldInfo controller = typeof(GunSeat).GetField("controllerId", BindingFlags.NonPublic | BindingFlags.Instance);
+
+		// The other Player (gunner, user 2) walks from its start into the fore-right gatling's area,
+		// takes the seat, swings the gun right and fires: here the gun turns and fires under his control.
+		other.Send(string.Join("\n", Enumerable.Repeat("key w", 20)) + "\nbutton Use\nwait 0.5\nmouse 700 384\nwait 1\npress");
+		Until(() => Object.FindObjectsOfType(typeof(BulletPhysics)).Cast<BulletPhysics>().Any(r => Vector3.Dot(r.velocity.normalized, muzzle.forward) > 0.999f));
+		Assert.False(gun.localObject);
+		Assert.Equal(2L, controller.GetValue(gun));
+		Assert.InRange(yaw.localEulerAngles.y, 45, 50);
+
+		// He walks off the seat: the gun is this side's again. He takes it once more and leaves the game:
+		// the same.
+		other.Send("release\nkey w\nwait 0.2\nkey w");
+		Until(() => gun.localObject && (long)controller.GetValue(gun) == 0);
+		other.Send("button Use");
+		Until(() => !gun.localObject);
+		other.Dispose();
+		Until(() => gun.localObject && (long)controller.GetValue(gun) == 0);
 	}
 
 	[Fact]

@@ -124,6 +124,7 @@ public class GunSeat : MonoBehaviour
 			if (this.sitsT != null)
 			{
 				SpriteHUD.Instance.SetReticle(Color.white, this.reticleType, this.reticle, this.currentAmmunition, this.ammunition, this.ReloadPercent);
+				this.lastSeatedAt = Time.time;
 			}
 		}
 		else
@@ -135,6 +136,13 @@ public class GunSeat : MonoBehaviour
 	private void SetGunName(string gunName)
 	{
 		base.name = gunName;
+		if (MultiplayerGame.IsNetworkGame && !this.registered)
+		{
+			this.evt = new VWEvent("GState", base.name, VWEvent.Delivery.Unverified, VWEvent.Caching.Cache, "");
+			this.fireEvent = new VWEvent("Fire", base.name, VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, "");
+			NetworkObjectManager.Instance.RegisterObject(base.gameObject, this.OnSendUpdates, this.OnReceiveEvent);
+			this.registered = true;
+		}
 	}
 
 	public virtual void RemoteUpdate()
