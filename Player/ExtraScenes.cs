@@ -1,5 +1,6 @@
 // The engine's host part for the scenes that only a few scripts make up: items and inventory,
-// the debug console, the avatar, the OBJ export and the scripts that are their own tests.
+// the debug console, the avatar, the OBJ export, the scripts that are their own tests and the
+// IMGUI in-flight display.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -141,6 +142,28 @@ namespace Player
 		public static void BuildStructTest() { new GameObject("StructTest").AddComponent<StructTest>(); }
 		public static void BuildJsonTesting() { new GameObject("JsonTesting").AddComponent<JsonTesting>(); }
 		public static void BuildMemoryTweak() { new GameObject("MemoryTweak").AddComponent<MemoryTweak>().mb = 10; }
+
+		// The IMGUI in-flight display that the levels replaced with SpriteHUD, over a plain ship: its
+		// cargo bay's hit zone with a repair station (the dial), a mission (the distance) and the
+		// cursor lock (Esc pauses).
+		public static void BuildHud()
+		{
+			Scenes.Camera();
+			new GameObject("Mission").AddComponent<MissionManager>();
+			new GameObject("LockCursor").AddComponent<LockCursor>();
+			GameObject ship = new GameObject("Ship");
+			ship.AddComponent<ShipManager>();
+			GameObject hull = LevelScenes.Child(ship, "hull_hitbox", Vector3.zero);
+			hull.AddComponent<CargoBay>();
+			GameObject station = LevelScenes.Child(ship, "Cargo Bay", Vector3.zero);
+			station.AddComponent<RepairPoint>().repairTarget = hull.AddComponent<Target>();
+			LevelScenes.Child(station, "Indicator", Vector3.zero).AddComponent<MeshRenderer>();
+			HUD hud = new GameObject("HUD").AddComponent<HUD>();
+			hud.radarWedge = new Texture2D(200, 200);
+			hud.dialTexture = new Texture2D(64, 64);
+			hud.cargoFull = new Texture2D(390, 8);
+			hud.cargoEmpty = new Texture2D(390, 8);
+		}
 	}
 
 	/// <summary>

@@ -78,7 +78,7 @@ namespace Player
 			return EngineHost.Prefab(model);
 		}
 
-		static AnimationParameters Clip(string name, string[] axes)
+		internal static AnimationParameters Clip(string name, string[] axes)
 		{
 			AnimationParameters clip = new AnimationParameters();
 			clip.name = name;

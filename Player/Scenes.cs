@@ -30,6 +30,7 @@ namespace Player
 			Register("structtest", ExtraScenes.BuildStructTest);
 			Register("jsontesting", ExtraScenes.BuildJsonTesting);
 			Register("memorytweak", ExtraScenes.BuildMemoryTweak);
+			Register("hud", ExtraScenes.BuildHud);
 		}
 
 		static void Register(string name, Action build)
@@ -153,12 +154,14 @@ namespace Player
 
 			cam.GetComponent<Camera>().orthographicSize = 5;
 			// The ship on the customizer's stand, in front of the camera at the customizer's end of
-			// the path: a mount at each place that the campaign's loadouts name.
+			// the path: a mount at each place of the level's ship.
 			GameObject ship = new GameObject("Ship");
 			Mount(ship, Guns.Location.ForeLeft, new Vector3(18, 2, 5));
 			Mount(ship, Guns.Location.ForeRight, new Vector3(22, 2, 5));
 			Mount(ship, Guns.Location.AftLeft, new Vector3(18, -2, 5));
 			Mount(ship, Guns.Location.AftRight, new Vector3(22, -2, 5));
+			Mount(ship, Guns.Location.Fore, new Vector3(20, 3, 5));
+			Mount(ship, Guns.Location.Aft, new Vector3(20, -3, 5));
 
 			GameObject go = new GameObject("Menu");
 			go.AddComponent<Dropdown>();
@@ -176,6 +179,18 @@ namespace Player
 			menu.customizeToMainSpline = Spline("customizeToMain", customize, main);
 			menu.customizeToMapSpline = Spline("customizeToMap", customize, map);
 			menu.creditsScreen = new Texture2D(840, 480);
+			// The captain at the ship's wheel (it spins when a level opens), on the main view's axis and
+			// moved out with the screen's width to the side where its mark stands at 840 x 480.
+			GameObject captain = new GameObject("Captain");
+			captain.transform.position = new Vector3(0, -1, 0);
+			captain.AddComponent<Animation>();
+			menu.character = captain.AddComponent<AnimationManager>();
+			menu.character.animations = new AnimationParameters[] { LobbyScenes.Clip("idle", null), LobbyScenes.Clip("wheelspin", null) };
+			menu.wheel = LevelScenes.Child(captain, "Wheel", new Vector3(0, 1, -1)).AddComponent<SpinOnCommand>();
+			menu.wheel.spinAmount = new Vector3(0, 0, 360);
+			GameObject mark = new GameObject("CaptainAt840x480");
+			mark.transform.position = new Vector3(4, -1, 0);
+			captain.AddComponent<AspectRatioAdjustment>().relativeTo = mark.transform;
 		}
 	}
 }
