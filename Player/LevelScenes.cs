@@ -42,7 +42,7 @@ namespace Player
 			formation.AddComponent<Formation>();
 			formation.AddComponent<Strafer>().preferredRange = 150;
 			EngineHost.Prefab(formation);
-			GameObject enemy = Enemy("PirateDuster", 30);
+			GameObject enemy = Enemy("PirateDuster", 30, Round("PirateRound", Allegiance.Pirate, 1, 300));
 
 			GameObject mission = new GameObject("Mission");
 			MissionManager manager = mission.AddComponent<MissionManager>();
@@ -99,7 +99,10 @@ namespace Player
 			new GameObject("Achievements").AddComponent<Achievements>().gameId = Levels.GameId;
 		}
 
-		static GameObject Enemy(string type, float life)
+		// The layer the pirates fly on, that the guns' sensors look for.
+		internal const int PirateLayer = 8;
+
+		static GameObject Enemy(string type, float life, GameObject shot)
 		{
 			GameObject enemy = new GameObject(type);
 			FormationFlyer flyer = enemy.AddComponent<FormationFlyer>();
@@ -111,12 +114,32 @@ namespace Player
 			Target target = enemy.AddComponent<Target>();
 			target.side = Allegiance.Pirate;
 			target.life = life;
+			// A dying craft spirals down, trailing smoke, and is taken away by its DeathSpiral.
+			target.destroyOnDeath = false;
+			enemy.AddComponent<DeathSpiral>();
+			GameObject smoke = Child(enemy, "Smoke", Vector3.zero);
+			smoke.AddComponent<ParticleEmitter>().emit = false;
+			target.smoker = smoke.AddComponent<SmokingTarget>();
+			enemy.layer = PirateLayer;
 			enemy.AddComponent<CapsuleCollider>().radius = 3;
 			// Flown by its script, so its body only reports the contacts.
 			enemy.AddComponent<Rigidbody>().isKinematic = true;
 			DamageSource ram = enemy.AddComponent<DamageSource>();
 			ram.side = Allegiance.Pirate;
 			ram.damage = 20;
+			// Its gun bursts at the ship's hit zones after the turret's start delay; its blip shows on
+			// the radar.
+			GameObject turret = Child(enemy, "Turret", Vector3.zero);
+			AutoTurret aim = turret.AddComponent<AutoTurret>();
+			aim.minTime = 4;
+			aim.maxTime = 8;
+			SpawnPoint gun = turret.AddComponent<SpawnPoint>();
+			gun.spawned = shot;
+			gun.delay = 0.1f;
+			gun.initialSpeed = 300;
+			RadarBlip blip = turret.AddComponent<RadarBlip>();
+			blip.activeTexture = new Texture2D(8, 8);
+			blip.inactiveTexture = new Texture2D(8, 8);
 			return EngineHost.Prefab(enemy);
 		}
 
@@ -156,23 +179,13 @@ namespace Player
 			player.AddComponent<CharacterController>();
 			player.AddComponent<CharacterWalker>();
 			player.AddComponent<MouseLook>().axes = MouseLook.RotationAxes.MouseX;
+			// Fallen off the ship, the player is put back on deck.
+			player.transform.position = new Vector3(0, 1, 6);
+			player.AddComponent<FallRecovery>().triggerHeight = -50;
 			EngineHost.Prefab(player);
 
-			GameObject round = new GameObject("GatlingRound");
-			round.AddComponent<BulletPhysics>().useGravity = false;
-			DamageSource bullet = round.AddComponent<DamageSource>();
-			bullet.damage = 10;
-			bullet.destroyAfterHit = 0;
-			bullet.showHitsInHUD = true;
-			round.AddComponent<Rigidbody>().isKinematic = true;
-			// As Bullet grows its own: the trigger spans two physics steps of travel behind the round.
-			CapsuleCollider roundCollider = round.AddComponent<CapsuleCollider>();
-			roundCollider.isTrigger = true;
-			roundCollider.radius = 0.5f;
-			roundCollider.direction = 2;
-			roundCollider.height = 400 * 0.02f * 2;
-			roundCollider.center = new Vector3(0, 0, -roundCollider.height * 0.5f);
-			EngineHost.Prefab(round);
+			GameObject round = Round("GatlingRound", Allegiance.Icarus, 10, 400);
+			GameObject heavyRound = Round("SuperGatlingRound", Allegiance.Icarus, 20, 400);
 
 			GameObject arc = new GameObject("TeslaArc");
 			arc.AddComponent<LightningArc>();
@@ -180,26 +193,23 @@ namespace Player
 			arc.AddComponent<DamageSource>().damage = 15;
 			EngineHost.Prefab(arc);
 
-			SpawnPoint muzzle;
-			GunSeat gatling = Gun<GunSeat>("Gatling", Guns.Type.Gatling, round, "GatlingTip", out muzzle);
-			gatling.ammunition = 50;
-			gatling.reloadTime = 3;
-			gatling.shake = 0.2f;
-			muzzle.delay = 0.1f;
-			muzzle.initialSpeed = 400;
-			LightningGunSeat tesla = Gun<LightningGunSeat>("Tesla", Guns.Type.Lightning, arc, "TeslaTip", out muzzle);
-			tesla.ammunition = 1;
-			tesla.reloadTime = 2;
-			tesla.reticleType = GunSeat.ReticleType.Circle;
-			muzzle.continuousEmission = false;
-			muzzle.spawnParticles = muzzle.gameObject.AddComponent<ParticleEmitter>();
-			muzzle.spawnParticles.emit = false;
+			// The cannon's shot: a cone hit test along the barrel, made once by the shot's own spawner.
+			GameObject flash = EngineHost.Prefab(new GameObject("CannonFlash"));
+			GameObject blast = Blast("CannonBlast", 60, flash);
+			GameObject heavyBlast = Blast("SuperCannonBlast", 100, flash);
+			GameObject rocket = Rocket("Rocket", 25);
+			GameObject heavyRocket = Rocket("SuperRocket", 40);
 
 			GameObject ship = new GameObject("Ship");
 			ship.transform.position = shipPosition;
 			ShipManager manager = ship.AddComponent<ShipManager>();
 			Guns guns = ship.AddComponent<Guns>();
-			guns.gunPrefabs = new GameObject[] { EngineHost.Prefab(gatling.gameObject), EngineHost.Prefab(tesla.gameObject) };
+			guns.gunPrefabs = new GameObject[] {
+				Gatling("Gatling", Guns.Type.Gatling, round, 50, 0.1f), Gatling("SuperGatling", Guns.Type.SuperGatling, heavyRound, 100, 0.07f),
+				Cannon("Cannon", Guns.Type.Cannon, blast, 6), Cannon("SuperCannon", Guns.Type.SuperCannon, heavyBlast, 10),
+				Tesla("Tesla", Guns.Type.Lightning, arc, 3), Tesla("SuperTesla", Guns.Type.SuperLightning, arc, 5),
+				Rockets("Rockets", Guns.Type.Rocket, rocket, 12), Rockets("SuperRockets", Guns.Type.SuperRocket, heavyRocket, 20)
+			};
 			guns.mounted = new Guns.Pair[] {
 				Pair(Guns.Location.ForeLeft, Guns.Type.Gatling), Pair(Guns.Location.ForeRight, Guns.Type.Gatling),
 				Pair(Guns.Location.AftLeft, Guns.Type.Gatling), Pair(Guns.Location.AftRight, Guns.Type.Gatling),
@@ -230,6 +240,11 @@ namespace Player
 				Motion(hull, Vector3.zero, Vector3.zero, 5, false)
 			};
 			manager.RespawnPoint = Child(ship, "Respawn", new Vector3(0, 1, 0)).transform;
+			// The airship's hull drops once every hit zone is lost.
+			Rigidbody hullBody = Child(ship, "Hull", Vector3.zero).AddComponent<Rigidbody>();
+			hullBody.isKinematic = true;
+			hullBody.useGravity = false;
+			ship.AddComponent<Zeppelin>().hull = hullBody.gameObject;
 
 			GameObject crew = Child(ship, "Crew", Vector3.zero);
 			Child(crew, "Start1", new Vector3(0, 1, 6));
@@ -253,6 +268,114 @@ namespace Player
 			end.selectionGlow = new Texture2D(64, 64);
 			windows.AddComponent<GuiControl>();
 			EffectScenes.Add();
+		}
+
+		// A round flown by its script, so its body only reports the contacts; as Bullet grows its own,
+		// the trigger spans two physics steps of travel behind the round. A hit takes it away.
+		static GameObject Round(string name, Allegiance side, float damage, float speed)
+		{
+			GameObject round = new GameObject(name);
+			round.AddComponent<BulletPhysics>().useGravity = false;
+			DamageSource bullet = round.AddComponent<DamageSource>();
+			bullet.side = side;
+			bullet.damage = damage;
+			bullet.destroyAfterHit = 0;
+			bullet.showHitsInHUD = side == Allegiance.Icarus;
+			round.AddComponent<Rigidbody>().isKinematic = true;
+			CapsuleCollider roundCollider = round.AddComponent<CapsuleCollider>();
+			roundCollider.isTrigger = true;
+			roundCollider.radius = 0.5f;
+			roundCollider.direction = 2;
+			roundCollider.height = speed * 0.02f * 2;
+			roundCollider.center = new Vector3(0, 0, -roundCollider.height * 0.5f);
+			return EngineHost.Prefab(round);
+		}
+
+		static GameObject Blast(string name, float damage, GameObject flash)
+		{
+			GameObject blast = new GameObject(name);
+			blast.AddComponent<DamageSource>().damage = damage;
+			blast.AddComponent<HitCone>();
+			SpawnPoint once = blast.AddComponent<SpawnPoint>();
+			once.spawned = flash;
+			once.startSpawn = true;
+			once.delay = 1000;
+			return EngineHost.Prefab(blast);
+		}
+
+		// A rocket: flown straight by its script; it grows its trigger, sweeps its path and seeks on
+		// the pirates' layer.
+		static GameObject Rocket(string name, float damage)
+		{
+			GameObject rocket = new GameObject(name);
+			rocket.AddComponent<BulletPhysics>().useGravity = false;
+			rocket.AddComponent<Rigidbody>().isKinematic = true;
+			rocket.AddComponent<Rocket>().hitMask = 1 << PirateLayer;
+			DamageSource hit = rocket.AddComponent<DamageSource>();
+			hit.damage = damage;
+			hit.destroyAfterHit = 0;
+			hit.showHitsInHUD = true;
+			return EngineHost.Prefab(rocket);
+		}
+
+		// A gatling: its barrels spin while it fires.
+		static GameObject Gatling(string name, Guns.Type type, GameObject round, int ammunition, float delay)
+		{
+			SpawnPoint muzzle;
+			GunSeat gatling = Gun<GunSeat>(name, type, round, "GatlingTip", out muzzle);
+			gatling.ammunition = ammunition;
+			gatling.reloadTime = 3;
+			gatling.shake = 0.2f;
+			muzzle.delay = delay;
+			muzzle.initialSpeed = 400;
+			SpinOnSpawn spin = muzzle.gameObject.AddComponent<SpinOnSpawn>();
+			spin.rotated = Child(muzzle.transform.parent.gameObject, "Barrels", new Vector3(0, 0, 1)).transform;
+			spin.spin = new Vector3(0, 0, 360);
+			return EngineHost.Prefab(gatling.gameObject);
+		}
+
+		// A cannon: one shot a press from its two barrels in turn.
+		static GameObject Cannon(string name, Guns.Type type, GameObject blast, int ammunition)
+		{
+			SpawnPoint muzzle;
+			GunSeat cannon = Gun<GunSeat>(name, type, blast, "", out muzzle);
+			cannon.networkSingleShots = true;
+			cannon.ammunition = ammunition;
+			cannon.reloadTime = 4;
+			cannon.shake = 1;
+			muzzle.delay = 0.8f;
+			GameObject pitch = muzzle.transform.parent.gameObject;
+			muzzle.gameObject.AddComponent<AlternatingBarrels>().barrels = new Transform[] {
+				Child(pitch, "BarrelLeft", new Vector3(-0.5f, 0, 1)).transform, Child(pitch, "BarrelRight", new Vector3(0.5f, 0, 1)).transform
+			};
+			return EngineHost.Prefab(cannon.gameObject);
+		}
+
+		// A tesla: it charges on a target, then arcs to pirates about it.
+		static GameObject Tesla(string name, Guns.Type type, GameObject arc, int arcs)
+		{
+			SpawnPoint muzzle;
+			LightningGunSeat tesla = Gun<LightningGunSeat>(name, type, arc, "TeslaTip", out muzzle);
+			tesla.ammunition = 1;
+			tesla.reloadTime = 2;
+			tesla.reticleType = GunSeat.ReticleType.Circle;
+			tesla.numArcs = arcs;
+			tesla.arcLayers = 1 << PirateLayer;
+			muzzle.continuousEmission = false;
+			muzzle.spawnParticles = muzzle.gameObject.AddComponent<ParticleEmitter>();
+			muzzle.spawnParticles.emit = false;
+			return EngineHost.Prefab(tesla.gameObject);
+		}
+
+		static GameObject Rockets(string name, Guns.Type type, GameObject rocket, int ammunition)
+		{
+			SpawnPoint muzzle;
+			GunSeat pod = Gun<GunSeat>(name, type, rocket, "", out muzzle);
+			pod.ammunition = ammunition;
+			pod.reloadTime = 5;
+			muzzle.delay = 0.25f;
+			muzzle.initialSpeed = 150;
+			return EngineHost.Prefab(pod.gameObject);
 		}
 
 		// A gun: the seat's box at its root, turning on a yaw and a pitch joint, the muzzle and the
@@ -314,6 +437,10 @@ namespace Player
 			area.isTrigger = true;
 			area.radius = 1;
 			Child(station, "Indicator", Vector3.zero).AddComponent<MeshRenderer>();
+			// Its hatch swings open while the repair runs.
+			OpenOnRepair hatch = station.AddComponent<OpenOnRepair>();
+			hatch.opened = Child(station, "Hatch", Vector3.zero).transform;
+			hatch.rotation = new Vector3(-90, 0, 0);
 			return target;
 		}
 

@@ -80,9 +80,10 @@ public class LevelTests
 		return gun;
 	}
 
-	// Aims the seated gun with the mouse at the pirate nearest its sight, leading it by the rounds'
-	// flight, and holds the trigger (letting go to reload) until a pirate is down.
-	static void Shoot(GunSeat gun)
+	// Aims the seated gun with the mouse at a pirate before it (the one nearest its sight), leading it
+	// by its shots' flight, and holds the trigger (letting go to reload once it is empty and no arc is
+	// live) until a pirate is down.
+	static void Shoot(GunSeat gun, float speed = 400)
 	{
 		Transform barrel = gun.GetComponentInChildren(typeof(SpawnPoint)).transform;
 		int kills = MissionManager.Instance.kills.Values.Sum();
@@ -90,20 +91,23 @@ public class LevelTests
 		Transform pirate = null;
 		Vector3 last = Vector3.zero;
 		for (int i = 0; i < 600 && MissionManager.Instance.kills.Values.Sum() == kills; i++) {
-			Transform sighted = Object.FindObjectsOfType(typeof(FormationFlyer)).Cast<Component>().Select(f => f.transform)
-				.OrderBy(f => Vector3.Dot(gun.transform.forward, (barrel.position - f.position).normalized)).First();
-			Vector3 seen = sighted.position, lead = sighted == pirate ? (seen - last) * (Vector3.Distance(seen, barrel.position) / 400 / 0.1f) : Vector3.zero;
-			pirate = sighted;
+			Vector3 lead = Vector3.zero;
+			if (pirate != null && Vector3.Dot(gun.transform.forward, (pirate.position - barrel.position).normalized) > 0.5f)
+				lead = (pirate.position - last) * (Vector3.Distance(pirate.position, barrel.position) / speed / 0.1f);
+			else
+				pirate = Object.FindObjectsOfType(typeof(FormationFlyer)).Cast<Component>().Select(f => f.transform)
+					.OrderBy(f => Vector3.Dot(gun.transform.forward, (barrel.position - f.position).normalized)).First();
+			Vector3 seen = pirate.position;
 			last = seen;
 			Vector3 want = Quaternion.Inverse(barrel.rotation) * (seen + lead - barrel.position);
 			mouse += new Vector2((float)Math.Atan2(want.x, want.z), -(float)Math.Atan2(want.y, new Vector2(want.x, want.z).magnitude) / 0.8f) * Mathf.Rad2Deg * 0.5f;
 			EngineHost.Command("mouse " + (int)mouse.x + " " + (int)mouse.y);
-			EngineHost.Command(Counter(false) > 0 ? "press" : "release");
+			EngineHost.Command(Counter(false) > 0 || Object.FindObjectsOfType(typeof(LightningArc)).Length > 0 ? "press" : "release");
 			EngineHost.Step(0.1f);
 		}
 		EngineHost.Command("release");
 		EngineHost.Step(0.1f);
-		Assert.Equal(kills + 1, MissionManager.Instance.kills.Values.Sum());
+		Assert.True(MissionManager.Instance.kills.Values.Sum() > kills);
 	}
 
 	static UISprite[] Hud(Sprite shows)
@@ -120,10 +124,14 @@ public class LevelTests
 			.OrderBy(s => s.position.x).Aggregate(0, (n, s) => n * 10 + Array.IndexOf(HUDSprites.SmallDigits, s.Sprite));
 	}
 
+	// Plays on until done, closing a repair tip that pauses the flight meanwhile, as a user would.
 	static void Until(Func<bool> done, float seconds)
 	{
-		for (float t = 0; t < seconds && !done(); t += 0.5f)
+		for (float t = 0; t < seconds && !done(); t += 0.5f) {
+			if (PopupHelp.ShowingTip)
+				EngineHost.Command("click CloseHelp");
 			EngineHost.Step(0.5f);
+		}
 		Assert.True(done());
 	}
 
@@ -171,14 +179,17 @@ public class LevelTests
 			EngineHost.Step(1);
 			Assert.DoesNotContain(Hud(null).Where(s => s.Active), s => s.Sprite == HUDSprites.Welcome || s.Sprite == HUDSprites.CountMeters);
 
-			Until(() => MissionManager.Instance.MissionComplete, 150);
+			// Hits on the engines slow the ship down on the way.
+			Until(() => MissionManager.Instance.MissionComplete, 300);
 			Assert.True(MissionManager.Instance.DestinationReached);
 			EngineHost.Step(1);
 			CargoBay cargo = ShipManager.Instance.cargo;
-			int score = Mathf.FloorToInt((MissionManager.Instance.MaxTime - MissionManager.Instance.missionTime) * 8) + 40 * 2 + cargo.currentCargo / 4;
+			// Rounds still flying after the first kill may have downed more pirates.
+			int kills = MissionManager.Instance.kills["PirateDuster"];
+			int score = Mathf.FloorToInt((MissionManager.Instance.MaxTime - MissionManager.Instance.missionTime) * 8) + 40 * 2 * kills + cargo.currentCargo / 4;
 			Assert.Equal(score, Scoring.FinalScore);
 			string end = EngineHost.Command("screen");
-			foreach (string shown in new[] { "You Survived", cargo.currentCargo + "/2000 kilos", "Armor", "Super Gatling x2", "PirateDuster", "x1", "Time spent", "Total Score", score.ToString(), "Replay level", "Next level" })
+			foreach (string shown in new[] { "You Survived", cargo.currentCargo + "/2000 kilos", "Armor", "Super Gatling x2", "PirateDuster", "x" + kills, "Time spent", "Total Score", score.ToString(), "Replay level", "Next level" })
 				Assert.Contains(shown, end);
 			Assert.DoesNotContain("Return to map", end);
 
@@ -207,6 +218,49 @@ public class LevelTests
 			Environment.SetEnvironmentVariable("http_proxy", proxy);
 			portal.StopAsync().Wait();
 		}
+	}
+
+	[Fact]
+	public void ArmedPiratesOpenFireOnTheShipAfterTheirTurretsDelayAndItsHitZonesLoseLife()
+	{
+		Play("clearskies");
+		int hits;
+		DamageLog.hits.TryGetValue("PirateRound", out hits);
+		EngineHost.Step(25);
+		Assert.DoesNotContain(Object.FindObjectsOfType(typeof(DamageSource)).Cast<Component>(), d => d.name == "PirateRound");
+		Target[] zones = Object.FindObjectsOfType(typeof(Target)).Cast<Target>().Where(t => t.side == Allegiance.Icarus).ToArray();
+		float life = zones.Sum(z => z.life);
+		Until(() => DamageLog.hits.ContainsKey("PirateRound") && DamageLog.hits["PirateRound"] > hits, 40);
+		EngineHost.Step(1);
+		Assert.True(zones.Sum(z => z.life) < life);
+	}
+
+	[Fact]
+	public void ACustomizedLoadoutMountsItsCannonAndTeslaAndEachDownsAPirate()
+	{
+		// The loadout as the customizer saves it: a cannon fore left, the tesla fore.
+		EngineHost.Reset();
+		string prefs = Path.GetTempFileName();
+		EngineHost.PlayerPrefsPath = prefs;
+		PlayerPrefs.SetString("IcarusShipData_0", "{\"selectedGuns\":{\"night\":{\"ForeLeft\":\"Cannon\",\"Fore\":\"Lightning\"}},\"upgrades\":[],\"unlocked\":[],\"tipsViewed\":[],\"cargoPercent\":{}}");
+		PlayerPrefs.Save();
+		Play("night", prefs);
+		Assert.DoesNotContain(Object.FindObjectsOfType(typeof(GunSeat)).Cast<Component>(), g => g.name.EndsWith("Gatling"));
+		Until(() => Object.FindObjectsOfType(typeof(FormationFlyer)).Length > 0, 10);
+
+		// The cannon's blast and the tesla's arcs reach the pirates at once.
+		Seat(Named<GunSeat>("ForeLeftMount_Cannon"));
+		Shoot(Named<GunSeat>("ForeLeftMount_Cannon"), float.PositiveInfinity);
+		EngineHost.Command("key w");
+		EngineHost.Step(0.2f);
+		EngineHost.Command("key w");
+		EngineHost.Step(0.2f);
+		LightningGunSeat tesla = Named<LightningGunSeat>("ForeMount_Tesla");
+		Seat(tesla);
+		EngineHost.Step(0.5f);
+		EngineHost.Command("button Fire1");
+		EngineHost.Step(0.2f);
+		Shoot(tesla, float.PositiveInfinity);
 	}
 
 	[Fact]
@@ -242,8 +296,8 @@ public class LevelTests
 		Until(() => Object.FindObjectsOfType(typeof(FormationFlyer)).Length > 0, 10);
 		GunSeat gun = Gunner();
 		Shoot(gun);
-		// A pirate behind the gun, out of the way of the rounds still flying.
-		Component ram = Object.FindObjectsOfType(typeof(FormationFlyer)).Cast<Component>()
+		// A living pirate behind the gun, out of the way of the rounds still flying.
+		Component ram = Object.FindObjectsOfType(typeof(FormationFlyer)).Cast<Component>().Where(f => f.GetComponent<Target>().life > 0)
 			.OrderBy(f => Vector3.Dot(gun.transform.forward, f.transform.position - gun.transform.position)).First();
 		Target gasBag = Named<Target>("zeppelin_hitbox");
 		Assert.Equal(1, MissionManager.Instance.kills["PirateDuster"]);

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: physics components and queries. Nothing is simulated (no forces,
 // gravity or pushing apart): bodies hold the values set on them, while casts, overlaps and the contact
 // messages of each fixed step are answered from the colliders' world bounds.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -179,6 +180,9 @@ namespace UnityEngine
 			return null;
 		}
 
+		// A body whose detectCollisions is off takes part in no contact.
+		static bool Still(Component body) { return body is Rigidbody && !((Rigidbody) body).detectCollisions; }
+
 		static void Send(Collider a, Collider b, string message, bool trigger)
 		{
 			a.gameObject.SendMessage(message, trigger ? (object) b : new Collision { collider = b }, SendMessageOptions.DontRequireReceiver);
@@ -192,13 +196,19 @@ namespace UnityEngine
 		{
 			List<Collider> all = Colliders(-1);
 			Bounds[] bounds = all.ConvertAll(c => c.bounds).ToArray();
+			Component[] bodies = all.ConvertAll(Body).ToArray();
 			Dictionary<(Collider, Collider), bool> now = new Dictionary<(Collider, Collider), bool>();
-			for (int i = 0; i < all.Count; i++)
-				for (int j = i + 1; j < all.Count; j++)
+			// Only boxes that overlap along x are compared, found by sweeping them in order of their left side.
+			int[] order = new int[all.Count];
+			for (int k = 0; k < order.Length; k++) order[k] = k;
+			Array.Sort(order, (x, y) => bounds[x].min.x.CompareTo(bounds[y].min.x));
+			for (int p = 0; p < order.Length; p++)
+				for (int q = p + 1; q < order.Length && bounds[order[q]].min.x <= bounds[order[p]].max.x; q++)
 				{
+					int i = Math.Min(order[p], order[q]), j = Math.Max(order[p], order[q]);
 					Collider a = all[i], b = all[j];
-					Component bodyA = Body(a), bodyB = Body(b);
-					if ((bodyA == null && bodyB == null) || bodyA == bodyB || ignored.Contains((a, b))) continue;
+					Component bodyA = bodies[i], bodyB = bodies[j];
+					if ((bodyA == null && bodyB == null) || bodyA == bodyB || Still(bodyA) || Still(bodyB) || ignored.Contains((a, b))) continue;
 					Vector3 minA = bounds[i].min, maxA = bounds[i].max, minB = bounds[j].min, maxB = bounds[j].max;
 					if (minA.x > maxB.x || minB.x > maxA.x || minA.y > maxB.y || minB.y > maxA.y || minA.z > maxB.z || minB.z > maxA.z) continue;
 					bool trigger = a.isTrigger || b.isTrigger, was = touching.ContainsKey((a, b));
