@@ -82,7 +82,7 @@ public class LevelTests
 
 	// Aims the seated gun with the mouse at a pirate before it (the one nearest its sight), leading it
 	// by its shots' flight, and holds the trigger (letting go to reload once it is empty and no arc is
-	// live) until a pirate is down.
+	// live; closing a repair tip that pauses the flight) until a pirate is down.
 	static void Shoot(GunSeat gun, float speed = 400)
 	{
 		Transform barrel = gun.GetComponentInChildren(typeof(SpawnPoint)).transform;
@@ -90,7 +90,7 @@ public class LevelTests
 		Vector2 mouse = new Vector2(512, 384);
 		Transform pirate = null;
 		Vector3 last = Vector3.zero;
-		for (int i = 0; i < 600 && MissionManager.Instance.kills.Values.Sum() == kills; i++) {
+		for (int i = 0; i < 1200 && MissionManager.Instance.kills.Values.Sum() == kills; i++) {
 			Vector3 lead = Vector3.zero;
 			if (pirate != null && Vector3.Dot(gun.transform.forward, (pirate.position - barrel.position).normalized) > 0.5f)
 				lead = (pirate.position - last) * (Vector3.Distance(pirate.position, barrel.position) / speed / 0.1f);
@@ -103,6 +103,8 @@ public class LevelTests
 			mouse += new Vector2((float)Math.Atan2(want.x, want.z), -(float)Math.Atan2(want.y, new Vector2(want.x, want.z).magnitude) / 0.8f) * Mathf.Rad2Deg * 0.5f;
 			EngineHost.Command("mouse " + (int)mouse.x + " " + (int)mouse.y);
 			EngineHost.Command(Counter(false) > 0 || Object.FindObjectsOfType(typeof(LightningArc)).Length > 0 ? "press" : "release");
+			if (PopupHelp.ShowingTip)
+				EngineHost.Command("click CloseHelp");
 			EngineHost.Step(0.1f);
 		}
 		EngineHost.Command("release");
@@ -248,19 +250,19 @@ public class LevelTests
 		Assert.DoesNotContain(Object.FindObjectsOfType(typeof(GunSeat)).Cast<Component>(), g => g.name.EndsWith("Gatling"));
 		Until(() => Object.FindObjectsOfType(typeof(FormationFlyer)).Length > 0, 10);
 
-		// The cannon's blast and the tesla's arcs reach the pirates at once.
-		Seat(Named<GunSeat>("ForeLeftMount_Cannon"));
-		Shoot(Named<GunSeat>("ForeLeftMount_Cannon"), float.PositiveInfinity);
-		EngineHost.Command("key w");
-		EngineHost.Step(0.2f);
-		EngineHost.Command("key w");
-		EngineHost.Step(0.2f);
+		// The tesla's arcs and the cannon's blast reach the pirates at once.
 		LightningGunSeat tesla = Named<LightningGunSeat>("ForeMount_Tesla");
 		Seat(tesla);
 		EngineHost.Step(0.5f);
 		EngineHost.Command("button Fire1");
 		EngineHost.Step(0.2f);
 		Shoot(tesla, float.PositiveInfinity);
+		EngineHost.Command("key w");
+		EngineHost.Step(0.2f);
+		EngineHost.Command("key w");
+		EngineHost.Step(0.2f);
+		Seat(Named<GunSeat>("ForeLeftMount_Cannon"));
+		Shoot(Named<GunSeat>("ForeLeftMount_Cannon"), float.PositiveInfinity);
 	}
 
 	[Fact]
