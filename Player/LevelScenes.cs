@@ -270,18 +270,24 @@ namespace Player
 			EffectScenes.Add();
 		}
 
-		// A round flown by its script, so its body only reports the contacts; as Bullet grows its own,
-		// the trigger spans two physics steps of travel behind the round. A hit takes it away.
-		static GameObject Round(string name, Allegiance side, float damage, float speed)
+		// A shot flown straight by its script, so its body only reports the contacts; a hit takes it away.
+		static GameObject Shot(string name, Allegiance side, float damage)
 		{
-			GameObject round = new GameObject(name);
-			round.AddComponent<BulletPhysics>().useGravity = false;
-			DamageSource bullet = round.AddComponent<DamageSource>();
+			GameObject shot = new GameObject(name);
+			shot.AddComponent<BulletPhysics>().useGravity = false;
+			DamageSource bullet = shot.AddComponent<DamageSource>();
 			bullet.side = side;
 			bullet.damage = damage;
 			bullet.destroyAfterHit = 0;
 			bullet.showHitsInHUD = side == Allegiance.Icarus;
-			round.AddComponent<Rigidbody>().isKinematic = true;
+			shot.AddComponent<Rigidbody>().isKinematic = true;
+			return shot;
+		}
+
+		// A round: as Bullet grows its own, the trigger spans two physics steps of travel behind it.
+		static GameObject Round(string name, Allegiance side, float damage, float speed)
+		{
+			GameObject round = Shot(name, side, damage);
 			CapsuleCollider roundCollider = round.AddComponent<CapsuleCollider>();
 			roundCollider.isTrigger = true;
 			roundCollider.radius = 0.5f;
@@ -303,18 +309,11 @@ namespace Player
 			return EngineHost.Prefab(blast);
 		}
 
-		// A rocket: flown straight by its script; it grows its trigger, sweeps its path and seeks on
-		// the pirates' layer.
+		// A rocket: it grows its trigger, sweeps its path and seeks on the pirates' layer.
 		static GameObject Rocket(string name, float damage)
 		{
-			GameObject rocket = new GameObject(name);
-			rocket.AddComponent<BulletPhysics>().useGravity = false;
-			rocket.AddComponent<Rigidbody>().isKinematic = true;
+			GameObject rocket = Shot(name, Allegiance.Icarus, damage);
 			rocket.AddComponent<Rocket>().hitMask = 1 << PirateLayer;
-			DamageSource hit = rocket.AddComponent<DamageSource>();
-			hit.damage = damage;
-			hit.destroyAfterHit = 0;
-			hit.showHitsInHUD = true;
 			return EngineHost.Prefab(rocket);
 		}
 

@@ -69,15 +69,24 @@ public class LevelTests
 		Assert.True(gun.InUse);
 	}
 
-	// The player at the fore left gatling, its tip closed.
-	static GunSeat Gunner()
+	// The player at the gun of that name, its tip closed.
+	static GunSeat Gunner(string name)
 	{
-		GunSeat gun = Named<GunSeat>("ForeLeftMount_Gatling");
+		GunSeat gun = Named<GunSeat>(name);
 		Seat(gun);
 		EngineHost.Step(0.5f);
 		EngineHost.Command("button Fire1");
 		EngineHost.Step(0.2f);
 		return gun;
+	}
+
+	// Walking off leaves the seat.
+	static void LeaveSeat()
+	{
+		EngineHost.Command("key w");
+		EngineHost.Step(0.2f);
+		EngineHost.Command("key w");
+		EngineHost.Step(0.2f);
 	}
 
 	// Aims the seated gun with the mouse at a pirate before it (the one nearest its sight), leading it
@@ -103,9 +112,7 @@ public class LevelTests
 			mouse += new Vector2((float)Math.Atan2(want.x, want.z), -(float)Math.Atan2(want.y, new Vector2(want.x, want.z).magnitude) / 0.8f) * Mathf.Rad2Deg * 0.5f;
 			EngineHost.Command("mouse " + (int)mouse.x + " " + (int)mouse.y);
 			EngineHost.Command(Counter(false) > 0 || Object.FindObjectsOfType(typeof(LightningArc)).Length > 0 ? "press" : "release");
-			if (PopupHelp.ShowingTip)
-				EngineHost.Command("click CloseHelp");
-			EngineHost.Step(0.1f);
+			PlayOn(0.1f);
 		}
 		EngineHost.Command("release");
 		EngineHost.Step(0.1f);
@@ -126,15 +133,20 @@ public class LevelTests
 			.OrderBy(s => s.position.x).Aggregate(0, (n, s) => n * 10 + Array.IndexOf(HUDSprites.SmallDigits, s.Sprite));
 	}
 
-	// Plays on until done, closing a repair tip that pauses the flight meanwhile, as a user would.
+	// Plays on until done.
 	static void Until(Func<bool> done, float seconds)
 	{
-		for (float t = 0; t < seconds && !done(); t += 0.5f) {
-			if (PopupHelp.ShowingTip)
-				EngineHost.Command("click CloseHelp");
-			EngineHost.Step(0.5f);
-		}
+		for (float t = 0; t < seconds && !done(); t += 0.5f)
+			PlayOn(0.5f);
 		Assert.True(done());
+	}
+
+	// Closes a repair tip that pauses the flight, as a user would, and plays on.
+	static void PlayOn(float seconds)
+	{
+		if (PopupHelp.ShowingTip)
+			EngineHost.Command("click CloseHelp");
+		EngineHost.Step(seconds);
 	}
 
 	static WWW Done(WWW www)
@@ -173,7 +185,7 @@ public class LevelTests
 
 			// The player walks to a gatling, takes it and shoots down a pirate of the fleet closing in;
 			// the ship flies on at its speed meanwhile.
-			Shoot(Gunner());
+			Shoot(Gunner("ForeLeftMount_Gatling"));
 			Assert.Equal(1, MissionManager.Instance.kills["PirateDuster"]);
 			EngineHost.Step(14);
 			// Pirates that fly through the ship may have slowed it.
@@ -251,16 +263,8 @@ public class LevelTests
 		Until(() => Object.FindObjectsOfType(typeof(FormationFlyer)).Length > 0, 10);
 
 		// The tesla's arcs and the cannon's blast reach the pirates at once.
-		LightningGunSeat tesla = Named<LightningGunSeat>("ForeMount_Tesla");
-		Seat(tesla);
-		EngineHost.Step(0.5f);
-		EngineHost.Command("button Fire1");
-		EngineHost.Step(0.2f);
-		Shoot(tesla, float.PositiveInfinity);
-		EngineHost.Command("key w");
-		EngineHost.Step(0.2f);
-		EngineHost.Command("key w");
-		EngineHost.Step(0.2f);
+		Shoot(Gunner("ForeMount_Tesla"), float.PositiveInfinity);
+		LeaveSeat();
 		Seat(Named<GunSeat>("ForeLeftMount_Cannon"));
 		Shoot(Named<GunSeat>("ForeLeftMount_Cannon"), float.PositiveInfinity);
 	}
@@ -296,7 +300,7 @@ public class LevelTests
 	{
 		Play("thebreach");
 		Until(() => Object.FindObjectsOfType(typeof(FormationFlyer)).Length > 0, 10);
-		GunSeat gun = Gunner();
+		GunSeat gun = Gunner("ForeLeftMount_Gatling");
 		Shoot(gun);
 		// A living pirate behind the gun, out of the way of the rounds still flying.
 		Component ram = Object.FindObjectsOfType(typeof(FormationFlyer)).Cast<Component>().Where(f => f.GetComponent<Target>().life > 0)
@@ -418,10 +422,7 @@ public class LevelTests
 		Assert.Equal(50, Counter(false));
 
 		// Walking off leaves the seat; at the next gun of the kind the tip does not come again.
-		EngineHost.Command("key w");
-		EngineHost.Step(0.2f);
-		EngineHost.Command("key w");
-		EngineHost.Step(0.2f);
+		LeaveSeat();
 		Assert.False(gun.InUse);
 		Assert.Equal(PointOfView.Third, PlayerCamera.playerCam.View);
 		GunSeat next = Named<GunSeat>("ForeRightMount_Gatling");
@@ -436,12 +437,7 @@ public class LevelTests
 	public void TeslaSeatChargesOnATargetThenReleasesItsArcsAndCoolsDown()
 	{
 		Play("night");
-		LightningGunSeat tesla = Named<LightningGunSeat>("ForeMount_Tesla");
-		WalkTo(tesla.collider.bounds.center, () => GunSeat.Usable == tesla);
-		EngineHost.Command("button Use");
-		EngineHost.Step(0.5f);
-		EngineHost.Command("button Fire1");
-		EngineHost.Step(0.2f);
+		GunSeat tesla = Gunner("ForeMount_Tesla");
 		Assert.False(PopupHelp.ShowingTip);
 
 		// A pirate straight ahead of the gunner.

@@ -33,10 +33,7 @@ namespace UnityEngine
 		public Vector3 ClosestPointOnBounds(Vector3 position)
 		{
 			Collider c = GetComponent(typeof(Collider)) as Collider;
-			if (c == null) return position;
-			Bounds b = c.bounds;
-			Vector3 min = b.min, max = b.max;
-			return new Vector3(Mathf.Clamp(position.x, min.x, max.x), Mathf.Clamp(position.y, min.y, max.y), Mathf.Clamp(position.z, min.z, max.z));
+			return c == null ? position : c.bounds.ClosestPoint(position);
 		}
 	}
 
@@ -153,12 +150,7 @@ namespace UnityEngine
 		public static Collider[] OverlapSphere(Vector3 position, float radius) { return OverlapSphere(position, radius, DefaultRaycastLayers); }
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
 		{
-			return Colliders(layerMask).FindAll(c => {
-				Bounds b = c.bounds;
-				Vector3 min = b.min, max = b.max;
-				Vector3 closest = new Vector3(Mathf.Clamp(position.x, min.x, max.x), Mathf.Clamp(position.y, min.y, max.y), Mathf.Clamp(position.z, min.z, max.z));
-				return (closest - position).sqrMagnitude <= radius * radius;
-			}).ToArray();
+			return Colliders(layerMask).FindAll(c => (c.bounds.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
 		}
 
 		public static void IgnoreCollision(Collider a, Collider b, bool ignore)
@@ -209,8 +201,9 @@ namespace UnityEngine
 					Collider a = all[i], b = all[j];
 					Component bodyA = bodies[i], bodyB = bodies[j];
 					if ((bodyA == null && bodyB == null) || bodyA == bodyB || Still(bodyA) || Still(bodyB) || ignored.Contains((a, b))) continue;
+					// The sweep has found them overlapping along x already.
 					Vector3 minA = bounds[i].min, maxA = bounds[i].max, minB = bounds[j].min, maxB = bounds[j].max;
-					if (minA.x > maxB.x || minB.x > maxA.x || minA.y > maxB.y || minB.y > maxA.y || minA.z > maxB.z || minB.z > maxA.z) continue;
+					if (minA.y > maxB.y || minB.y > maxA.y || minA.z > maxB.z || minB.z > maxA.z) continue;
 					bool trigger = a.isTrigger || b.isTrigger, was = touching.ContainsKey((a, b));
 					now[(a, b)] = trigger;
 					if (trigger) Send(a, b, was ? "OnTriggerStay" : "OnTriggerEnter", true);

@@ -22,6 +22,13 @@ namespace UnityEngine
 			extents = (hi - lo) * 0.5f;
 		}
 
+		// The point of the box nearest to point (point itself when inside).
+		internal Vector3 ClosestPoint(Vector3 point)
+		{
+			Vector3 lo = min, hi = max;
+			return new Vector3(Mathf.Clamp(point.x, lo.x, hi.x), Mathf.Clamp(point.y, lo.y, hi.y), Mathf.Clamp(point.z, lo.z, hi.z));
+		}
+
 		public override string ToString() { return "Center: " + center + ", Extents: " + extents; }
 	}
 }
