@@ -314,7 +314,8 @@ public class LevelTests
 		Until(() => MissionManager.Instance.MissionComplete, 5);
 		float flown = MissionManager.Instance.distanceTraveled;
 		Assert.Equal(0, ShipManager.Instance.cargo.currentCargo);
-		Assert.Equal(Mathf.FloorToInt(flown * 0.25f) + 40 * 2, Scoring.FinalScore);
+		// Rounds still flying after the first kill may have downed more pirates.
+		Assert.Equal(Mathf.FloorToInt(flown * 0.25f) + 40 * 2 * MissionManager.Instance.kills["PirateDuster"], Scoring.FinalScore);
 		EngineHost.Step(1);
 		string end = EngineHost.Command("screen");
 		Assert.Contains(" meters", end);
