@@ -203,6 +203,8 @@ namespace Player
 			GameObject ship = new GameObject("Ship");
 			ship.transform.position = shipPosition;
 			ShipManager manager = ship.AddComponent<ShipManager>();
+			// Logs the damage by source at the mission's end and when the level unloads.
+			ship.AddComponent<DamageLog>();
 			Guns guns = ship.AddComponent<Guns>();
 			guns.gunPrefabs = new GameObject[] {
 				Gatling("Gatling", Guns.Type.Gatling, round, 50, 0.1f), Gatling("SuperGatling", Guns.Type.SuperGatling, heavyRound, 100, 0.07f),

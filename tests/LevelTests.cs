@@ -296,6 +296,28 @@ public class LevelTests
 	}
 
 	[Fact]
+	public void TheMissionsEndLogsTheDamageOfEachSourceThatHit()
+	{
+		Play("sunset");
+		EngineHost.Step(7);
+		FormationFlyer ram = (FormationFlyer)Object.FindObjectOfType(typeof(FormationFlyer));
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try {
+			for (int i = 0; i < 6; i++)
+				Ram(Named<Target>("zeppelin_hitbox"), ram);
+			Until(() => MissionManager.Instance.MissionComplete, 5);
+		}
+		finally {
+			Console.SetOut(console);
+		}
+		string source = ram.name;
+		Assert.Contains("DamageLog.OnDisable:\n", log.ToString());
+		Assert.Contains(source + " " + DamageLog.hits[source] + " hits for " + DamageLog.damage[source] + "\n" + source + " dps: ", log.ToString());
+	}
+
+	[Fact]
 	public void SurvivalScoresTheDistanceFlownAndTheKillsButNoCargoOnceTheShipIsLost()
 	{
 		Play("thebreach");
