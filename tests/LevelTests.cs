@@ -270,15 +270,27 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void ShipLostEndsTheMissionAsFailedWithoutSavingIt()
+	public void ShipLostEndsTheMissionAsFailedWithoutSavingItAndLogsTheDamageOfEachSourceThatHit()
 	{
 		Play("sunset");
 		EngineHost.Step(7);
 		FormationFlyer ram = (FormationFlyer)Object.FindObjectOfType(typeof(FormationFlyer));
 		Target gasBag = Named<Target>("zeppelin_hitbox");
-		for (int i = 0; i < 6; i++)
-			Ram(gasBag, ram);
-		Until(() => MissionManager.Instance.MissionComplete, 5);
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try {
+			for (int i = 0; i < 6; i++)
+				Ram(gasBag, ram);
+			Until(() => MissionManager.Instance.MissionComplete, 5);
+		}
+		finally {
+			Console.SetOut(console);
+		}
+		// The ship's DamageLog logs each source's hits at the mission's end.
+		string source = ram.name;
+		Assert.Contains("DamageLog.OnDisable:\n", log.ToString());
+		Assert.Contains(source + " " + DamageLog.hits[source] + " hits for " + DamageLog.damage[source] + "\n" + source + " dps: ", log.ToString());
 		Assert.False(ShipManager.Instance.IsAlive);
 		Assert.Equal(0, ShipManager.Instance.ForwardSpeed);
 		EngineHost.Step(2);
@@ -293,28 +305,6 @@ public class LevelTests
 		EngineHost.Step(1);
 		Assert.Equal("menu", Application.loadedLevelName);
 		Assert.DoesNotContain("sunset", Campaign.Instance.unlocked);
-	}
-
-	[Fact]
-	public void TheMissionsEndLogsTheDamageOfEachSourceThatHit()
-	{
-		Play("sunset");
-		EngineHost.Step(7);
-		FormationFlyer ram = (FormationFlyer)Object.FindObjectOfType(typeof(FormationFlyer));
-		TextWriter console = Console.Out;
-		StringWriter log = new StringWriter();
-		Console.SetOut(log);
-		try {
-			for (int i = 0; i < 6; i++)
-				Ram(Named<Target>("zeppelin_hitbox"), ram);
-			Until(() => MissionManager.Instance.MissionComplete, 5);
-		}
-		finally {
-			Console.SetOut(console);
-		}
-		string source = ram.name;
-		Assert.Contains("DamageLog.OnDisable:\n", log.ToString());
-		Assert.Contains(source + " " + DamageLog.hits[source] + " hits for " + DamageLog.damage[source] + "\n" + source + " dps: ", log.ToString());
 	}
 
 	[Fact]
