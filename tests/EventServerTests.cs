@@ -146,6 +146,36 @@ public class EventServerTests : IDisposable
 	}
 
 	[Fact]
+	public void TheChannelTreeKeepsItsIndexMembersAndActiveChannelsAsChannelsComeAndGo()
+	{
+		VWChannel top = new VWChannel("tree-top");
+		top.UpdatePath();
+		VWChannel parent = new VWChannel("tree-parent");
+		parent.Add(new VWChannel("tree-top"));
+		Assert.Same(top, top.FindChannel("tree-top"));
+		parent.RemoveEmptyChannels();
+		Assert.Same(top, top.FindChannel("tree-top"));
+
+		VWHost host = new VWHost(77, IPAddress.Loopback, null);
+		VWChannel child = new VWChannel("tree-child");
+		child.AddClient(host);
+		Dictionary<long, VWHost> users = new Dictionary<long, VWHost>();
+		parent.CollectUsers(ref users);
+		parent.Add(child);
+		parent.CollectUsers(ref users);
+		Assert.True(users.ContainsKey(77));
+		child.Superchannel = null;
+		users.Clear();
+		parent.CollectUsers(ref users);
+		Assert.Empty(users);
+
+		VWChannels channels = new VWChannels();
+		channels.AddHostToChannel(host, "/tree-app/a");
+		channels.AddHostToChannel(host, "/tree-app/b");
+		Assert.Contains(channels.GetActiveChannels(77), c => c.Path == "/tree-app/b");
+	}
+
+	[Fact]
 	public void ControlIsGrantedAndPassesToTheWaitingRequesterOnReleaseOrLeave()
 	{
 		VWGameClient a = Connect("control", "room");

@@ -56,12 +56,14 @@ public class VWChannel
             if (this.superchannel != null)
             {
                 this.superchannel.subchannels.Remove(this);
+                this.superchannel.FlagMembershipCache();
                 this.superchannel = null;
             }
             if (value != null)
             {
                 value.subchannels.Add(this);
                 this.superchannel = value;
+                FlagMembershipCache();
             }
 
             // Recomputes this path and all descendant paths and re-registers them under their new
@@ -182,15 +184,16 @@ public class VWChannel
             }
         }
 
-        // Detaching is deferred until the loop ends because clearing Superchannel edits the
-        // subchannels list being enumerated.
+        // Detaching is deferred until the loop ends because it edits the subchannels list being
+        // enumerated.
         foreach (VWChannel subchannel in channelsToPurge)
         {
-            subchannel.Superchannel = null;
-            // The path is read after detaching, when UpdatePath has already re-registered the
-            // child under its bare id, so this removes that entry; entries for its descendants
-            // stay.
+            // The entry under the child's path goes first; the child is detached without the
+            // Superchannel setter, whose UpdatePath would register it under its bare id, over a
+            // top-level channel of that id.
             ChannelsByPath.Remove(subchannel.absolutePath);
+            this.subchannels.Remove(subchannel);
+            subchannel.superchannel = null;
         }
 
         return (this.subchannels.Count == 0) && (this.clients.Count == 0);
@@ -251,9 +254,8 @@ public class VWChannel
 
         foreach (VWChannel subchannel in this.subchannels)
         {
-            // The short-circuit skips the remaining children once a match is found, so only the
-            // first matching branch is added to the list.
-            isMemberOfSubchannel = isMemberOfSubchannel || subchannel.CollectActiveChannels(userId, ref activeIn);
+            // Every child is visited, so each branch the user is active in is added to the list.
+            isMemberOfSubchannel = subchannel.CollectActiveChannels(userId, ref activeIn) || isMemberOfSubchannel;
         }
 
         if (isMemberOfSubchannel || this.clients.ContainsKey(userId))
@@ -299,8 +301,8 @@ public class VWChannel
         lock (ChannelsByPath)
         {
             // A new channel's old path is its bare id, which may be a different channel's entry,
-            // so the remove can drop another channel's mapping.
-            if ((oldPath != String.Empty) && ChannelsByPath.ContainsKey(oldPath))
+            // so only this channel's own mapping is removed.
+            if ((oldPath != String.Empty) && ChannelsByPath.ContainsKey(oldPath) && ChannelsByPath[oldPath] == this)
             {
                 ChannelsByPath.Remove(oldPath);
             }
