@@ -146,6 +146,20 @@ public class EventServerTests : IDisposable
 	}
 
 	[Fact]
+	public void ACallbackMayAddAnotherAndAnEventNoCallbackMatchesIsIgnored()
+	{
+		VWEventProcessor processor = new VWEventProcessor();
+		int rooms = 0;
+		processor.AddCallback("Join", e => processor.AddCallback("Leave", f => rooms++));
+		Thread join = new Thread(() => processor.ProcessEvent(Event("Join", "a", VWEvent.Delivery.Verified, VWEvent.Caching.NoCache)));
+		join.IsBackground = true;
+		join.Start();
+		Assert.True(join.Join(5000));
+		processor.ProcessEvents(new List<VWEvent> { Event("Leave", "a", VWEvent.Delivery.Verified, VWEvent.Caching.NoCache), Event("wave", "a", VWEvent.Delivery.Verified, VWEvent.Caching.NoCache) });
+		Assert.Equal(1, rooms);
+	}
+
+	[Fact]
 	public void TheChannelTreeKeepsItsIndexMembersAndActiveChannelsAsChannelsComeAndGo()
 	{
 		VWChannel top = new VWChannel("tree-top");

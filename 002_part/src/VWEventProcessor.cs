@@ -108,8 +108,14 @@ public class VWEventProcessor
 		
 		bool canProcess = false;
 		callbackLock.AcquireReaderLock(-1);
+		// The scan runs under the match writer lock, so a second thread neither reads the entry
+		// half-built nor scans and appends the same matches again.
+		matchLock.AcquireWriterLock(-1);
 		try
 		{
+			if(IsCallbackMatchCached(e))
+				return (CachedMatches(e).Count > 0);
+			
 			foreach(VWEventCallback callback in callbacks)
 			{
 				bool match = callback.IsMatch(e);
@@ -121,6 +127,7 @@ public class VWEventProcessor
 		}
 		finally
 		{
+			matchLock.ReleaseWriterLock();
 			callbackLock.ReleaseReaderLock();
 		}
 		
@@ -164,8 +171,10 @@ public class VWEventProcessor
 		List<VWEventCallback> list;
 		try
 		{
-			// A copy of the list is returned so callbacks can run without holding matchLock.
-			list = new List<VWEventCallback>(matchingCallbacks[e.Action+":"+e.Channel]);
+			// A copy of the list is returned so callbacks can run without holding matchLock; an
+			// event that matched no callback has no entry and gets an empty list.
+			List<VWEventCallback> cached;
+			list = matchingCallbacks.TryGetValue(e.Action+":"+e.Channel, out cached) ? new List<VWEventCallback>(cached) : new List<VWEventCallback>();
 		}
 		finally
 		{
@@ -184,10 +193,12 @@ public class VWEventProcessor
 	
 	public void ProcessEvent(VWEvent e)
 	{
-		// The callback reader lock stays held while the callbacks run, so a callback that calls
-		// AddCallback on the same processor would have to upgrade to a writer lock and cannot get
-		// it while its own reader lock is still held.
+		// The callback reader lock is released before the callbacks run, so a callback may call
+		// AddCallback on the same processor. The scan runs under the match writer lock, as in
+		// CanProcess.
+		List<VWEventCallback> matches;
 		callbackLock.AcquireReaderLock(-1);
+		matchLock.AcquireWriterLock(-1);
 		try
 		{
 			if(!IsCallbackMatchCached(e))
@@ -199,15 +210,17 @@ public class VWEventProcessor
 				}
 			}
 			
-			List<VWEventCallback> matches = CachedMatches(e);
-			foreach(VWEventCallback callback in matches)
-			{
-				callback.Function(e);
-			}
+			matches = CachedMatches(e);
 		}
 		finally
 		{
+			matchLock.ReleaseWriterLock();
 			callbackLock.ReleaseReaderLock();
+		}
+		
+		foreach(VWEventCallback callback in matches)
+		{
+			callback.Function(e);
 		}
 	}
 	
