@@ -125,6 +125,9 @@ public class EventServerTests : IDisposable
 	{
 		VWGameClient a = Connect("events", "room");
 		VWGameClient b = Connect("events", "room");
+		VWEvent price = Event("price", "ship", VWEvent.Delivery.Verified, VWEvent.Caching.NoCache);
+		price.Set("amount", 1.5m);
+		a.SendEvent(price);
 		a.SendEvent(Event("hit", "ship", VWEvent.Delivery.Verified, VWEvent.Caching.NoCache));
 		Assert.True(Until(() => Got(b, "hit", a.UserId) != null));
 		VWEvent first = Event("position", "ship", VWEvent.Delivery.Unverified, VWEvent.Caching.Cache);

@@ -159,14 +159,20 @@ public class VWEventQueue {
 	{
 		switch (vwEvent.DeliveryRule) {
 			case VWEvent.Delivery.Verified:
-				outgoingTcp.Enqueue (vwEvent);
+				lock (outgoingTcp) {
+					outgoingTcp.Enqueue (vwEvent);
+				}
 				break;
 
 			case VWEvent.Delivery.Unverified:
 				if (udp != null && !TcpFallback) {
-					outgoingUdp.Enqueue (vwEvent);
+					lock (outgoingUdp) {
+						outgoingUdp.Enqueue (vwEvent);
+					}
 				} else {
-					outgoingTcp.Enqueue (vwEvent);
+					lock (outgoingTcp) {
+						outgoingTcp.Enqueue (vwEvent);
+					}
 				}
 				break;
 		}
@@ -413,18 +419,19 @@ public class VWEventQueue {
 
 	/// <summary>
 	/// Peek first and Dequeue only after a write succeeds, so an event whose write fails stays at
-	/// the front of the queue.
+	/// the front of the queue; one that cannot be encoded is dropped.
 	/// </summary>
 	void TcpSendNextEvent ()
 	{
 		VWEvent e = null;
+		byte[] data = null;
 		lock (outgoingTcp) {
 			e = outgoingTcp.Peek ();
 		}
 
 		try {
 			if (e != null && tcp.Connected && tcp.GetStream() != null) {
-				byte[] data = e.Encode ();
+				data = e.Encode ();
 				lock (tcp) {
 					NetworkStream stream = tcp.GetStream ();
 					stream.Write (data, 0, data.Length);
@@ -437,11 +444,16 @@ public class VWEventQueue {
 			}
 		} catch (IOException io) {
 			// IOException is rethrown so TcpSendThread can drop the connection; any other error is
-			// only logged.
+			// only logged, except that an event which cannot be encoded is dropped.
 			Log.Error ("TcpSend I/O Error: " + io.Message);
 			throw io;
 		} catch (Exception ex) {
 			Log.Error ("TcpSend: " + ex);
+			if (data == null && tcp.Connected) {
+				lock (outgoingTcp) {
+					outgoingTcp.Dequeue ();
+				}
+			}
 		}
 	}
 
