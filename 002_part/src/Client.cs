@@ -144,7 +144,11 @@ public class VWEventClient
         }
         else if (sent.DeliveryRule == VWEvent.Delivery.Verified)
         {
-            pendingEvents.Enqueue(sent);
+            // WelcomeMessage empties this queue on the send thread under the same lock.
+            lock (this)
+            {
+                pendingEvents.Enqueue(sent);
+            }
         }
     }
 
@@ -1134,7 +1138,7 @@ public class EventTestClient
 
         gate = new object();
 
-        while (lastId < n)
+        for (int i = 0; i < n; i++)
         {
             Thread t = new Thread(ClockClientThread);
             t.Start();
@@ -1148,8 +1152,7 @@ public class EventTestClient
 
         lock (gate)
         {
-            // The increment happens under the gate so each thread gets a distinct id. The spawning
-            // loop reads lastId without the lock.
+            // The increment happens under the gate so each thread gets a distinct id.
             id = ++lastId;
         }
 
@@ -1197,8 +1200,9 @@ public class EventTestClient
         // of lost connections.
         if (id % 8 != 0)
         {
-            client.ReleaseControl("timestamp", "utc-clock" + id);
-            client.LeaveChannel("utc-clock" + id);
+            client.ReleaseControl("timestamp" + id, "utc-clock");
+            client.LeaveChannel("utc-clock/foo/bar");
+            client.LeaveChannel("utc-clock/baz");
             client.Disconnect();
         } 
         else
