@@ -19,6 +19,7 @@ public class NetworkObjectManager : MonoBehaviour {
 
     private Dictionary<string, GameObject> networkedObjects = new Dictionary<string,GameObject>();
     private Dictionary<string, VWEventDelegate> receivers = new Dictionary<string,VWEventDelegate>();
+    private Dictionary<string, EventListDelegate> senders = new Dictionary<string,EventListDelegate>();
 
     /// <summary>
     /// Ticks are 100 ns units, so 3750000 ticks is 375 ms.
@@ -55,6 +56,8 @@ public class NetworkObjectManager : MonoBehaviour {
     public void Awake()
     {
         Instance = this;
+        // Until the first ping arrives, the delays count from now.
+        lastPing = lastTPing = System.DateTime.Now.Ticks;
 
         if (MultiplayerManager.instance != null)
         {
@@ -62,6 +65,12 @@ public class NetworkObjectManager : MonoBehaviour {
         }
 
         StartCoroutine(DelayTest());
+    }
+
+    public void OnDestroy()
+    {
+        if (MultiplayerManager.instance != null)
+            MultiplayerManager.instance.PlayerLeave -= OnPlayerLeave;
     }
 
     private IEnumerator DelayTest()
@@ -87,9 +96,8 @@ public class NetworkObjectManager : MonoBehaviour {
 
 				if(MultiplayerGame.Current != null && MultiplayerGame.Current.mgr != null)
 				{
-                	// The returned controller is discarded, so controllerId stays 0 and every
-                	// object receives SetLocal.
-                	MultiplayerGame.Current.mgr.events.Client.GetController(go.name, MultiplayerGame.Current.GameChannel);
+                	// Only objects that nobody controls receive SetLocal.
+                	controllerId = MultiplayerGame.Current.mgr.events.Client.GetController(go.name, MultiplayerGame.Current.GameChannel);
 				}
 
                 if (controllerId == 0)
@@ -107,7 +115,10 @@ public class NetworkObjectManager : MonoBehaviour {
 		go.SendMessage("SetLocal", LocalControl, SendMessageOptions.DontRequireReceiver);
 
         if (sendFunction != null)
+        {
         	SendUpdates += sendFunction;
+        	senders[go.name] = senders.ContainsKey(go.name) ? senders[go.name] + sendFunction : sendFunction;
+        }
 
         if (receiveFunction != null)
         {
@@ -151,6 +162,7 @@ public class NetworkObjectManager : MonoBehaviour {
             foreach (string key in removed)
             {
                 networkedObjects.Remove(key);
+                Unregister(key);
                 // Each removed object gets a RemoveObject event, sent ahead of the object updates
                 // collected below.
                 sent.Add(VWCommonEvents.RemoveObject(key, ""));
@@ -170,9 +182,8 @@ public class NetworkObjectManager : MonoBehaviour {
 
     public void AddUdpPingSample(long ticks)
     {
-        // The cast to int happens before the division, so a gap longer than about 214 seconds
-        // overflows. Example: a 50 ms gap is 500000 ticks, giving 50.
-        int ping = (int)(ticks - lastPing) / (int)TimeSpan.TicksPerMillisecond;
+        // Example: a 50 ms gap is 500000 ticks, giving 50.
+        int ping = (int)((ticks - lastPing) / TimeSpan.TicksPerMillisecond);
 
         pingSamples.Add(ping);
         if (pingSamples.Count > 10)
@@ -182,14 +193,12 @@ public class NetworkObjectManager : MonoBehaviour {
         foreach (int s in pingSamples)
             avg += s;
 
-        // Multiplying by 0.1 equals the mean only once there are 10 samples; with 4 samples of 50
-        // ms the result is 20, not 50.
-        UdpPingDelay = (int)(avg * 0.1f);
+        UdpPingDelay = (int)(avg / pingSamples.Count);
     }
 
     public void AddTcpPingSample(long ticks)
     {
-        int ping = (int)(ticks - lastTPing) / (int)TimeSpan.TicksPerMillisecond;
+        int ping = (int)((ticks - lastTPing) / TimeSpan.TicksPerMillisecond);
 
         tcpingSamples.Add(ping);
         if (tcpingSamples.Count > 10)
@@ -199,7 +208,7 @@ public class NetworkObjectManager : MonoBehaviour {
         foreach (int s in tcpingSamples)
             avg += s;
 
-        TcpPingDelay = (int)(avg * 0.1f);
+        TcpPingDelay = (int)(avg / tcpingSamples.Count);
     }
 
     // Respond to an event
@@ -278,9 +287,21 @@ public class NetworkObjectManager : MonoBehaviour {
             {
                 MultiplayerGame.Current.SendEventInGameChannel(VWCommonEvents.RemoveObject(nm, ""));
             }
-            // The object is removed from the registry only, and its receivers stay registered.
             networkedObjects.Remove(nm);
+            Unregister(nm);
         }
+    }
+
+    // Drops the send and receive callbacks registered under the name.
+    private void Unregister(string nm)
+    {
+        if (senders.ContainsKey(nm))
+        {
+            foreach (EventListDelegate send in senders[nm].GetInvocationList())
+                SendUpdates -= send;
+            senders.Remove(nm);
+        }
+        receivers.Remove(nm);
     }
 
     // Notify all objects of a left user.
