@@ -651,14 +651,16 @@ public class MultiplayerManager : MonoBehaviour {
 			// A number of -1 marks the local player as not seated in any lobby.
 			localPlayer.playerNumber = -1;
 			players.Clear();
+			MultiplayerLobby left = currentLobby;
 			currentLobby = null;
 			starting = false;
 			
 			if(LobbyExit != null) {
-				LobbyExit(this, new LobbyEventArgs(currentLobby));
+				LobbyExit(this, new LobbyEventArgs(left));
 			}
 		} else {
-			localPlayer.playerNumber = -1;
+			// Before the first connected tick there is no local player yet.
+			if(localPlayer != null) localPlayer.playerNumber = -1;
 			players.Clear();
 			currentLobby = null;
 			starting = false;
