@@ -217,9 +217,10 @@ public class MultiplayerGame : MonoBehaviour
 	IEnumerator WaitForRoomId()
 	{
 		float time = 0.0f;
-		while(mgr.Lobby.roomId < 0 && waitForScoringId)
+		while(mgr.Lobby.roomId < 0 && waitForScoringId && time < waitTime)
 		{
 			yield return new WaitForSeconds(0.25f);
+			time += 0.25f;
 		}
 		
 		Debug.Log("Received room id from lobby owner: " + mgr.Lobby.roomId);
@@ -387,7 +388,7 @@ public class MultiplayerGame : MonoBehaviour
 		{
 			if(mgr.IsInLobby)
 			{
-				mgr.events.Client.RemoveObject(localPlayerObject.name, mgr.Lobby.channel);
+				mgr.events.Client.RemoveObject(localName, mgr.Lobby.channel);
 				mgr.EndGame();
 				mgr.SwitchToGame(null);
 			}
@@ -400,11 +401,11 @@ public class MultiplayerGame : MonoBehaviour
 	{
 		if(mgr != null)
 		{
-			mgr.EndGame();
 			if(mgr.Lobby != null)
 			{
-				mgr.events.Client.RemoveObject(localPlayerObject.name, mgr.Lobby.channel);
+				mgr.events.Client.RemoveObject(localName, mgr.Lobby.channel);
 			}
+			mgr.EndGame();
 			
 			mgr.PlayerLeave -= OnPlayerLeave;
 			mgr.PlayerJoin -= OnPlayerJoin;
