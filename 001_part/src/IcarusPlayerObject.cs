@@ -107,9 +107,9 @@ public class IcarusPlayerObject : PlayerObject
     if(p.playerNumber == 1){
       SetAvatar(hostModel,playerTextures[0],playerNormals[0]);
     }else{
-      // Guests use texture index playerNumber-1. Example: player 3 uses index 2. The upper bound
-      // is Length, not Length-1, so it depends on MathLib.Clamp's bounds.
-      int clamp = MathLib.Clamp(p.playerNumber-1, 0, playerTextures.Length);
+      // Guests use texture index playerNumber-1. Example: player 3 uses index 2; numbers past the
+      // textures use the last one.
+      int clamp = MathLib.Clamp(p.playerNumber-1, 0, playerTextures.Length-1);
       SetAvatar(guestModel,playerTextures[clamp],playerNormals[clamp]);
     }
   }
