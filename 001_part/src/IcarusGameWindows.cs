@@ -75,9 +75,15 @@ public class IcarusGameWindows : MonoBehaviour {
         }
     }
 
+    void OnDestroy(){
+        if(MultiplayerManager.instance != null){
+            MultiplayerManager.instance.PlayerRejected -= OnPlayerRejected;
+        }
+    }
+
     void OnPlayerRejected(object src, PlayerEventArgs args){
         // The implicit bool check on this skips the alert if this component has already been
-        // destroyed, since the event handler stays subscribed on the manager after a scene change.
+        // destroyed.
         if(this && args.Player == MultiplayerGame.Current.LocalPlayer){
             ModalConfirmation.Alert("You have been disconnected.","Leave",OnConfirmedMultiplayerMenu);
         }

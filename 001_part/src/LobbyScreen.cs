@@ -488,8 +488,8 @@ public class LobbyScreen : MonoBehaviour
 					MenuSounds.Instance.PlaySmallClick();
 				
 				mgr.LeaveLobby();
-				// Returns before EndHorizontal. The layout is left unbalanced for the rest of this
-				// frame, and the lobby is gone by the next one.
+				// The lobby is gone, so the rest of the block is not drawn.
+				GUILayout.EndHorizontal();
 				return;
 			}
 			GUILayout.EndHorizontal();
@@ -1279,8 +1279,7 @@ public class LobbyScreen : MonoBehaviour
 				{
 					for (int i = 0; i < levelContent.Length; i++)
 					{
-						// Lays out the map tiles three to a row. If the count is not a multiple of
-						// three, the last row gets no matching EndHorizontal.
+						// Lays out the map tiles three to a row; the last tile closes a short row.
 						if (i % 3 == 0)
 						{
 							GUILayout.BeginHorizontal(GUILayout.Height(98));
@@ -1293,7 +1292,7 @@ public class LobbyScreen : MonoBehaviour
 							newSelection = i;	
 						}
 						
-						if (i % 3 == 2) 
+						if (i % 3 == 2 || i == levelContent.Length - 1) 
 						{
 							GUILayout.EndHorizontal();
 						}

@@ -135,6 +135,7 @@ public class MultiplayerPlayer
         // in.
         GameObject.DontDestroyOnLoad( icon );
       }
+      www.Dispose();
     }
   }
   
