@@ -225,6 +225,17 @@ public class MultiplayerTests : IDisposable
 	}
 
 	[Fact]
+	public void BackToTheMenuBeforeTheEventServerAnswersLeavesMultiplayer()
+	{
+		server.Kill();
+		server.WaitForExit();
+		ToMenu(SignedIn("pilot", "skyward"));
+		Until(() => { EngineHost.Command("click MultiPlayer"); return Application.loadedLevelName == "lobby"; });
+		Until(() => { Click("Back to Main Menu"); return Application.loadedLevelName == "menu"; });
+		Assert.True(MultiplayerManager.instance == null);
+	}
+
+	[Fact]
 	public void ASessionThePortalNoLongerKnowsSignsOutAndMultiplayerStaysInTheMenu()
 	{
 		WebApplication earlier = PortalApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
@@ -335,7 +346,10 @@ public class MultiplayerTests : IDisposable
 	{
 		ToLobby(true);
 		BothInAGame();
+		MultiplayerLobby left = null, game = Mgr.Lobby;
+		Mgr.LobbyExit += (s, e) => left = e.Lobby;
 		Until(() => { Click("Leave"); return !Mgr.IsInLobby; });
+		Assert.Same(game, left);
 		OtherSees("gunner's Game");
 		OtherSees(" (HOST)");
 		Until(() => Shows("gunner's Game"));
@@ -390,6 +404,13 @@ public class MultiplayerTests : IDisposable
 		// Losing the other Player: its object leaves the game here.
 		other.Dispose();
 		Until(() => theirs == null && MultiplayerGame.Current.Players.Length == 1);
+
+		// A guest numbered past the avatar textures still gets his avatar.
+		MultiplayerPlayer fifth = new MultiplayerPlayer(5, "fifth");
+		fifth.playerNumber = 5;
+		GameObject guest = (GameObject)Object.Instantiate(MultiplayerGame.Current.remotePlayerObject);
+		guest.SendMessage("SetMultiplayerPlayer", fifth);
+		Assert.NotNull(guest.transform.Find("Player"));
 	}
 
 	[Fact]
@@ -400,7 +421,11 @@ public class MultiplayerTests : IDisposable
 		OtherSees("pilot's Game");
 		OtherClicks("JoinGiantBox", "Joined " + Mgr.Lobby.uniqueKey);
 		string level = Mgr.availableLevels[Mgr.Lobby.level].sceneName;
-		Until(() => Application.loadedLevelName == level && MultiplayerGame.Current != null && MultiplayerGame.Current.Begun);
+		Until(() => Application.loadedLevelName == level && Object.FindObjectOfType(typeof(NetworkObjectManager)) != null);
+		// No ping has come back yet: the delays shown are not a lag.
+		Assert.InRange(NetworkObjectManager.Instance.TcpPingDelay, 0, 1500);
+		Assert.InRange(NetworkObjectManager.Instance.UdpPingDelay, 0, 1500);
+		Until(() => MultiplayerGame.Current != null && MultiplayerGame.Current.Begun);
 		OtherDoes("screen", "scene: " + level, true);
 
 		// The owner's ship is lost (rammed where the gas bag is hit): the mission ends on both sides.
