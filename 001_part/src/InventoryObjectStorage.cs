@@ -5,6 +5,7 @@ using System.Collections;
 using Jayrock.Json;
 using Jayrock.Json.Conversion;
 using MelbeTix;
+using System.Globalization;
 
 public class InventoryObjectStorage : MonoBehaviour 
 {
@@ -149,7 +150,9 @@ public class InventoryObjectStorage : MonoBehaviour
 			for(int i = 0; i < list.Count; i++)
 			{
 				InventoryObject ent = list[i];
-				if(entry.instanceId == ent.instanceId) 
+				// The same object, or a stored record (instanceId not -1) of the same id; unsaved
+				// entries (-1) are told apart by object, so each new copy is kept.
+				if(entry == ent || (entry.instanceId != -1 && entry.instanceId == ent.instanceId)) 
 				{
 					return i;
 				}
@@ -196,8 +199,8 @@ public class InventoryObjectStorage : MonoBehaviour
             entries[entry.itemId] = new List<InventoryObject>();
         }
 
-        // Matching is by instanceId, so two unsaved entries of the same item type (both -1) count
-        // as one and the second is not added.
+        // A stored entry is matched by instanceId, an unsaved one (-1) by object, so a second new
+        // copy of the same item type is added too.
         if (FindEntry(entry) == -1) 
 		{
 			entries[entry.itemId].Add(entry);
@@ -219,9 +222,9 @@ public class InventoryObjectStorage : MonoBehaviour
 			_url += update + "?inventoryObjId=" + entry.instanceId;
 		}
 		// Rotation is sent as Euler angles, not as the quaternion.
-		_url += "&px=" + entry.position.x + "&py=" + entry.position.y + "&pz=" + entry.position.z;
+		_url += "&px=" + entry.position.x.ToString(CultureInfo.InvariantCulture) + "&py=" + entry.position.y.ToString(CultureInfo.InvariantCulture) + "&pz=" + entry.position.z.ToString(CultureInfo.InvariantCulture);
 		Vector3 euler = entry.rotation.eulerAngles;
-		_url += "&rx=" + euler.x + "&ry=" + euler.y + "&rz=" + euler.z;
+		_url += "&rx=" + euler.x.ToString(CultureInfo.InvariantCulture) + "&ry=" + euler.y.ToString(CultureInfo.InvariantCulture) + "&rz=" + euler.z.ToString(CultureInfo.InvariantCulture);
 		WWW www = Web.Get(_url);
 		yield return www;
 		if(www.error == null)
