@@ -174,8 +174,9 @@ public class InventoryStorage : MonoBehaviour
             ResourceIO resIO = ResourceIO.Instance;
             
             // This loop keeps running, polling once a second, until every known item has been
-            // queued at least once. Items added later through LoadIconFor are picked up on the
-            // next pass.
+            // queued at least once, or until a second passes with nothing new queued after the
+            // icons asked for are loaded. Items added later through LoadIconFor are picked up on
+            // the next pass.
             while (beganLoadingIcons)
             {
                 isLoadingIcons = true;
@@ -228,6 +229,11 @@ public class InventoryStorage : MonoBehaviour
                 else
                 {
                     yield return new WaitForSeconds(1.0F);
+                    if (iconsToLoad.Count == 0 && loadedIcons.Count > 0)
+                    {
+                        isLoadingIcons = false;
+                        beganLoadingIcons = false;
+                    }
                 }
             }
         }
@@ -673,7 +679,8 @@ public class Item
 
     public string GetItemSubType()
     {
-        return theme;
+        // An item sent without a theme has no subtype, as one with an empty theme.
+        return theme == null ? "" : theme;
     }
 
     public string GetTheme()
