@@ -76,7 +76,7 @@ public class ResourceIO : MonoBehaviour {
 	public string resourceListing     = "getResourceByItemId.do?";
 	public string allItemsSearch      = "getItem.do?categoryId=";
 	public string itemTypeSearch      = "getItem.do?type=";
-	public string subTypeSearch       = "getItem.do?subType=";
+	public string subTypeSearch       = "&subType=";
 	public string categoryIdSearch    = "&categoryId=";
 	public string purchaseSearch      = "&isPurchased=";
 	public string saveProperties      = "saveItemProp.do?";
@@ -145,8 +145,7 @@ public class ResourceIO : MonoBehaviour {
 				path = MelbeTix.SolraLio.Setting.BasePath + urlAddress+itemTypeSearch+itemType+categoryIdSearch+categoryId+purchaseSearch+isPurchased;
 				break;
 			case SearchCriteria.itemTheme:
-				// Both itemTypeSearch and subTypeSearch start with "getItem.do?", so the URL
-				// contains that text twice.
+				// The theme is sent as a parameter of the type search.
 				path = MelbeTix.SolraLio.Setting.BasePath + urlAddress+itemTypeSearch+itemType+subTypeSearch+itemTheme+categoryIdSearch+categoryId+purchaseSearch+isPurchased;
 				break;
 			case SearchCriteria.allItems:
@@ -186,7 +185,7 @@ public class ResourceIO : MonoBehaviour {
 				} else {
 					Debug.Log("GetItem: " + root["errorCode"]);
 				}
-			} catch (InvalidCastException) {
+			} catch (Exception) {
 				Debug.Log("GetItem (non-JSON response): " + data);
 			}
 	    } else {
@@ -246,7 +245,7 @@ public class ResourceIO : MonoBehaviour {
 			// Each property is sent in its own sequential request, and responses are not checked.
 			// A null value throws on ToString().
 			foreach(string key in props.Keys) {
-				WWW www = Web.Get (path+"itemId="+instanceId+"&propKey="+key+"&propValue="+props[key].ToString());
+				WWW www = Web.Get (path+"itemId="+instanceId+"&propKey="+key+"&propValue="+WWW.EscapeURL(props[key].ToString()));
 				yield return www;
 			}
 		}
@@ -358,7 +357,7 @@ public class ResourceIO : MonoBehaviour {
 					} else {
 						Debug.Log("GetAssetBundleById: " + root["errorCode"]);
 					}
-				} catch (System.InvalidCastException){
+				} catch (System.Exception){
 					Debug.Log("GetAssetBundleById (non-JSON response): " + data);
 				}
 			}
