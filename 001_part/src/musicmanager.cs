@@ -127,8 +127,11 @@ public class MusicManager : MonoBehaviour
 				source.Play();
 				paused = false;
 				
-				// Waits the full length of every clip except the last one.
-				if(i != indices.Length - 1 && !canceled) yield return new WaitForSeconds(source.clip.length);
+				// Waits the full length of every clip except the last one, a frame at a time, so a
+				// Play or Stop meanwhile ends the sequence.
+				float end = Time.time + source.clip.length;
+				while(i != indices.Length - 1 && !canceled && Time.time < end) yield return 0;
+				if(canceled) break;
 			}
 			
 			// Looping is turned back on right after the last clip starts, so that clip repeats.
@@ -157,8 +160,8 @@ public class MusicManager : MonoBehaviour
 	
 	IEnumerator InnerPlay(AudioClip track)
 	{
-		// If the same clip is already playing it is not restarted.
-		if(source.isPlaying && source.clip == track)
+		// If the same clip is already playing it is not restarted, unless it is fading out.
+		if(source.isPlaying && source.clip == track && targetVolume == volume)
 		{
 			yield return 0;
 			canceled = false;
