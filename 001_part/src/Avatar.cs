@@ -149,6 +149,10 @@ public class Avatar : MonoBehaviour
     /// </summary>
     AnimationEvent rightWalkFoot = new AnimationEvent();
     /// <summary>
+    /// The clips that already carry the foot step events, which stay on a clip once added
+    /// </summary>
+    static List<AnimationClip> steppedClips = new List<AnimationClip>();
+    /// <summary>
     /// The animation master bone
     /// </summary>
     Transform animationMaster;
@@ -233,7 +237,8 @@ public class Avatar : MonoBehaviour
                 try {
                     // A null entry is skipped. An exception in one job is logged and the loop
                     // moves on to the next job, so one bad job never stops the thread.
-                    MeshCombineJob caller = toCombine.Dequeue();
+                    MeshCombineJob caller;
+                    lock (toCombine) caller = toCombine.Dequeue();
                     if (caller != null) {
                         Mesh ncm = MeshCombineUtility2.Combine(caller.instances, false);
                         // The finished mesh is written back onto the avatar that queued the job.
@@ -483,7 +488,7 @@ public class Avatar : MonoBehaviour
                 replacingIndex = i;
             }
         }
-        if (clip.name == "run")
+        if (clip.name == "run" && !steppedClips.Contains(clip))
         {
             // Step events are placed at 1/8 and 5/8 of the cycle. For example, a 0.8 s clip fires
             // LeftFoot at 0.1 s and RightFoot at 0.5 s. The event held in leftFoot calls
@@ -496,8 +501,9 @@ public class Avatar : MonoBehaviour
             rightFoot.messageOptions = SendMessageOptions.DontRequireReceiver;
             clip.AddEvent(leftFoot);
             clip.AddEvent(rightFoot);
+            steppedClips.Add(clip);
         }
-        else if (clip.name == "walk")
+        else if (clip.name == "walk" && !steppedClips.Contains(clip))
         {
             // Same 1/8 and 5/8 timing as run, using a separate pair of event objects.
             leftWalkFoot.time = 5f * clip.length / 8f;
@@ -508,6 +514,7 @@ public class Avatar : MonoBehaviour
             rightWalkFoot.messageOptions = SendMessageOptions.DontRequireReceiver;
             clip.AddEvent(leftWalkFoot);
             clip.AddEvent(rightWalkFoot);
+            steppedClips.Add(clip);
         }
         if (replacingIndex == -1)
         {
@@ -791,7 +798,7 @@ public class Avatar : MonoBehaviour
             instances[i] = ins;
         }
         // put the request for processing on the request queue and wake up the combiner thread
-        toCombine.Enqueue(new MeshCombineJob(this, instances));
+        lock (toCombine) toCombine.Enqueue(new MeshCombineJob(this, instances));
         WakeCombiner();
         // The coroutine only waits one frame. The mesh is built on the combiner thread afterwards,
         // so it may not be ready when this returns.

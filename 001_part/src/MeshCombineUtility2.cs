@@ -168,7 +168,7 @@ public partial class MeshCombineUtility2 {
 	
 	/// <summary>
 	/// Returns one weight per combined vertex. Meshes with no weights leave their slots as default
-	/// weights, but the offset used for later meshes still moves only past meshes that had weights.
+	/// weights, and the offset used for later meshes moves past them as well.
 	/// </summary>
 	public static BoneWeight[] CombineWeights(MeshInstance[] instances) {
 		int vertexCount = 0;
@@ -188,6 +188,8 @@ public partial class MeshCombineUtility2 {
 				CopyBoneWeights(instance.mesh.vertexCount, instance.mesh.boneWeights, combination, ref offset, boneOffset);
 				boneOffset += instance.mesh.vertexCount;
 			}
+			else if(instance.mesh)
+				offset += instance.mesh.vertexCount;
 		}
 		return combination;
 	}
