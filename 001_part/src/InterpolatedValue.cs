@@ -151,14 +151,13 @@ public class InterpolatedTransform
 	InterpolatedQuaternion rotationInterpolator;
 	
 	/// <summary>
-	/// Both interpolators start from the world position and rotation, but Update writes local ones;
-	/// these match only when the transform has no parent.
+	/// Both interpolators start from the local position and rotation, the ones Update writes.
 	/// </summary>
 	public InterpolatedTransform(Transform t, float correction)
 	{
 		transform = t;
-		positionInterpolator = new InterpolatedVector(t.position, correction);	    
-		rotationInterpolator = new InterpolatedQuaternion(t.rotation, correction);
+		positionInterpolator = new InterpolatedVector(t.localPosition, correction);	    
+		rotationInterpolator = new InterpolatedQuaternion(t.localRotation, correction);
 	}
 	
 	public void Update()
