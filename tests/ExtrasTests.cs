@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -58,6 +59,20 @@ public class ExtrasTests : IDisposable
 		return (T)UnityEngine.Object.FindObjectOfType(typeof(T));
 	}
 
+	// Runs a job of the scene's objects as a coroutine of the given one, to its end.
+	static void Run(MonoBehaviour host, IEnumerator job)
+	{
+		bool[] over = new bool[1];
+		host.StartCoroutine(Then(host, job, over));
+		PlayerStartTests.Until(() => over[0]);
+	}
+
+	static IEnumerator Then(MonoBehaviour host, IEnumerator job, bool[] over)
+	{
+		yield return host.StartCoroutine(job);
+		over[0] = true;
+	}
+
 	[Fact]
 	public void GuestSeesTheCatalogueWithIcons()
 	{
@@ -73,6 +88,19 @@ public class ExtrasTests : IDisposable
 		// Nothing of a guest's is stored on the portal.
 		Assert.Equal(-1, panel.placed.instanceId);
 		Assert.Empty(Find<InventoryObjectStorage>().AllEntries());
+
+		// Icons asked for only some of the stored items: the loader ends once those are loaded.
+		inventory.StartCoroutine(inventory.BeginLoadingIcons());
+		inventory.LoadIconFor(inventory.GetLoadedItem(1001));
+		PlayerStartTests.Until(() => !inventory.isLoadingIcons);
+		// An item sent without a theme joins its type.
+		inventory.AddItem(new Item { id = 1004, name = "Grey hull paint", type = "paint" });
+		Assert.Equal(1004, inventory.GetLoadedItem(1004).id);
+		// The theme search with the component's own paths.
+		ResourceIO io = new GameObject("Items").AddComponent<ResourceIO>();
+		ArrayList themed = new ArrayList();
+		Run(io, io.GetItem(SearchCriteria.itemTheme, "paint", "blue", 10, PurchaseStatus.all, themed));
+		Assert.Equal(new[] { 1002 }, themed.Cast<Item>().Select(i => i.id));
 	}
 
 	[Fact]
@@ -96,6 +124,36 @@ public class ExtrasTests : IDisposable
 		Assert.Equal(701, left.instanceId);
 		Assert.Equal(new Vector3(1.5f, 0, -2), left.position);
 		Assert.True(ResourceStorage.IsAssetBundleLoaded("paint/red.unity3d"));
+
+		// Two new copies of the item placed where the decimal separator is a comma: both are kept
+		// and stored where they stand.
+		InventoryObjectStorage objects = Find<InventoryObjectStorage>();
+		InventoryObject first = inventory.CreateItemInstance(inventory.GetLoadedItem(1001)), second = inventory.CreateItemInstance(inventory.GetLoadedItem(1001));
+		first.position = new Vector3(0.25f, 0, 1);
+		second.position = new Vector3(2.5f, 0, -0.5f);
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		try {
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			objects.StartCoroutine(objects.SaveEntry(first));
+			objects.StartCoroutine(objects.SaveEntry(second));
+			Assert.Equal(3, objects.AllEntries().Count);
+		}
+		finally {
+			CultureInfo.CurrentCulture = culture;
+		}
+		PlayerStartTests.Until(() => first.instanceId != -1 && second.instanceId != -1);
+		objects.ClearAll();
+		Run(objects, objects.LoadInventoryObjectStorage());
+		Assert.Equal(new[] { new Vector3(1.5f, 0, -2), first.position, second.position }, objects.AllEntries().Select(o => o.position));
+
+		// A property value with a space, an ampersand and an equals sign comes back as saved.
+		ResourceIO io = Find<ResourceIO>();
+		Hashtable motto = new Hashtable();
+		motto["motto"] = "fair & square = win";
+		Run(io, io.SaveItemProperties(701, motto));
+		Hashtable loaded = new Hashtable();
+		Run(io, io.LoadItemProperty(701, "motto", loaded));
+		Assert.Equal("fair & square = win", loaded["motto"]);
 	}
 
 	[Fact]
@@ -168,6 +226,30 @@ public class ExtrasTests : IDisposable
 	}
 
 	[Fact]
+	public void LevelMusicPlaysTheTrackAskedForAfterAStopOrDuringASequence()
+	{
+		ToLevel("night");
+		AudioSource music = Find<MusicManager>().GetComponent<AudioSource>();
+		EngineHost.Step(2);
+		Assert.Equal("flight", music.clip.name);
+		// Asked for again while it fades out, the track plays on at full volume.
+		MusicManager.Stop();
+		EngineHost.Step(0.2f);
+		MusicManager.Play("flight");
+		EngineHost.Step(2);
+		Assert.True(music.isPlaying);
+		Assert.Equal(1f, music.volume, 3);
+		// A track asked for while a sequence plays its first clip is not replaced by the next one.
+		MusicManager.PlaySequence(new int[] { 1, 2 });
+		EngineHost.Step(2);
+		Assert.Equal("survived", music.clip.name);
+		MusicManager.Play("flight");
+		EngineHost.Step(31);
+		Assert.Equal("flight", music.clip.name);
+		Assert.True(music.isPlaying);
+	}
+
+	[Fact]
 	public void ABoltsTrailBecomesAStripFacingTheCamera()
 	{
 		ToLevel("night");
@@ -185,6 +267,45 @@ public class ExtrasTests : IDisposable
 		Assert.Equal(0f, mesh.uv[n - 1].x);
 		Assert.Equal(Color.clear, mesh.colors[0]);
 		Assert.Equal(Color.white, mesh.colors[n - 1]);
+	}
+
+	// An avatar's parts as the combiner joins them: a part without bone weights before a skinned one.
+	[Fact]
+	public void CombinedPartsKeepEachVertexsBoneWeights()
+	{
+		PlayerStartTests.Fresh();
+		MeshCombineUtility2.MeshInstance[] parts = new MeshCombineUtility2.MeshInstance[2];
+		parts[0].mesh = Player.ExtraScenes.Box(1f);
+		parts[1].mesh = Player.ExtraScenes.Box(1f);
+		BoneWeight[] weights = new BoneWeight[8];
+		for (int i = 0; i < 8; i++) {
+			weights[i].boneIndex0 = 3;
+			weights[i].weight0 = 1f;
+		}
+		parts[1].mesh.boneWeights = weights;
+		parts[0].transform = parts[1].transform = Matrix4x4.identity;
+		BoneWeight[] combined = MeshCombineUtility2.Combine(parts, false).boneWeights;
+		Assert.Equal(16, combined.Length);
+		Assert.Equal(new[] { 0f, 1f }, new[] { combined[7].weight0, combined[8].weight0 });
+		Assert.Equal(3, combined[15].boneIndex0);
+	}
+
+	// A remote crewman's transform on the ship, before the first sample comes.
+	[Fact]
+	public void InterpolatedChildStaysWhereItStands()
+	{
+		PlayerStartTests.Fresh();
+		Transform ship = new GameObject("Ship").transform;
+		ship.position = new Vector3(0, 10, 0);
+		ship.rotation = Quaternion.Euler(0, 90, 0);
+		Transform crewman = new GameObject("RemotePlayer").transform;
+		crewman.parent = ship;
+		crewman.localPosition = new Vector3(1, 0, 0);
+		crewman.localRotation = Quaternion.identity;
+		InterpolatedTransform lerp = new InterpolatedTransform(crewman, 10);
+		lerp.Update();
+		Assert.True(Vector3.Distance(new Vector3(1, 0, 0), crewman.localPosition) < 0.001f);
+		Assert.True(Vector3.Distance(Vector3.forward, crewman.localRotation * Vector3.forward) < 0.001f);
 	}
 
 	[Fact]
