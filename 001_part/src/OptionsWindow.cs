@@ -318,9 +318,9 @@ public class OptionsWindow : MonoBehaviour
 			resolutionX = r.width;
 			resolutionY = r.height;
 			
-			// Resolution and fullscreen changes only mark the panel changed; they take effect on
-			// Apply or Save.
-			if (this.resolutionX != this.originalX || this.resolutionY != this.originalY || this.fullScreen != this.originalFull) {
+			// Resolution, fullscreen, tips and inverted Y changes only mark the panel changed; they
+			// take effect on Apply or Save.
+			if (this.resolutionX != this.originalX || this.resolutionY != this.originalY || this.fullScreen != this.originalFull || this.tips != this.originalTips || this.invertY != this.originalInvert) {
 				this.changed = true;
 			}
 			// Volume and quality changes are applied live as a preview. Quality maps back as
@@ -383,6 +383,7 @@ public class OptionsWindow : MonoBehaviour
 		this.mainVolume = this.originalMain;
 		this.musicVolume = this.originalMusic;
 		this.tips = this.originalTips;
+		this.invertY = this.originalInvert;
 		
 		for (int i = 0; i < Screen.resolutions.Length; i ++) {
 			if (Screen.resolutions[i].width == this.resolutionX && Screen.resolutions[i].height == this.resolutionY) {
@@ -404,6 +405,7 @@ public class OptionsWindow : MonoBehaviour
 		fullScreen = PlayerPrefs.GetInt("FullScreen", this.fullScreen?1:0) > 0;
 		tips = PlayerPrefs.GetInt("HelpShowTips", 1) > 0;
 		invertY = PlayerPrefs.GetInt("InvertY", 0) > 0;
+		selectedQuality = PlayerPrefs.GetInt("GraphicsQuality", this.selectedQuality);
 		
 		// The loaded values become the baseline that Cancel returns to.
 		this.originalQuality = this.selectedQuality;
@@ -446,6 +448,7 @@ public class OptionsWindow : MonoBehaviour
 		PlayerPrefs.SetInt("HelpShowTips", (this.tips?1:0));
 		
 		PlayerPrefs.SetInt("InvertY", (this.invertY?1:0));
+		PlayerPrefs.SetInt("GraphicsQuality", this.selectedQuality);
 
 	}
 	
