@@ -30,7 +30,7 @@ public class Dropdown : MonoBehaviour {
             Vector2 mousePos = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
             if (!screenRect.Contains(mousePos))
             {
-                currentDrop.activated = false;
+                dat.activated = false;
                 enabled = false;
             }
         }
@@ -113,6 +113,6 @@ public class Dropdown : MonoBehaviour {
             }
         }
 
-        GUI.EndScrollView();
+        GUILayout.EndScrollView();
     }
 }
