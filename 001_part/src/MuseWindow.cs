@@ -147,9 +147,9 @@ public class MuseWindow
 	            lastWindowStyle = windowStyle;
 	        }
 	        if (expandToContent)
-	            GUILayout.Window(windowId, windowRect, WindowWrapper, windowTitle, cachedWindowStyle);
+	            windowRect = GUILayout.Window(windowId, windowRect, WindowWrapper, windowTitle, cachedWindowStyle);
 	        else                  
-	            GUI.Window(windowId, windowRect, WindowWrapper, windowTitle, cachedWindowStyle);                    
+	            windowRect = GUI.Window(windowId, windowRect, WindowWrapper, windowTitle, cachedWindowStyle);                    
 			
 			// Depth is applied after each draw, so a Front or Back window keeps its layer every
 			// frame.
