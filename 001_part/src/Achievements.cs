@@ -142,7 +142,7 @@ public class Achievements : MonoBehaviour {
 
 						// The service's achvName wins over the requested name when choosing which
 						// popups to queue.
-						if (data.Contains("achvName"))
+						if (data != null && data.Contains("achvName"))
 						{
 							achieved = data["achvName"].ToString();
 							
@@ -229,6 +229,20 @@ public class Achievements : MonoBehaviour {
 		window.Draw();
 	}
 	
+	/// <summary>
+	/// Runs only while a popup shows: it fades in, stays, fades out, then the next queued one has
+	/// its turn.
+	/// </summary>
+	public void Update ()
+	{
+		timer -= Time.deltaTime;
+		fadeColor = new Color(1, 1, 1, Mathf.Clamp01(Mathf.Min((ShowTime+FadeInTime+FadeOutTime - timer) * InvFadeInTime, timer * InvFadeOutTime)));
+		if (timer <= 0)
+		{
+			CheckQueue();
+		}
+	}
+	
 	public void OnAchievementUnlocked(string achieved)
 	{
 		Debug.Log("Unlocked "+achieved);
@@ -240,7 +254,11 @@ public class Achievements : MonoBehaviour {
 				popupQueue.Enqueue(popup);
 			}
 		}
-		CheckQueue();
+		// A popup already showing keeps its turn; Update shows the queued ones after it.
+		if (!this.enabled)
+		{
+			CheckQueue();
+		}
 	}
 	
 	void CheckQueue ()
