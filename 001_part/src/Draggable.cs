@@ -127,9 +127,9 @@ public class Draggable {
 
             Rect screenRect = new Rect(0, 0, Screen.width, Screen.height);
 
-            // Leaving the screen cancels the drag with OnRelease(null); this also runs on a
-            // release frame, where OnRelease may then fire twice.
-            if (!screenRect.Contains(mousePos))
+            // Leaving the screen cancels a drag still going with OnRelease(null); a release above
+            // has already ended it.
+            if (drag && !screenRect.Contains(mousePos))
             {
                 if (OnRelease != null)
                     OnRelease(null);
