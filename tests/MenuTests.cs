@@ -414,7 +414,7 @@ public class MenuTests : IDisposable
 	{
 		using (Run run = new Run(prefs, url)) {
 			run.AtUpsell();
-			run.Send(Lite, "wait 1", "click Options", "wait 0.3", "type 1 0.25", "type 2 0.5", "click 1024x768", "wait 0.2", "click 1280x720", "click toggle #2", "click toggle #3", "wait 0.2", "click Back to Main Menu", "wait 0.5");
+			run.Send(Lite, "wait 1", "click Options", "wait 0.3", "type 1 0.25", "type 2 0.5", "click 1024x768", "wait 0.2", "click 1280x720", "click mid", "click toggle #2", "click toggle #3", "wait 0.2", "click Back to Main Menu", "wait 0.5");
 			Assert.Contains("Apply unsaved changes?", run.Screen());
 			run.Send("click Yes", "wait 0.5");
 			Assert.Contains("Window\t\t\tMainWindow", run.Screen());
@@ -429,9 +429,43 @@ public class MenuTests : IDisposable
 			Assert.Contains("Button\t1280x720\t\tResolutionLabel", options);
 			run.Send("type 1 1", "wait 0.2", "click Cancel", "wait 0.3", "click Options", "wait 0.3");
 			Assert.Contains("Label\tMusic Volume\t\tOptionsLabel\nHorizontalSlider\t0.25", run.Screen());
+			// Inverted Y alone is a change that Save keeps.
+			run.Send("click toggle #3", "wait 0.2", "click Save", "wait 0.3");
 		}
 		EngineHost.PlayerPrefsPath = prefs;
 		Assert.Equal(0, PlayerPrefs.GetInt("HelpShowTips", -1));
-		Assert.Equal(1, PlayerPrefs.GetInt("InvertY", -1));
+		Assert.Equal(0, PlayerPrefs.GetInt("InvertY", -1));
+		// The quality saved in the first run came back in the second, which saved it again.
+		Assert.Equal(1, PlayerPrefs.GetInt("GraphicsQuality", -1));
+	}
+
+	// A window that draws two drop-downs in each pass, as the options and lobby windows draw one.
+	class TwoDropDowns : MonoBehaviour
+	{
+		public DropDownData first = new DropDownData(901, 0, false), second = new DropDownData(902, 1, false);
+		readonly GUIContent[] entries = { new GUIContent("first"), new GUIContent("second") };
+
+		void OnGUI()
+		{
+			first = GUIExtension.DropDown(new Rect(0, 0, 100, 40), entries, first, "button", "button", "verticalscrollbar");
+			second = GUIExtension.DropDown(new Rect(0, 100, 100, 40), entries, second, "button", "button", "verticalscrollbar");
+		}
+	}
+
+	[Fact]
+	public void AClickOutsideAnOpenDropDownClosesItBesideAnother()
+	{
+		EngineHost.Reset();
+		new GameObject("Dropdown").AddComponent<Dropdown>();
+		TwoDropDowns window = new GameObject("Window").AddComponent<TwoDropDowns>();
+		EngineHost.Frame();
+		EngineHost.Command("click first");
+		EngineHost.Frame();
+		Assert.True(window.first.activated);
+		EngineHost.Command("mouse 500 500");
+		EngineHost.Command("press");
+		EngineHost.Frame();
+		Assert.False(window.first.activated);
+		Assert.False(Dropdown.Instance.enabled);
 	}
 }

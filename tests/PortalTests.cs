@@ -190,5 +190,27 @@ public class PortalTests
 		JSON wrapper = JSON.Parse(Done(req.SessionlessSend()).data);
 		Assert.True(wrapper.Success);
 		Assert.Equal("FirstFlight", ((IDictionary)wrapper.Result)["achvName"]);
+
+		// Through Achievements: a success whose result is no dictionary (the session path answers a
+		// string) leaves later unlocks free to go through, and their popup shows for its time.
+		Achievements achievements = new GameObject("Achievements").AddComponent<Achievements>();
+		achievements.gameId = MelbeTix.GameConfig.GameSetting.GameId;
+		achievements.popups = new[] { new Achievements.Popup { achievementName = "FirstFlight" } };
+		achievements.url = "systemSetting/getSessionId.do";
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try {
+			Achievements.Unlock("FirstFlight");
+			PlayerStartTests.Until(() => log.ToString().Contains("Strange achievement response") || log.ToString().Contains("Exception"));
+		}
+		finally {
+			Console.SetOut(console);
+		}
+		achievements.url = "game/achieveTest.do";
+		Achievements.Unlock("FirstFlight");
+		PlayerStartTests.Until(() => achievements.enabled);
+		EngineHost.Step(6);
+		Assert.False(achievements.enabled);
 	}
 }
