@@ -476,7 +476,9 @@ public class LevelTests
 		Assert.Empty(Object.FindObjectsOfType(typeof(LightningArc)));
 		Assert.Contains(Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>(), a => a.isPlaying && a.clip.name == "thunder");
 		Assert.True(Hud(HUDSprites.Reloading)[0].Active);
-		Until(() => !Hud(HUDSprites.Reloading)[0].Active, 10);
+		// Held some 2.5 s, the arcs reload in 1 + 2.5 / 4 seconds.
+		EngineHost.Step(1.5f);
+		Assert.False(Hud(HUDSprites.Reloading)[0].Active);
 		Assert.Equal(1, Counter(false));
 	}
 
@@ -510,5 +512,23 @@ public class LevelTests
 		EngineHost.Step(1);
 		Assert.Equal("menu", Application.loadedLevelName);
 		Assert.Equal(1, Time.timeScale);
+	}
+
+	[Fact]
+	public void AHeadThatOnlyLooksUpAndDownFollowsTheSavedInvertedY()
+	{
+		Play("night");
+		// Inverted Y as the options save it; the body turns sideways, its head up and down.
+		PlayerPrefs.SetInt("InvertY", 1);
+		EngineHost.Command("mouse 512 384");
+		EngineHost.Frame();
+		GameObject head = new GameObject("Head");
+		head.transform.parent = GameObject.FindWithTag("Player").transform;
+		head.AddComponent<MouseLook>().axes = MouseLook.RotationAxes.MouseY;
+		EngineHost.Frame();
+		// The mouse moved up looks down.
+		EngineHost.Command("mouse 512 284");
+		EngineHost.Step(0.2f);
+		Assert.True((head.transform.localRotation * Vector3.forward).y < -0.5f);
 	}
 }

@@ -28,7 +28,7 @@ public class LightningGunSeat : GunSeat
         if ( arcs.Count == 0 )
         {
             // Reload progress only accumulates while no arcs are live.
-            reloadingFor += Time.deltaTime * reloadSpeed;
+            reloadingFor += Time.deltaTime;
         }
         if ( ( sitsT != null ) && ( Time.timeScale > 0 ) )
         {
@@ -311,7 +311,7 @@ public class LightningGunSeat : GunSeat
         // if we're not shooting, recharge
         if ( arcs.Count == 0 )
         {
-            reloadingFor += Time.deltaTime * reloadSpeed;
+            reloadingFor += Time.deltaTime;
         }
 
         if ( cooldown )
@@ -327,6 +327,7 @@ public class LightningGunSeat : GunSeat
             if ( evt.Action == "StartArc" )
             {
                 string targetName = evt.Get( "target" ) as string;
+                target = null;
                 // Matches by name; if several Targets share the name, the last one found wins.
                 foreach ( Target t in FindObjectsOfType( typeof( Target ) ) as Target[] )
                 {
