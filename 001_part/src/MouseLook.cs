@@ -90,7 +90,11 @@ public class MouseLook : MonoBehaviour
 			}
 			else
 			{
-				rotationY += inputRotation.y * sensitivityY;
+				if(invertY) {
+					rotationY -= inputRotation.y * sensitivityY;
+				} else {
+					rotationY += inputRotation.y * sensitivityY;
+				}
 
 				
 				rotationY = ClampAngle (rotationY, minimumY, maximumY);
