@@ -185,6 +185,17 @@ public class ExtrasTests : IDisposable
 		Assert.Equal(0f, mesh.uv[n - 1].x);
 		Assert.Equal(Color.clear, mesh.colors[0]);
 		Assert.Equal(Color.white, mesh.colors[n - 1]);
+
+		// A trail sampled by distance whose renderer is not there yet samples as it moves meanwhile.
+		GameObject late = new GameObject("LateTrail");
+		late.active = false;
+		TrailBuilder lateTrail = late.AddComponent<TrailBuilder>();
+		lateTrail.rendererId = "later";
+		lateTrail.sampleByDistance = true;
+		late.active = true;
+		late.transform.position = new Vector3(0, 50, 50);
+		EngineHost.Frame();
+		Assert.Single(lateTrail.samples);
 	}
 
 	[Fact]

@@ -29,6 +29,7 @@ public class TrailBuilder : MonoBehaviour {
     TrailSample[] debugSamples; // Used to inspect samples in the inspector
 
     public void Awake () {
+        tr = transform;
         // If no renderer is registered under rendererId yet, nothing is added here and SetRenderer
         // must be called later.
         if (trailRenderer == null && MultiTrailRenderer.Renderers.ContainsKey(rendererId)) {
