@@ -128,8 +128,10 @@ public class LightningStorm : MonoBehaviour {
 			VWEvent evt = new VWEvent("Bolt", name, VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, "");
 			evt.Set("target", boltSpawn.defaultTarget.name);
 			evt.SetVector("pos", me.position.x, me.position.y, me.position.z);
-			// Sent even for real targets; it requires nullTarget to be set, or this throws.
-			evt.SetVector("npos", nullTarget.position.x, nullTarget.position.y, nullTarget.position.z);
+			// Sent even for real targets, whenever a nullTarget is set.
+			if(nullTarget) {
+				evt.SetVector("npos", nullTarget.position.x, nullTarget.position.y, nullTarget.position.z);
+			}
 			
 			NetworkObjectManager.Instance.SendEvent(evt);
 		}
@@ -147,15 +149,17 @@ public class LightningStorm : MonoBehaviour {
 		if(this && !localObject) {
 			if(evt.Action == "Bolt") {
 				Vector3 pos = UnityEventClient.GetVector3("pos", evt);
-				Vector3 npos = UnityEventClient.GetVector3("npos", evt);
 				
 				me.position = pos;
-				nullTarget.position = npos;
+				// npos comes only from a storm with a nullTarget, as this copy of it has.
+				if(nullTarget) {
+					nullTarget.position = UnityEventClient.GetVector3("npos", evt);
+				}
 				
 				string target = evt.Get("target") as string;
 				// Names are matched on receipt, so the target's name must be unique for
 				// GameObject.Find to resolve it.
-				if(target==nullTarget.name) {
+				if(nullTarget && target==nullTarget.name) {
 					boltSpawn.defaultTarget = nullTarget;
 					boltSpawn.Spawn();
 					ExplosionSystem.Instance.Thunder();
