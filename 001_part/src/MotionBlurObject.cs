@@ -12,7 +12,7 @@ public class MotionBlurObject : MonoBehaviour {
 	private Vector3[] vertices;
 	Transform me;
 	
-	void Awake() {
+	void OnEnable() {
 		me = transform;
 		MeshFilter mf = this.GetComponent(typeof(MeshFilter)) as MeshFilter;
 		mesh = mf.mesh;
