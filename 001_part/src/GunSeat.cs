@@ -459,7 +459,7 @@ public class GunSeat : MonoBehaviour
 				this.controller.Move(motion);
 			}
 		}
-		else if (this.released && Input.GetButtonDown("Vertical") || Input.GetButtonDown("Horizontal"))
+		else if (this.released && (Input.GetButtonDown("Vertical") || Input.GetButtonDown("Horizontal")))
 		{
 			this.UnseatPlayer();
 			Input.ResetInputAxes();

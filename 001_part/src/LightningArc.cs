@@ -103,7 +103,7 @@ public class LightningArc : MonoBehaviour {
 			// Without both endpoints the arc has no samples, and Update would then fail indexing
 			// samples[0].
 			for(int p = 0; p < arcPoints; p++) {
-				Vector3 point = MathLib.Lerp3(startPosition, endPosition, p * invArcPoints);
+				Vector3 point = MathLib.Lerp3(startPosition, endPosition, p / (arcPoints - 1f));
 				TrailSample t = new TrailSample(start, float.PositiveInfinity);
 				t.position = point;
 				arc.samples.Add(t);
