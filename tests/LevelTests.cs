@@ -360,10 +360,20 @@ public class LevelTests
 		float slowed = ShipManager.Instance.ForwardSpeed;
 		Assert.True(slowed < 80);
 		Assert.NotEqual(needle, dial.rotation.eulerAngles.z);
+		// A part taken out of play hides its dial, which comes back with the part.
+		engine.enabled = false;
+		EngineHost.Step(0.5f);
+		Assert.False(dial.Active);
+		engine.enabled = true;
+		EngineHost.Step(0.5f);
+		Assert.True(dial.Active);
 
 		// The player steps onto the engine's repair point and uses it: the repair meter shows until
 		// the engine is whole again.
 		RepairPoint station = Named<RepairPoint>("R. Engine");
+		// Its indicator glows toward red while the engine is damaged, green once it is whole.
+		Material glow = ((Renderer)station.GetComponentInChildren(typeof(Renderer))).material;
+		Assert.True(glow.GetColor("_TintColor").r > glow.GetColor("_TintColor").g && glow.GetColor("_TintColor").a > 0);
 		WalkTo(station.transform.position, () => RepairPoint.Usable == station);
 		Assert.True(Hud(HUDSprites.ClickToRepair)[0].Active);
 		EngineHost.Command("button Use");
@@ -371,6 +381,7 @@ public class LevelTests
 		Assert.True(Hud(HUDSprites.RepairMeter)[0].Active);
 		Until(() => engine.NormalizedLife == 1, 10);
 		EngineHost.Step(1);
+		Assert.True(glow.GetColor("_TintColor").g > glow.GetColor("_TintColor").r);
 		Assert.True(ShipManager.Instance.ForwardSpeed > slowed);
 		Assert.False(Hud(HUDSprites.Repairing)[0].Active);
 		Assert.True(RepairPoint.AnyRepairPointUsed);
@@ -510,5 +521,131 @@ public class LevelTests
 		EngineHost.Step(1);
 		Assert.Equal("menu", Application.loadedLevelName);
 		Assert.Equal(1, Time.timeScale);
+	}
+
+	// Runs frames on another thread, so that a frame that never ends fails the test instead of hanging it.
+	static void StepWithin(float seconds, int timeout)
+	{
+		Assert.True(System.Threading.Tasks.Task.Run(() => EngineHost.Step(seconds)).Wait(timeout * 1000));
+	}
+
+	[Fact]
+	public void APirateTurretWithNothingToAimAtWaitsForATargetWithoutFreezingTheGame()
+	{
+		PlayerStartTests.Fresh();
+		GameObject turret = new GameObject("Turret");
+		AutoTurret aim = turret.AddComponent<AutoTurret>();
+		aim.startDelay = 0.5f;
+		turret.AddComponent<SpawnPoint>();
+		StepWithin(1, 20);
+		Assert.Null(aim.target);
+		GameObject zone = new GameObject("hull_hitbox");
+		zone.tag = "AutoTurretTarget";
+		StepWithin(1, 20);
+		Assert.Equal(zone.transform, aim.target);
+	}
+
+	[Fact]
+	public void ShipGunsMountTheirGunsPassingOverAGunPrefabWithoutASeat()
+	{
+		PlayerStartTests.Fresh();
+		GameObject ship = new GameObject("Ship");
+		Guns guns = ship.AddComponent<Guns>();
+		GameObject crate = new GameObject("Crate");
+		new GameObject("Lid").transform.parent = crate.transform;
+		GameObject gatling = new GameObject("Gatling");
+		gatling.AddComponent<GunSeat>().gunType = Guns.Type.Gatling;
+		guns.gunPrefabs = new GameObject[] { EngineHost.Prefab(crate), EngineHost.Prefab(gatling) };
+		Guns.Pair pair = new Guns.Pair();
+		pair.location = Guns.Location.ForeLeft;
+		pair.type = Guns.Type.Gatling;
+		guns.mounted = new Guns.Pair[] { pair };
+		GameObject mount = new GameObject("ForeLeftMount");
+		mount.transform.parent = ship.transform;
+		mount.AddComponent<GunMount>().location = Guns.Location.ForeLeft;
+		StepWithin(0.1f, 20);
+		Assert.NotNull(GameObject.Find("ForeLeftMount_Gatling"));
+	}
+
+	[Fact]
+	public void GatlingBarrelsSpinOnAMuzzleLeftAtTheDefaultDelay()
+	{
+		PlayerStartTests.Fresh();
+		GameObject muzzle = new GameObject("Muzzle");
+		SpawnPoint point = muzzle.AddComponent<SpawnPoint>();
+		point.spawned = EngineHost.Prefab(new GameObject("GatlingRound"));
+		point.startSpawn = true;
+		SpinOnSpawn spin = muzzle.AddComponent<SpinOnSpawn>();
+		spin.rotated = new GameObject("Barrels").transform;
+		spin.rotated.parent = muzzle.transform;
+		spin.spin = new Vector3(0, 0, 360);
+		EngineHost.Step(0.5f);
+		Quaternion was = spin.rotated.localRotation;
+		EngineHost.Frame();
+		Quaternion now = spin.rotated.localRotation;
+		Assert.False(float.IsNaN(now.x + now.y + now.z + now.w));
+		Assert.NotEqual(was, now);
+	}
+
+	[Fact]
+	public void APirateFormationTakesTheTagOfASourceWithoutASpawnPoint()
+	{
+		PlayerStartTests.Fresh();
+		GameObject formation = new GameObject("PirateFormation");
+		Strafer strafer = formation.AddComponent<Strafer>();
+		GameObject source = new GameObject("Fleet");
+		source.tag = "Pirates";
+		strafer.SetSpawnSource(source.transform);
+		Assert.Equal("Pirates", formation.tag);
+	}
+
+	[Fact]
+	public void APartsSmokeStopsOnceItIsNoLongerTheEmittersOnlyDamagedPart()
+	{
+		PlayerStartTests.Fresh();
+		GameObject smoke = new GameObject("Smoke");
+		ParticleEmitter emitter = smoke.AddComponent<ParticleEmitter>();
+		emitter.emit = false;
+		emitter.minEnergy = 2;
+		emitter.maxEnergy = 4;
+		SmokingTarget smoking = smoke.AddComponent<SmokingTarget>();
+		Target part = new GameObject("engine_left_hitbox").AddComponent<Target>();
+		part.enabled = false;
+		part.smoker = smoking;
+		part.enabled = true;
+		part.ApplyDamage(70, 0);
+		EngineHost.Step(1.5f);
+		Assert.True(emitter.emit);
+		Assert.True(emitter.minEnergy < 2);
+		part.enabled = false;
+		EngineHost.Step(0.1f);
+		Assert.False(emitter.emit);
+		Assert.Equal(2, emitter.minEnergy);
+	}
+
+	[Fact]
+	public void ADamagedEngineOnATurnedShipSettlesBackAtItsFacingOnTheShipOnceRepaired()
+	{
+		PlayerStartTests.Fresh();
+		GameObject ship = new GameObject("Ship");
+		GameObject engine = new GameObject("engine_left_hitbox");
+		engine.transform.parent = ship.transform;
+		Transform nacelle = new GameObject("Nacelle").transform;
+		nacelle.parent = engine.transform;
+		ship.transform.rotation = Quaternion.Euler(0, 90, 0);
+		Quaternion facing = nacelle.localRotation;
+		engine.active = false;
+		Target part = engine.AddComponent<Target>();
+		DamageEffect tilt = engine.AddComponent<DamageEffect>();
+		tilt.affected = nacelle;
+		tilt.fixedRotation = new Vector3(0, 0, 20);
+		tilt.rotationPerSecond = new Vector3(0, 0, 30);
+		engine.active = true;
+		part.ApplyDamage(60, 0);
+		EngineHost.Step(2);
+		Assert.NotEqual(facing, nacelle.localRotation);
+		part.ApplyHealing(60);
+		EngineHost.Step(1);
+		Assert.Equal(facing, nacelle.localRotation);
 	}
 }

@@ -64,6 +64,8 @@ public class AutoTurret : MonoBehaviour
 		    	} else {
 		    		yield return new WaitForSeconds(0.25f);
 		    	}
+		    } else {
+		    	yield return new WaitForSeconds(0.25f);
 		    }
     	}
 	}

@@ -37,8 +37,8 @@ public class DamageEffect : MonoBehaviour {
 			affected.localRotation = baseRotation * appliedSpin * fixedEnd;
 		}
 		else {
-			if(affected.rotation != baseRotation) {
-				affected.forward = Vector3.RotateTowards(affected.forward, (baseRotation * Vector3.forward), .25f, .1f);
+			if(affected.localRotation != baseRotation) {
+				affected.localRotation = Quaternion.LookRotation(Vector3.RotateTowards(affected.localRotation * Vector3.forward, (baseRotation * Vector3.forward), .25f, .1f));
 			}
 		}
 	}

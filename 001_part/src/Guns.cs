@@ -147,10 +147,16 @@ public class Guns : MonoBehaviour
 					transform = list[0];
 					list.RemoveAt(0);
 				}
+				else
+				{
+					transform = null;
+				}
 			}
-			// A prefab with no GunSeat leaves gunSeat null and this line throws; two prefabs of
-			// one type keep the last.
-			this.prefabs[gunSeat.gunType] = gameObject;
+			// A prefab with no GunSeat is skipped; two prefabs of one type keep the last.
+			if (gunSeat != null)
+			{
+				this.prefabs[gunSeat.gunType] = gameObject;
+			}
 		}
 		this.Init();
 	}

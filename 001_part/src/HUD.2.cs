@@ -204,7 +204,7 @@ public partial class HUD : MonoBehaviour
       GUILayout.Label ("0", GUILayout.Width (150));
     }
     GUILayout.Label ("x" + Scoring.CargoMultiplier, GUILayout.Width(100));
-    GUILayout.Label (NumberStringNoDecimal(ShipManager.Instance.cargo.currentCargo * Scoring.CargoMultiplier), GUILayout.Width (100));
+    GUILayout.Label (NumberStringNoDecimal((ShipManager.Instance.cargo ? ShipManager.Instance.cargo.currentCargo : 0) * Scoring.CargoMultiplier), GUILayout.Width (100));
     GUILayout.EndHorizontal ();
 
     GUILayout.Label("Enemies destroyed ", GUILayout.Width(200));
@@ -238,7 +238,7 @@ public partial class HUD : MonoBehaviour
 
     // Mirrors the rows above. On failure only kills count toward the total.
     if (MissionManager.Instance.DistanceToDestination <= 0) {
-      total += Mathf.FloorToInt(ShipManager.Instance.cargo.currentCargo * Scoring.CargoMultiplier);
+      total += Mathf.FloorToInt((ShipManager.Instance.cargo ? ShipManager.Instance.cargo.currentCargo : 0) * Scoring.CargoMultiplier);
       total += Mathf.FloorToInt ((MissionManager.Instance.MaxTime - MissionManager.Instance.missionTime) * Scoring.TimeMultiplier);
     }
 

@@ -98,9 +98,9 @@ public void OnGUI() {
 
 public void Update() {
 
-    // Any Fire1 press dismisses the tip, relocks the cursor and disables the component until the
-    // next event.
-    if (showing.Length != 0 && Input.GetButtonDown("Fire1")) {
+    // Any Fire1 press dismisses a tip (a tutorial's pages are clicked through with its buttons),
+    // relocks the cursor and disables the component until the next event.
+    if (showing.Length != 0 && tutorialNumber == 0 && Input.GetButtonDown("Fire1")) {
       showing = "";
       Screen.lockCursor = true;
       this.enabled = false;

@@ -31,9 +31,9 @@ public class RepairPoint : MonoBehaviour
     GameObject touching;
     Renderer indicator;
     Color baseColor;
-    static Color fullHealthColor;
-    static Color midHealthColor;
-    static Color dangerColor;
+    static Color fullHealthColor = Color.green;
+    static Color midHealthColor = Color.yellow;
+    static Color dangerColor = Color.red;
 
     public Transform me;
     bool repairing = false;

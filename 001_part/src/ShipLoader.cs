@@ -14,8 +14,9 @@ public class ShipLoader : MonoBehaviour
             if ( Application.CanStreamedLevelBeLoaded( "ship" ) )
             {
                 Application.LoadLevelAdditive( "ship" );
-                // The message is sent right after the load call, which in Unity finishes the
-                // additive load later, so receivers may not yet see the ship's objects.
+                // The additive load finishes at the end of the frame, so the message waits a frame
+                // for the ship's objects to be there.
+                yield return 0;
                 SendMessage( "OnShipLoaded", SendMessageOptions.DontRequireReceiver );
                 break;
             }

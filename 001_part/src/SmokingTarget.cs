@@ -42,6 +42,7 @@ public class SmokingTarget : MonoBehaviour {
 	private void DoEmission() {
 		// Nothing is emitted while paused.
 		if (Time.timeScale > 0) {		
+			bool smoking = false;
 			foreach(Target t in smokers) {
 				// With several targets, particles are emitted by hand at each damaged target. With
 				// one target, the emitter's own emission runs instead.
@@ -62,10 +63,16 @@ public class SmokingTarget : MonoBehaviour {
 						emitter.Emit(pos, vel, size, energy, Color.white);					
 					}
 				} else if (t != null && t.NormalizedLife < minLifeEmit) {
+					smoking = true;
 					emitter.emit = true;
 					// For example, a life of 0.25 gives a minEnergy of 0.75 times the base value.
 					emitter.minEnergy = baseMinEnergy * (1 - t.NormalizedLife);
 				}
+			}
+			// Without one damaged target the emitter's own emission stops and its energy returns.
+			if (!smoking) {
+				emitter.emit = false;
+				emitter.minEnergy = baseMinEnergy;
 			}
 		}
 		count = emitter.particles.Length;

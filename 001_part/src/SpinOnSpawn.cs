@@ -22,8 +22,8 @@ public class SpinOnSpawn : MonoBehaviour {
 	
 	void OnSpawn() { 
 		// The spin rate is scaled by the inverse of the spawn delay, so a longer delay gives a
-		// slower spin.
-		increment = 1f / spawnPoint.delay;
+		// slower spin; a delay under one fixed step still spawns once a step.
+		increment = 1f / Mathf.Max(spawnPoint.delay, Time.fixedDeltaTime);
 		spinning = 1f;
 		
 		if(barrelRenderer) { 

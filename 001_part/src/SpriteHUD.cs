@@ -36,9 +36,8 @@ public class SpriteHUD : MonoBehaviour
 		public void Update() 
 		{
 			if (target) {
-				// Both branches test dial.Active, so a dial that is already inactive is never
-				// switched back on here.
-				if (dial.Active && target.enabled) {
+				// An inactive dial comes back when its target is enabled again.
+				if (!dial.Active && target.enabled) {
 					dial.Activate(1);
 				} else if (dial.Active && !target.enabled) {
 					dial.Deactivate(1);

@@ -105,8 +105,7 @@ public class Strafer : WaypointSeeker
 		SpawnPoint p = t.GetComponent(typeof(SpawnPoint)) as SpawnPoint;
 		fleet = t.GetComponent(typeof(EnemyFleet)) as EnemyFleet;
 		
-		// p is used before its null check, so a source without a SpawnPoint throws here.
-		gameObject.tag = p.tag;							// get the spawner's properties
+		gameObject.tag = t.tag;							// get the spawner's properties
 		if (fleet != null && p != null)					// if part of a fleet, use its attack behaviour
 		{
 			SetBehaviour(fleet.attackBehaviour, p.defaultTarget);	// to move in formation
