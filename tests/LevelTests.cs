@@ -569,6 +569,8 @@ public class LevelTests
 	public void ShipGunsMountTheirGunsPassingOverAGunPrefabWithoutASeat()
 	{
 		PlayerStartTests.Fresh();
+		// No campaign of an earlier run: the ship's own list is mounted.
+		Campaign.Instance = null;
 		GameObject ship = new GameObject("Ship");
 		Guns guns = ship.AddComponent<Guns>();
 		GameObject crate = new GameObject("Crate");
