@@ -144,7 +144,8 @@ public class ExtrasTests : IDisposable
 		PlayerStartTests.Until(() => first.instanceId != -1 && second.instanceId != -1);
 		objects.ClearAll();
 		Run(objects, objects.LoadInventoryObjectStorage());
-		Assert.Equal(new[] { new Vector3(1.5f, 0, -2), first.position, second.position }, objects.AllEntries().Select(o => o.position));
+		// The two saves run side by side, so the portal may store either first.
+		Assert.Equal(new[] { first.position, new Vector3(1.5f, 0, -2), second.position }, objects.AllEntries().Select(o => o.position).OrderBy(p => p.x));
 
 		// A property value with a space, an ampersand and an equals sign comes back as saved.
 		ResourceIO io = Find<ResourceIO>();
