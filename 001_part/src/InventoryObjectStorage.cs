@@ -222,9 +222,9 @@ public class InventoryObjectStorage : MonoBehaviour
 			_url += update + "?inventoryObjId=" + entry.instanceId;
 		}
 		// Rotation is sent as Euler angles, not as the quaternion.
-		_url += "&px=" + entry.position.x.ToString(CultureInfo.InvariantCulture) + "&py=" + entry.position.y.ToString(CultureInfo.InvariantCulture) + "&pz=" + entry.position.z.ToString(CultureInfo.InvariantCulture);
+		_url += string.Format(CultureInfo.InvariantCulture, "&px={0}&py={1}&pz={2}", entry.position.x, entry.position.y, entry.position.z);
 		Vector3 euler = entry.rotation.eulerAngles;
-		_url += "&rx=" + euler.x.ToString(CultureInfo.InvariantCulture) + "&ry=" + euler.y.ToString(CultureInfo.InvariantCulture) + "&rz=" + euler.z.ToString(CultureInfo.InvariantCulture);
+		_url += string.Format(CultureInfo.InvariantCulture, "&rx={0}&ry={1}&rz={2}", euler.x, euler.y, euler.z);
 		WWW www = Web.Get(_url);
 		yield return www;
 		if(www.error == null)
