@@ -25,20 +25,17 @@ public struct VectorFloat
 	
 	public static VectorFloat operator +(VectorFloat a, VectorFloat b)
 	{
-		VectorFloat result = new VectorFloat(a.x+b.x, a.y+b.y, a.z+b.z);
-		return result;
+		return new VectorFloat(a.x+b.x, a.y+b.y, a.z+b.z);
 	}
 	public static VectorFloat operator -(VectorFloat a, VectorFloat b)
 	{
-		VectorFloat result = new VectorFloat(a.x-b.x, a.y-b.y, a.z-b.z);
-		return result;
+		return new VectorFloat(a.x-b.x, a.y-b.y, a.z-b.z);
 	}
 	
 	public static implicit operator VectorInt(VectorFloat f)
 	{
 		// The cast truncates toward zero, so -1.7 becomes -1 rather than -2.
-		VectorInt result = new VectorInt((int)f.x, (int)f.y, (int)f.z);
-		return result;
+		return new VectorInt((int)f.x, (int)f.y, (int)f.z);
 	}
 }
 
@@ -64,19 +61,16 @@ public struct VectorInt
 	
 	public static VectorInt operator +(VectorInt a, VectorInt b)
 	{
-		VectorInt result = new VectorInt(a.x+b.x, a.y+b.y, a.z+b.z);
-		return result;
+		return new VectorInt(a.x+b.x, a.y+b.y, a.z+b.z);
 	}
 	public static VectorInt operator -(VectorInt a, VectorInt b)
 	{
-		VectorInt result = new VectorInt(a.x-b.x, a.y-b.y, a.z-b.z);
-		return result;
+		return new VectorInt(a.x-b.x, a.y-b.y, a.z-b.z);
 	}
 	
 	public static implicit operator VectorFloat(VectorInt i)
 	{
-		VectorFloat result = new VectorFloat((float)i.x, (float)i.y, (float)i.z);
-		return result;
+		return new VectorFloat((float)i.x, (float)i.y, (float)i.z);
 	}
 }
 
