@@ -49,18 +49,16 @@ public class VWCommonEvents
 	//users
 	public static VWEvent Login(string application)
 	{
-		VWEvent logInEvent = new VWEvent(VWCommonEvents.LoginAction, application, 
-										 VWEvent.Delivery.Verified, VWEvent.Caching.Broadcast, application);
-		return logInEvent;
+		return new VWEvent(VWCommonEvents.LoginAction, application, 
+						   VWEvent.Delivery.Verified, VWEvent.Caching.Broadcast, application);
 	}
 	
 	public static VWEvent Logout(string application)
 	{
 		// Unlike Login, Logout goes out on the system channel even though the subject is still the
 		// application.
-		VWEvent logOutEvent = new VWEvent(VWCommonEvents.LogoutAction, application, 
-										  VWEvent.Delivery.Verified, VWEvent.Caching.Broadcast, string.Empty);
-		return logOutEvent;
+		return new VWEvent(VWCommonEvents.LogoutAction, application, 
+						   VWEvent.Delivery.Verified, VWEvent.Caching.Broadcast, string.Empty);
 	}
 	
 	public static VWEvent FriendAlert(long friendId, List<string> channels)
@@ -170,9 +168,8 @@ public class VWCommonEvents
 	}
 	public static VWEvent QueryChannel(string channelId)
 	{
-		VWEvent evt = new VWEvent(VWCommonEvents.QueryChannelAction, channelId, 
-								  VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, channelId);
-		return evt;
+		return new VWEvent(VWCommonEvents.QueryChannelAction, channelId, 
+						   VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, channelId);
 	}
 	public static VWEvent QueryChannelResponse(string channelId, Hashtable userIdsToNames)
 	{
@@ -185,9 +182,8 @@ public class VWCommonEvents
 	
 	public static VWEvent QueryUserChannels(long userId)
 	{
-		VWEvent evt = new VWEvent(VWCommonEvents.QueryLocationAction, userId.ToString(), 
-								  VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, string.Empty);
-		return evt;
+		return new VWEvent(VWCommonEvents.QueryLocationAction, userId.ToString(), 
+						   VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, string.Empty);
 	}
 	public static VWEvent QueryUserChannelsResponse(long userId, List<string> channels)
 	{
@@ -217,9 +213,8 @@ public class VWCommonEvents
 	{
 		// This is the only factory that sets a real user id and name. Every other factory uses the
 		// constructor that fills in 0 and "server".
-		VWEvent evt = new VWEvent(userId, userName, "connect", string.Empty, 
-								  VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, string.Empty);
-		return evt;
+		return new VWEvent(userId, userName, "connect", string.Empty, 
+						   VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, string.Empty);
 	}
 	
 	public static VWEvent ConnectResponse(long userId)
@@ -284,8 +279,7 @@ public class VWCommonEvents
 	
 	public static VWEvent GameList(string encoded)
 	{
-		VWEvent evt = new VWEvent(VWCommonEvents.GameListAction, encoded, VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, string.Empty);
-		return evt;
+		return new VWEvent(VWCommonEvents.GameListAction, encoded, VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, string.Empty);
 	}
 }
 
