@@ -77,11 +77,9 @@ public class VWChannels
         List<VWHost> hosts = GetChannelHosts(channelPath);
 
         List<long> users = new List<long>();
-        VWHost ch;
         foreach (VWHost host in hosts)
         {
-            ch = host;
-            users.Add(ch.userId);
+            users.Add(host.userId);
         }
         return users;
     }
@@ -136,11 +134,9 @@ public class VWChannels
         // The channel list is taken under a read lock and each removal takes its own write lock,
         // so the tree can change in between.
         List<VWChannel> joinedChannels = GetJoinedChannels(userId);
-        VWChannel c;
         foreach (VWChannel channel in joinedChannels)
         {
-            c = channel;
-            RemoveHostFromChannel(userId, c.Path);
+            RemoveHostFromChannel(userId, channel.Path);
         }
     }
 
