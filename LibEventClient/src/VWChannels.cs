@@ -301,7 +301,7 @@ public class VWChannels
 		{
 		    if (newSubcName != String.Empty)
 		    {
-				VWChannel csub = channel;
+				VWChannel parent = channel;
 				foreach (VWChannel s in channel.Subchannels)
 				{
 				    // Names are compared after trimming, but a new channel keeps its untrimmed
@@ -312,10 +312,10 @@ public class VWChannels
 				    }
 				}
 
-				if (channel == csub)
+				if (channel == parent)
 				{
 				    VWChannel newSubC = new VWChannel(newSubcName);
-				    newSubC.Superchannel = csub;
+				    newSubC.Superchannel = parent;
 				    channel = newSubC;
 				}
 		    }
