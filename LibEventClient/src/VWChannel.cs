@@ -77,7 +77,7 @@ public class VWChannel
         get { return new List<VWChannel>(this.subchannels); }
     }
 
-    int memberLimit = -1;
+    int memberLimit = UnlimitedMembership;
     public int MemberLimit
     {
         get { return this.memberLimit; }

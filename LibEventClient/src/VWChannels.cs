@@ -193,7 +193,7 @@ public class VWChannels
 			if (channelContainer == null)
 			{
 				// Unknown channels report -1, the same as unlimited.
-				return -1;
+				return VWChannel.UnlimitedMembership;
 			}
 			else
 			{
