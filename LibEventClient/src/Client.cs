@@ -285,9 +285,9 @@ public class VWEventClient
             {
                 if (tcp.Client != null && tcp.Connected == true)
                 {
-                    NetworkStream temp = tcp.GetStream();
-                    if (temp != null)
-                        temp.Close();
+                    NetworkStream stream = tcp.GetStream();
+                    if (stream != null)
+                        stream.Close();
                 }
 
                 tcp.Close();
@@ -321,9 +321,9 @@ public class VWEventClient
             {
                 if (tcp.Client != null && tcp.Connected == true)
                 {
-                    NetworkStream temp = tcp.GetStream();
-                    if (temp != null)
-                        temp.Close();
+                    NetworkStream stream = tcp.GetStream();
+                    if (stream != null)
+                        stream.Close();
                 }
 
                 tcp.Close();
