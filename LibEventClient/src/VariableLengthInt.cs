@@ -58,7 +58,7 @@ public class VariableLengthInt {
 
 	private static long Read7BitEncodedInt (BinaryReader s)
 	{
-		long k = 0;
+		long magnitude = 0;
 		int shift = 0;
 		short sign = 1;
 		byte b;
@@ -68,15 +68,15 @@ public class VariableLengthInt {
 				if ((b & SIGN_BIT) != 0) {
 					sign = -1;
 				}
-				k |= ((long)(SIX_BITS & b)) << shift;
+				magnitude |= ((long)(SIX_BITS & b)) << shift;
 				shift += 6;
 			} else {
-				k |= ((long)(SEVEN_BITS & b)) << shift;
+				magnitude |= ((long)(SEVEN_BITS & b)) << shift;
 				shift += 7;
 			}
 		} while ((b & MORE_BIT) != 0 && shift < MAX_BITS);
 		// The magnitude is stored, not two's complement, so -1 reads back as 1 * -1.
-		return k * sign;
+		return magnitude * sign;
 	}
 
 	/// <summary>
