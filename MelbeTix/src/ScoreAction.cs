@@ -43,8 +43,7 @@ namespace MelbeTix
             _www.AddField("gameId", MelbeTix.GameConfig.GameSetting.GameId);
             _www.AddField("secret", MelbeTix.GameConfig.GameSetting.Secret);
            
-            WWW www = _www.Send();            
-            return www;
+            return _www.Send();
         }
         
         public static WWW Save(long gameRoomId, float score, int level)
@@ -67,8 +66,7 @@ namespace MelbeTix
                 _www.AddField("gamerId", gamerId);
             }       
                 
-            WWW www = _www.Send();            
-            return www;
+            return _www.Send();
         }
 
         public static WWW GetTop10(int level)
@@ -79,9 +77,7 @@ namespace MelbeTix
                 {
                     string _filePath = "/JsonTestFile/topGamer.json";	                   
                     string _fileLocation = "file://" + Application.dataPath + _filePath;                    
-                    WWW www = new WWW(_fileLocation);       
-                    
-                    return www;                
+                    return new WWW(_fileLocation);
                 }catch(Exception e)
                 {
                     Debug.Log(e);
@@ -95,8 +91,7 @@ namespace MelbeTix
                 _www.AddField("level", level);
                 _www.AddField("numOfResults", 10);
                 
-                WWW www = _www.Send();
-	            return www;
+	            return _www.Send();
             }
             
             return null;
@@ -115,9 +110,7 @@ namespace MelbeTix
                 {
                     string _filePath = "/JsonTestFile/gameLeaders.json";	                   
                     string _fileLocation = "file://" + Application.dataPath + _filePath;                    
-                    WWW www = new WWW(_fileLocation);       
-                    
-                    return www;                
+                    return new WWW(_fileLocation);
                 }catch(Exception e)
                 {
                     Debug.Log(e);
@@ -145,9 +138,7 @@ namespace MelbeTix
                 }
                 _form.AddField("numOfResults", numOfResults);
                 
-                WWW www = new WWW(SolraLio.Setting.BasePath + gameLeadersAction, _form);        
-                
-	            return www;
+	            return new WWW(SolraLio.Setting.BasePath + gameLeadersAction, _form);
             }
             
             return null;
@@ -161,9 +152,7 @@ namespace MelbeTix
                 {
                     string _filePath = "/JsonTestFile/myTop.json";	                   
                     string _fileLocation = "file://" + Application.dataPath + _filePath;                    
-                    WWW www = new WWW(_fileLocation);       
-                    
-                    return www;                
+                    return new WWW(_fileLocation);
                 }catch(Exception e)
                 {
                     Debug.Log(e);
@@ -185,9 +174,7 @@ namespace MelbeTix
                 {
                     string _filePath = "/JsonTestFile/myBest.json";	                   
                     string _fileLocation = "file://" + Application.dataPath + _filePath;                    
-                    WWW www = new WWW(_fileLocation);       
-                    
-                    return www;                
+                    return new WWW(_fileLocation);
                 }catch(Exception e)
                 {
                     Debug.Log(e);
@@ -210,8 +197,7 @@ namespace MelbeTix
 		    _www.AddField("userId", SolraLio.User.Id);
             _www.AddField("numOfResults", maxResults);
             
-            WWW www = _www.Send();
-	        return www;
+	        return _www.Send();
 		}		
 		
 		public static Gamer ParseMyTopScore(string data)
@@ -219,8 +205,7 @@ namespace MelbeTix
 		    ArrayList _gamers = ScoreAction.ParseGamers(data);
 		    if(_gamers != null && _gamers.Count > 0 && _gamers[0] != null)
 		    {
-		        Gamer _gamer = (Gamer)_gamers[0];
-		        return _gamer;
+		        return (Gamer)_gamers[0];
 		    } 
 		    return null;
 		}
