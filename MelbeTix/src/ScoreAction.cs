@@ -212,13 +212,13 @@ namespace MelbeTix
 
 		public static ArrayList ParseGameLeaders(WWW www)
 		{
-		    ArrayList _scoreSums = new ArrayList();
+		    ArrayList _leaders = new ArrayList();
 		    if(www != null)
             {            
-		        _scoreSums = ParseGameLeaders(www.data);
+		        _leaders = ParseGameLeaders(www.data);
             }
             
-            return _scoreSums;
+            return _leaders;
 		}
     }
 }
