@@ -85,7 +85,7 @@ namespace MelbeTix
        	    }
             else 
             {
-                SecureWWW _www = new SecureWWW(SolraLio.Setting.BasePath, "game/getTopGamer.do");
+                SecureWWW _www = new SecureWWW(SolraLio.Setting.BasePath, getAction);
                 _www.AddField("gameId", MelbeTix.GameConfig.GameSetting.GameId);
                 _www.AddField("secret", MelbeTix.GameConfig.GameSetting.Secret);
                 _www.AddField("level", level);
@@ -190,7 +190,7 @@ namespace MelbeTix
 		
 		private static WWW GetMyBest(int level, int maxResults)
 		{
-		    SecureWWW _www = new SecureWWW(SolraLio.Setting.BasePath, "game/getTopGamer.do");
+		    SecureWWW _www = new SecureWWW(SolraLio.Setting.BasePath, getAction);
             _www.AddField("gameId", MelbeTix.GameConfig.GameSetting.GameId);
             _www.AddField("secret", MelbeTix.GameConfig.GameSetting.Secret);
             _www.AddField("level", level);
