@@ -26,8 +26,7 @@ namespace MelbeTix
             _www.AddField("channelId", MelbeTix.GameConfig.GameSetting.ChatChannelId);
             _www.AddField("app", MelbeTix.GameConfig.GameSetting.AppName);
                             
-            WWW www = _www.Send();
-            return www;
+            return _www.Send();
 	    }
         
 	    public static WWW JoinChannel(long ownerId, long loginedUserId) 
@@ -41,8 +40,7 @@ namespace MelbeTix
                 www.AddField("app", MelbeTix.GameConfig.GameSetting.AppName);
                 www.AddField("type", "Group");
                 
-                WWW wwwResult = www.Send();
-                return wwwResult;
+                return www.Send();
             }
             else 
             {
@@ -52,8 +50,7 @@ namespace MelbeTix
                 www.AddField("channelId", MelbeTix.GameConfig.GameSetting.ChatChannelId);
                 www.AddField("app", MelbeTix.GameConfig.GameSetting.AppName);
                 
-                WWW wwwResult = www.Send();                
-                return wwwResult;
+                return www.Send();
             }
 	    }
 	    
@@ -64,8 +61,7 @@ namespace MelbeTix
 		    _www.AddField("lobbyKey", lobbyKey);
 		    _www.AddField("socialNetwork", SolraLio.Setting.SocialNetwork);
             
-            WWW www = _www.Send();
-            return www;
+            return _www.Send();
 	    }
         
         public static void FocusInputBoxIfEnter() 
