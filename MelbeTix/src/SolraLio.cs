@@ -50,9 +50,7 @@ namespace MelbeTix
                 {  
                     string _filePath = "/JsonTestFile/config.json";                 
                     string _fileLocation = "file://" + Application.dataPath + _filePath;                
-                    WWW www = new WWW(_fileLocation); 
-                    
-                    return www;
+                    return new WWW(_fileLocation);
                 }catch(Exception e)
                 {
                     Debug.Log(e);
@@ -76,8 +74,7 @@ namespace MelbeTix
                 
                 string _url = basePath + "systemSetting/initSolraLio.do";
 
-                WWW www = new WWW(_url);     
-                return www;
+                return new WWW(_url);
             }
             
             return null;
