@@ -27,8 +27,7 @@ namespace MelbeTix {
                 // The language goes to the server as its byte value, for example English as 1 and
                 // French as 2.
                 secureWww.AddField("language", (int)language);
-                WWW www = secureWww.Send();
-                return www;
+                return secureWww.Send();
             } else {
                 Debug.Log("SolraLio.Setting and SolraLio.User are null.  Action aborted.");
                 return null;
