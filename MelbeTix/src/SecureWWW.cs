@@ -135,9 +135,7 @@ namespace MelbeTix
             string _jsonString = AES.Encrypt(_jsonObject.ToString());
             _form.AddField("s", WWW.EscapeURL(_jsonString));
 
-            WWW www = new WWW(this.url, _form);
-            
-            return www;
+            return new WWW(this.url, _form);
         }
 
         public string ParseSession(WWW www)
