@@ -47,10 +47,10 @@ namespace MelbeTix {
                         if (json.Success) {
                             // A result above 255 or one that is not a number makes Convert.ToByte
                             // throw instead of falling through to the default.
-                            CommonLanguage c = (CommonLanguage)Convert.ToByte(json.Result.ToString());
-                            if (Enum.IsDefined(typeof(CommonLanguage), c)) {
-                                UserSetting.language = c;
-                                return c;
+                            CommonLanguage serverLanguage = (CommonLanguage)Convert.ToByte(json.Result.ToString());
+                            if (Enum.IsDefined(typeof(CommonLanguage), serverLanguage)) {
+                                UserSetting.language = serverLanguage;
+                                return serverLanguage;
                             }
                         }
                     }
@@ -82,10 +82,10 @@ namespace MelbeTix {
                     JSON json = JSON.Parse(www.data);
                     if (json != null) {
                         if (json.Success) {
-                            CommonLanguage c = (CommonLanguage)Convert.ToByte(json.Result.ToString());
-                            if (Enum.IsDefined(typeof(CommonLanguage), c)) {
-                                UserSetting.language = c;
-                                return c;
+                            CommonLanguage serverLanguage = (CommonLanguage)Convert.ToByte(json.Result.ToString());
+                            if (Enum.IsDefined(typeof(CommonLanguage), serverLanguage)) {
+                                UserSetting.language = serverLanguage;
+                                return serverLanguage;
                             }
                         }
                     }
