@@ -10,8 +10,8 @@ namespace Jayrock.Json
 		// A missing name gives null.
 		public object this[string name]
 		{
-			get { return base[(object)name]; }
-			set { base[(object)name] = value; }
+			get { return base[name]; }
+			set { base[name] = value; }
 		}
 
 		public void Put(string name, object value)
