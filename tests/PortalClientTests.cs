@@ -2,7 +2,7 @@ using System.Collections;
 using MelbeTix;
 using Xunit;
 
-// The portal client's own parsing and encryption, as the game calls them (issue 4).
+// The portal client's own parsing and encryption, as the game calls them.
 public class PortalClientTests
 {
 	const string Config = "{\"user\":{\"id\":7,\"name\":\"pilot\",\"iconUrl\":\"\"},\"setting\":{\"basePath\":\"http://portal.test/\",\"eventServerIp\":\"127.0.0.1\",\"eventServerTcpPort\":8080,\"eventServerUdpPort\":8006,\"socialNetwork\":\"\"}}";
