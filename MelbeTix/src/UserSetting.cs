@@ -27,8 +27,7 @@ namespace MelbeTix {
                 // The language goes to the server as its byte value, for example English as 1 and
                 // French as 2.
                 secureWww.AddField("language", (int)language);
-                WWW www = secureWww.Send();
-                return www;
+                return secureWww.Send();
             } else {
                 Debug.Log("SolraLio.Setting and SolraLio.User are null.  Action aborted.");
                 return null;
@@ -48,10 +47,10 @@ namespace MelbeTix {
                         if (json.Success) {
                             // A result above 255 or one that is not a number makes Convert.ToByte
                             // throw instead of falling through to the default.
-                            CommonLanguage c = (CommonLanguage)Convert.ToByte(json.Result.ToString());
-                            if (Enum.IsDefined(typeof(CommonLanguage), c)) {
-                                UserSetting.language = c;
-                                return c;
+                            CommonLanguage serverLanguage = (CommonLanguage)Convert.ToByte(json.Result.ToString());
+                            if (Enum.IsDefined(typeof(CommonLanguage), serverLanguage)) {
+                                UserSetting.language = serverLanguage;
+                                return serverLanguage;
                             }
                         }
                     }
@@ -83,10 +82,10 @@ namespace MelbeTix {
                     JSON json = JSON.Parse(www.data);
                     if (json != null) {
                         if (json.Success) {
-                            CommonLanguage c = (CommonLanguage)Convert.ToByte(json.Result.ToString());
-                            if (Enum.IsDefined(typeof(CommonLanguage), c)) {
-                                UserSetting.language = c;
-                                return c;
+                            CommonLanguage serverLanguage = (CommonLanguage)Convert.ToByte(json.Result.ToString());
+                            if (Enum.IsDefined(typeof(CommonLanguage), serverLanguage)) {
+                                UserSetting.language = serverLanguage;
+                                return serverLanguage;
                             }
                         }
                     }
