@@ -49,41 +49,35 @@ public static class MathLib
     {
         RefClamp01(ref t);
 
-        Vector3 v = new Vector3(
+        return new Vector3(
             one.x + (two.x - one.x) * t,
             one.y + (two.y - one.y) * t,
             one.z + (two.z - one.z) * t
         );
-
-        return v;
     }
 
     public static Vector4 Lerp4(Vector4 one, Vector4 two, float t)
     {
         RefClamp01(ref t);
 
-        Vector4 v = new Vector4(
+        return new Vector4(
             one.x + (two.x - one.x) * t,
             one.y + (two.y - one.y) * t,
             one.z + (two.z - one.z) * t,
             one.w + (two.w - one.w) * t
         );
-
-        return v;
     }
 
     public static Color LerpColor(Color one, Color two, float t)
     {
         RefClamp01(ref t);
 
-        Color v = new Color(
+        return new Color(
             one.r + (two.r - one.r) * t,
             one.g + (two.g - one.g) * t,
             one.b + (two.b - one.b) * t,
             one.a + (two.a - one.a) * t
         );
-
-        return v;
     }
 
     public static float Clamp(float number, float min, float max)

@@ -30,7 +30,6 @@ public class MathTest : MonoBehaviour
 		
 		// Square root in double, then cast back to float; a zero vector divides by zero.
 		float xyz = (float) (1.0 / Math.Sqrt(x2+y2+z2));
-		Vector3 v3 = new Vector3(test.x * xyz, test.y * xyz, test.z * xyz);
-		return v3;
+		return new Vector3(test.x * xyz, test.y * xyz, test.z * xyz);
 	}
 }

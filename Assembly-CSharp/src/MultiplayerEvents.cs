@@ -27,21 +27,17 @@ public class MultiplayerEvents
 	
 	public static VWEvent StartGame(string channel)
 	{
-		VWEvent evt = new VWEvent("StartGame", channel, VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, channel);
-		
-		return evt;
+		return new VWEvent("StartGame", channel, VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, channel);
 	}
 	
 	public static VWEvent AcknowledgeGameStart(string channel)
 	{
-		VWEvent evt = new VWEvent("AcknowledgeStart", channel, VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, channel);
-		return evt;
+		return new VWEvent("AcknowledgeStart", channel, VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, channel);
 	}
 	
 	public static VWEvent SyncRandomSeed(int seed, string channel)
 	{
-		VWEvent evt = new VWEvent("RandomSeed", seed.ToString(), VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, channel);
-		return evt;
+		return new VWEvent("RandomSeed", seed.ToString(), VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, channel);
 	}
 	
 	public static VWEvent RemoteSendMessage(string tformPath, string message, string channel)

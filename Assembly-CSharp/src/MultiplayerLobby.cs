@@ -145,8 +145,7 @@ public class MultiplayerLobby
 	
 	public MultiplayerLobby NextLobby(int slots)
 	{
-		MultiplayerLobby next_lobby = new MultiplayerLobby(ownerId, ownerName, slots, nextLobby, level);
-		return next_lobby;
+		return new MultiplayerLobby(ownerId, ownerName, slots, nextLobby, level);
 	}
 	
 	private static string Unique()
