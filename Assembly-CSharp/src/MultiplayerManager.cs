@@ -46,7 +46,7 @@ public class MultiplayerManager : MonoBehaviour {
 		// While a countdown runs, this gives the seconds left from the lobby's shared timer. For
 		// example, with timeToStart 10 and a timer of 2.5 it returns 7.5. It returns -1 when no
 		// countdown is running.
-		get { return starting ? (float)(timeToStart - currentLobby.timer) : -1f; }
+		get { return starting ? timeToStart - currentLobby.timer : -1f; }
 	}
 	
 	public bool GameStarted {
@@ -195,9 +195,8 @@ public class MultiplayerManager : MonoBehaviour {
 	}
 	
 	public void ChangeUserName(string newName) {
-		var newUserName = newName;
-		events.Client.UserName = newUserName;
-		events.userName = newUserName;
+		events.Client.UserName = newName;
+		events.userName = newName;
 		// The local player is created only on the first connected update tick, so this needs a
 		// connection to have been made first.
 		localPlayer.SetUserNames(newName);
@@ -423,11 +422,11 @@ public class MultiplayerManager : MonoBehaviour {
 						localPlayer.playerNumber = 1;
 						UpdatePlayerState();
 						
-						var pn = 1;
+						var nextNumber = 1;
 						foreach(MultiplayerPlayer player in players.Values) { 
 							if( player != localPlayer) { 
-								pn++;
-								player.playerNumber = pn;
+								nextNumber++;
+								player.playerNumber = nextNumber;
 								SendEvent( currentLobby.AcceptJoin(player.Id, player.playerNumber) );
 							}
 						}
@@ -450,9 +449,9 @@ public class MultiplayerManager : MonoBehaviour {
 						LeaveLobby();
 					}
 				} else if(evt.Action == "AcceptLobbyJoin"){
-					var jId = evt.GetInteger("userId");
-					Debug.Log(jId + " accepted");
-					if(jId == localPlayer.Id) {
+					var joinAcceptId = evt.GetInteger("userId");
+					Debug.Log(joinAcceptId + " accepted");
+					if(joinAcceptId == localPlayer.Id) {
 						accepted = true;
 						localPlayer.playerNumber = (int)evt.GetInteger("playerNumber");
 						UpdatePlayerState();
@@ -746,24 +745,24 @@ public class MultiplayerManager : MonoBehaviour {
 	 * Get an array of all lobbies
 	 */
 	public MultiplayerLobby[] GetLobbies() {
-		List<MultiplayerLobby> ll = new List<MultiplayerLobby>();
+		List<MultiplayerLobby> lobbyList = new List<MultiplayerLobby>();
 		foreach(MultiplayerLobby lobby in lobbies.Values) {
-			ll.Add(lobby);
+			lobbyList.Add(lobby);
 		}
-		return ll.ToArray();
+		return lobbyList.ToArray();
 	}
 	
 	/*
 	 * Get an array of all public lobbies that are not quick games
 	 */
 	public MultiplayerLobby[] GetPublicGames() {
-		List<MultiplayerLobby> ll = new List<MultiplayerLobby>();
+		List<MultiplayerLobby> lobbyList = new List<MultiplayerLobby>();
 		foreach(MultiplayerLobby lobby in lobbies.Values) {
 			if(!lobby.isQuick && !lobby.isPrivate && IsValidLevel(lobby.level)) {
-				ll.Add(lobby);
+				lobbyList.Add(lobby);
 			}
 		}
-		return ll.ToArray();
+		return lobbyList.ToArray();
 	}
 	
 	public MultiplayerLobby[] GetOpenQuickGames() {
@@ -860,9 +859,9 @@ public class MultiplayerManager : MonoBehaviour {
 			}
 			// A nonzero nextLobby moves the players on into the follow-up lobby.
 			if(currentLobby.nextLobby != 0) {
-				MultiplayerLobby nl = currentLobby.NextLobby(playersPerGame);
-				lobbies[nl.channel] = nl;
-				JoinLobby(nl);
+				MultiplayerLobby nextLobby = currentLobby.NextLobby(playersPerGame);
+				lobbies[nextLobby.channel] = nextLobby;
+				JoinLobby(nextLobby);
 			}
 		}
 	}
