@@ -69,7 +69,7 @@ public partial class MultiTrailRenderer : MonoBehaviour
 	{
 		// A later renderer with the same identifier replaces the earlier one in Renderers.
 		Renderers[identifier] = this;
-		mf = (MeshFilter)GetComponent<MeshFilter>();
+		mf = GetComponent<MeshFilter>();
 		mf.mesh = new Mesh();
 		// Holds 256 steps per pair of neighbouring colors, plus one final entry. Three colors give
 		// 2*256+1 = 513 entries. At least one color is required.
@@ -79,7 +79,7 @@ public partial class MultiTrailRenderer : MonoBehaviour
 			Color c1 = Color.clear;
 			if (ci != colors.Length-1) {
 				int steps = GRADIENT_COUNT;
-				float ss = 1.0f/(float)steps;
+				float ss = 1.0f/steps;
 				c1 = colors[ci+1];
 				for (int i = 0; i < steps; i++) {
 					// k runs from 0 to 255/256 and never reaches 1. Quadratic and cubic stay near
