@@ -62,9 +62,9 @@ public partial class MeshCombineUtility2 {
 		// Triangle counts are gathered only when strips are off, since only one of the two index
 		// arrays is filled.
 		if (!generateStrips) {
-			foreach (MeshInstance combine2 in combines) {
-				if (combine2.mesh)
-					triangleCount += combine2.mesh.GetTriangles(combine2.subMeshIndex).Length;
+			foreach (MeshInstance combine in combines) {
+				if (combine.mesh)
+					triangleCount += combine.mesh.GetTriangles(combine.subMeshIndex).Length;
 			}
 		}
 		Vector3[] vertices = new Vector3[vertexCount];
@@ -80,74 +80,74 @@ public partial class MeshCombineUtility2 {
 				Copy(instance.mesh.vertexCount, instance.mesh.vertices, vertices, ref vertexOffset, instance.transform);
 		}
 		int normalOffset = 0;
-		foreach (MeshInstance instance2 in combines) {
-			if (instance2.mesh) {
-				Matrix4x4 localToWorld = instance2.transform;
+		foreach (MeshInstance instance in combines) {
+			if (instance.mesh) {
+				Matrix4x4 localToWorld = instance.transform;
 				Matrix4x4 worldToLocal = localToWorld.inverse;
 				// Normals use the inverse transpose so non-uniform scale keeps them perpendicular
 				// to the surface.
 				Matrix4x4 normalMatrix = worldToLocal.transpose;
-				CopyNormal(instance2.mesh.vertexCount, instance2.mesh.normals, normals, ref normalOffset, normalMatrix);
+				CopyNormal(instance.mesh.vertexCount, instance.mesh.normals, normals, ref normalOffset, normalMatrix);
 			}
 		}
 		// Reset so tangents start at vertex 0 again; the offset variable is shared with the normal
 		// pass.
 		normalOffset = 0;
-		foreach (MeshInstance instance3 in combines) {
-			if (instance3.mesh) {
+		foreach (MeshInstance instance in combines) {
+			if (instance.mesh) {
 				// Tangents also go through the inverse transpose, and their w component is passed
 				// through by the copy helper.
-				Matrix4x4 transform3 = instance3.transform;
-				Matrix4x4 transform2 = transform3.inverse;
-				transform3 = transform2.transpose;
-				CopyTangents(instance3.mesh.vertexCount, instance3.mesh.tangents, tangents, ref normalOffset, transform3);
+				Matrix4x4 tangentMatrix = instance.transform;
+				Matrix4x4 worldToLocal = tangentMatrix.inverse;
+				tangentMatrix = worldToLocal.transpose;
+				CopyTangents(instance.mesh.vertexCount, instance.mesh.tangents, tangents, ref normalOffset, tangentMatrix);
 			}
 		}
 		int uvOffset = 0;
-		foreach (MeshInstance instance4 in combines) {
-			if (instance4.mesh)
-				Copy(instance4.mesh.vertexCount, instance4.atlasUVs, uv, ref uvOffset);
+		foreach (MeshInstance instance in combines) {
+			if (instance.mesh)
+				Copy(instance.mesh.vertexCount, instance.atlasUVs, uv, ref uvOffset);
 		}
 		uvOffset = 0;
-		foreach (MeshInstance instance5 in combines) {
-			if (instance5.mesh)
-				Copy(instance5.mesh.vertexCount, instance5.mesh.uv1, uv2, ref uvOffset);
+		foreach (MeshInstance instance in combines) {
+			if (instance.mesh)
+				Copy(instance.mesh.vertexCount, instance.mesh.uv1, uv2, ref uvOffset);
 		}
 		int stripOffset = 0;
 		int triangleOffset = 0;
-		int vertexOffset2 = 0;
-		foreach (MeshInstance instance6 in combines) {
-			if (instance6.mesh) {
+		int baseVertex = 0;
+		foreach (MeshInstance instance in combines) {
+			if (instance.mesh) {
 				if (generateStrips) {
-					int[] strip = instance6.mesh.GetTriangleStrip(instance6.subMeshIndex);
+					int[] strip = instance.mesh.GetTriangleStrip(instance.subMeshIndex);
 					// Before every strip but the first, repeat the previous index and this strip's
 					// first index to form the zero-area bridge counted earlier.
 					if (stripOffset != 0) {
 						if ((stripOffset & 1) == 1) {
 							stripTriangles[stripOffset] = stripTriangles[stripOffset - 1];
-							stripTriangles[stripOffset + 1] = strip[0] + vertexOffset2;
-							stripTriangles[stripOffset + 2] = strip[0] + vertexOffset2;
+							stripTriangles[stripOffset + 1] = strip[0] + baseVertex;
+							stripTriangles[stripOffset + 2] = strip[0] + baseVertex;
 							stripOffset += 3;
 						} else {
 							stripTriangles[stripOffset] = stripTriangles[stripOffset - 1];
-							stripTriangles[stripOffset + 1] = strip[0] + vertexOffset2;
+							stripTriangles[stripOffset + 1] = strip[0] + baseVertex;
 							stripOffset += 2;
 						}
 					}
 					for (int j = 0; j < strip.Length; j++) {
-						stripTriangles[j + stripOffset] = strip[j] + vertexOffset2;
+						stripTriangles[j + stripOffset] = strip[j] + baseVertex;
 					}
 					stripOffset += strip.Length;
 				} else {
-					int[] tris = instance6.mesh.GetTriangles(instance6.subMeshIndex);
+					int[] tris = instance.mesh.GetTriangles(instance.subMeshIndex);
 					for (int i = 0; i < tris.Length; i++) {
-						triangles[i + triangleOffset] = tris[i] + vertexOffset2;
+						triangles[i + triangleOffset] = tris[i] + baseVertex;
 					}
 					triangleOffset += tris.Length;
 				}
 				// Indices of each source mesh are shifted by the vertices already placed ahead of
 				// it.
-				vertexOffset2 += instance6.mesh.vertexCount;
+				baseVertex += instance.mesh.vertexCount;
 			}
 		}
 		Mesh mesh = new Mesh();
