@@ -98,15 +98,15 @@ public class Lightning : MonoBehaviour
 			float towardDot = Vector3.Dot(idealHeading,me.forward);
 			// Larger when already heading at the target, so well-aimed segments get the widest
 			// swerves.
-			float design = towardDot * chaos;
+			float swerve = towardDot * chaos;
 
 			// point forward then miss
 			me.forward = Vector3.RotateTowards(me.forward, idealHeading, 0.5f, 15);
 			
 			me.Rotate(
-				design*90*(UnityEngine.Random.value-0.5f),
-				design*90*(UnityEngine.Random.value-0.5f),
-				design*90*(UnityEngine.Random.value-0.5f)
+				swerve*90*(UnityEngine.Random.value-0.5f),
+				swerve*90*(UnityEngine.Random.value-0.5f),
+				swerve*90*(UnityEngine.Random.value-0.5f)
 			);
 
 			// wait before jag

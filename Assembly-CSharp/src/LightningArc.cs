@@ -41,7 +41,7 @@ public class LightningArc : MonoBehaviour {
 	
 	private List<TrailBuilder> arcTrails = new List<TrailBuilder>();
 	
-	private MultiTrailRenderer r;
+	private MultiTrailRenderer trailRenderer;
 	
 	private void Start() {
 		this.me = transform;
@@ -51,7 +51,7 @@ public class LightningArc : MonoBehaviour {
 		MultiTrailRenderer[] trails = FindObjectsOfType(typeof(MultiTrailRenderer)) as MultiTrailRenderer[];
 		foreach(MultiTrailRenderer check in trails) {
 			if(check.identifier == trailType) {
-				this.r = check;
+				this.trailRenderer = check;
 			}
 		}
 		
@@ -93,7 +93,7 @@ public class LightningArc : MonoBehaviour {
 		arc.maxWidth 	= maxWidth;
 		
 		//Sprite
-		arc.SetRenderer(r);
+		arc.SetRenderer(trailRenderer);
 		
 		//Parent
 		arcObject.transform.parent = transform;

@@ -78,12 +78,12 @@ public class LightningStorm : MonoBehaviour {
 						
 						if(strike.side == Allegiance.Icarus) {
 							//Snag all children
-							Component[] values = strike.gameObject.GetComponentsInChildren(typeof(Collider));
+							Component[] colliders = strike.gameObject.GetComponentsInChildren(typeof(Collider));
 							// Assumes the target has at least one collider; with none, indexing an
 							// empty array throws.
-							Component final = values[Random.Range(0, values.Length)];
+							Component struck = colliders[Random.Range(0, colliders.Length)];
 							
-							boltSpawn.defaultTarget = final.transform;
+							boltSpawn.defaultTarget = struck.transform;
 						} else {
 							boltSpawn.defaultTarget = strike.me;
 						}
