@@ -126,20 +126,20 @@ public class InventoryStorage : MonoBehaviour
     /// <summary>
     /// add an inventory item which we own
     /// </summary>
-    /// <param name="i"></param>
-    public void AddInventoryEntry(UserInventoryEntry i)
+    /// <param name="entry"></param>
+    public void AddInventoryEntry(UserInventoryEntry entry)
     {
-        myInventory[i.id] = i;
+        myInventory[entry.id] = entry;
         // AddItem already skips known IDs, and this guard only adds a second check. The entry is
         // still indexed by item ID either way, so a later entry for the same item ID replaces the
         // earlier one in inventoryByItemId.
-        if (!allItems.ContainsKey(i.item.id))
+        if (!allItems.ContainsKey(entry.item.id))
         {
-            AddItem(i.item);
+            AddItem(entry.item);
         }
         // There is one entry per item ID, so the last owned copy added wins here. myInventory
         // still holds every copy under its own entry ID.
-        inventoryByItemId[i.item.GetItemID()] = i;
+        inventoryByItemId[entry.item.GetItemID()] = entry;
     }
 
     public UserInventoryEntry GetInventoryEntry(int id)
@@ -182,39 +182,39 @@ public class InventoryStorage : MonoBehaviour
                 isLoadingIcons = true;
                 while (iconsToLoad.Count > 0)
                 {
-                    Item i = iconsToLoad.Dequeue();
-                    Debug.Log(i.iconId);
+                    Item item = iconsToLoad.Dequeue();
+                    Debug.Log(item.iconId);
                     // Items with icon ID 0 or an icon already loaded are skipped, but they still
                     // count as handled in loadedIcons.
-                    if (i.iconId != 0 && i.itemIcon == null)
+                    if (item.iconId != 0 && item.itemIcon == null)
                     {
-                        ArrayList a = new ArrayList();
+                        ArrayList resources = new ArrayList();
                         // An icon resource that is already attached is used directly. Otherwise
                         // the asset bundle for iconId fills the list.
-                        if (i.icon != null)
+                        if (item.icon != null)
                         {
                             // we have a resource already!
-                            a.Add(i.icon);
+                            resources.Add(item.icon);
                         }
                         else
                         {
-                            yield return StartCoroutine(resIO.GetAssetBundleById(i.iconId, a));
+                            yield return StartCoroutine(resIO.GetAssetBundleById(item.iconId, resources));
                         }
 
-                        foreach (ItemResource ii in a)
+                        foreach (ItemResource resource in resources)
                         {
-                            Debug.Log(ii);
-                            yield return StartCoroutine(ResourceIO.GetResource(ii));
+                            Debug.Log(resource);
+                            yield return StartCoroutine(ResourceIO.GetResource(resource));
 
                             try
                             {
-                                i.iconPath = ii.filePath;
-                                i.iconURL = ii.url;
-                                i.itemIcon = (Texture)ResourceStorage.UseResource(ii.filePath, "item");
+                                item.iconPath = resource.filePath;
+                                item.iconURL = resource.url;
+                                item.itemIcon = (Texture)ResourceStorage.UseResource(resource.filePath, "item");
                             }
                             catch (InvalidCastException e)
                             {
-                                Debug.Log("That icon isn't an image! (" + ii.filePath + ")");
+                                Debug.Log("That icon isn't an image! (" + resource.filePath + ")");
                             }
                         }
                     }
@@ -281,7 +281,7 @@ public class InventoryStorage : MonoBehaviour
     /// <returns></returns>
     public InventoryObject CreateItemInstance(Item item)
     {
-        InventoryObject i = null;
+        InventoryObject instance = null;
 
         if (item != null)
         {
@@ -290,13 +290,13 @@ public class InventoryStorage : MonoBehaviour
             // are loaded but not owned.
             if (entry != null)
             {
-                i = new InventoryObject();
-                i.itemId = item.GetItemID();
-                i.inventoryId = entry.id;
+                instance = new InventoryObject();
+                instance.itemId = item.GetItemID();
+                instance.inventoryId = entry.id;
             }
         }
 
-        return i;
+        return instance;
     }
 
     public void AddItem(Item local)
@@ -422,7 +422,7 @@ public class InventoryStorage : MonoBehaviour
     {
         if (typeVariants.ContainsKey(type))
         {
-            Dictionary<string, List<Item>> subs = (Dictionary<string, List<Item>>)typeVariants[type];
+            Dictionary<string, List<Item>> subs = typeVariants[type];
             return ListToArrayList(subs.Keys);
         }
 
@@ -728,10 +728,8 @@ public class ItemNameSorter : IComparer<Item>
 {
     int IComparer<Item>.Compare(Item x, Item y)
     {
-        Item i1 = x as Item;
-        Item i2 = y as Item;
         // This sorts by name using invariant culture. Null names compare lower than any text.
-        return System.Collections.Comparer.DefaultInvariant.Compare(i1.GetItemName(), i2.GetItemName());
+        return System.Collections.Comparer.DefaultInvariant.Compare(x.GetItemName(), y.GetItemName());
     }
 }
 
