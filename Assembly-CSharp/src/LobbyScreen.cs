@@ -512,12 +512,10 @@ public class LobbyScreen : MonoBehaviour
 			}
 			
 			GUILayout.BeginVertical();
-			Color c = new Color(0.406f, 0.53125f, 0.5f, 1);
-			GUI.color = c;
+			GUI.color = new Color(0.406f, 0.53125f, 0.5f, 1);
 			GUILayout.Label(gameKind + " GAME", "giGameType");
 			
-			c = new Color(1, 1, 1, 1);
-			GUI.color = c;
+			GUI.color = Color.white;
 			
 			GUILayout.BeginHorizontal();
 			GUILayout.FlexibleSpace();
@@ -849,27 +847,22 @@ public class LobbyScreen : MonoBehaviour
 			
 			GUILayout.FlexibleSpace();
 			
-			Color c;
 			if (game == mgr.Lobby)
 			{
-				c = new Color(0.406f, 0.53125f, 0.5f, 1);
-				GUI.color = c;
+				GUI.color = new Color(0.406f, 0.53125f, 0.5f, 1);
 			}
 			else if (game.isPrivate)
 			{
-				c = new Color(0.65f, 0.605f, 0.559f, 1);
-				GUI.color = c;
+				GUI.color = new Color(0.65f, 0.605f, 0.559f, 1);
 			}
 			else
 			{
-				Color d = new Color(0.58f, 0.58f, 0.58f, 1);
-				GUI.color = d;
+				GUI.color = new Color(0.58f, 0.58f, 0.58f, 1);
 			}
 			
 			GUILayout.BeginVertical();
 			GUILayout.Label(gameKind + " GAME", "glGameTypeSelected");
-			c = new Color(1, 1, 1, 1);
-			GUI.color = c;
+			GUI.color = Color.white;
 			
 			GUILayout.Label("Map: " + levelContent[game.level].text, "glMapName");
 			GUILayout.EndVertical();
@@ -930,13 +923,11 @@ public class LobbyScreen : MonoBehaviour
 		
 		GUILayout.FlexibleSpace();
 		
-		Color d = new Color(0.58f, 0.58f, 0.58f, 1);
-		GUI.color = d;
+		GUI.color = new Color(0.58f, 0.58f, 0.58f, 1);
 
 		GUILayout.Label("QUICK GAME", "glGameTypeSelected");
 
-		Color c = new Color(1, 1, 1, 1);
-		GUI.color = c;
+		GUI.color = Color.white;
 		
 		GUILayout.EndHorizontal();
 		
@@ -1083,20 +1074,16 @@ public class LobbyScreen : MonoBehaviour
 
 		if (p.Id == mgr.Player.Id)
 		{
-			Color c = new Color(0.57f, 0.57f, 0.57f, 0.57f);
-			GUI.color = c;
+			GUI.color = new Color(0.57f, 0.57f, 0.57f, 0.57f);
 			GUILayout.Label(" (YOU)", "giPlayerName");
-			c = new Color(1, 1, 1, 1);
-			GUI.color = c;
+			GUI.color = Color.white;
 		}
 		
 		if (mgr.Lobby != null && p.Id == mgr.Lobby.ownerId)
 		{
-			Color c = new Color(0.57f, 0.57f, 0.57f, 0.57f);
-			GUI.color = c;
+			GUI.color = new Color(0.57f, 0.57f, 0.57f, 0.57f);
 			GUILayout.Label(" (HOST)", "giPlayerName");
-			c = new Color(1, 1, 1, 1);
-			GUI.color = c;
+			GUI.color = Color.white;
 		}
 
 		GUILayout.FlexibleSpace();
