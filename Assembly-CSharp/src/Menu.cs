@@ -37,7 +37,7 @@ public class Menu : MonoBehaviour {
     private bool breachUnlocked = false;
     private bool loading = false;
     private int deletionCandidate = -1;
-    private float t = 0;
+    private float mapSlide = 0;
 
 
     public string[] unlocked;
@@ -436,11 +436,11 @@ public class Menu : MonoBehaviour {
         yield return new WaitForSeconds(0.5f);
         levelSelect.Open();
         levelSelect.windowRect.x = 0;
-        t = 0;
-        // At 4 per second, t reaches 1 after about 0.25 s. showLevelButtons is only set once the
+        mapSlide = 0;
+        // At 4 per second, mapSlide reaches 1 after about 0.25 s. showLevelButtons is only set once the
         // slide has finished.
-        while (t < 1) {
-            t += Time.deltaTime * 4;
+        while (mapSlide < 1) {
+            mapSlide += Time.deltaTime * 4;
             yield return 0;
         }
         showLevelButtons = true;
@@ -448,18 +448,18 @@ public class Menu : MonoBehaviour {
 
     private void LevelSelectWindow(int id) {
         GUI.enabled = showLevelButtons;
-        // During the slide-in the buttons are disabled and faded in by the same t that drives the
+        // During the slide-in the buttons are disabled and faded in by the same mapSlide that drives the
         // slide.
-        if (!GUI.enabled) GUI.color = new Color(1,1,1,t);
+        if (!GUI.enabled) GUI.color = new Color(1,1,1,mapSlide);
         Vector2 mouse = Input.mousePosition;
         mouse.y = Screen.height - mouse.y;
         // The map is authored for 1920x1200 and scaled uniformly to fit. For example, at 1280x720,
         // min(0.667, 0.6) = 0.6 gives a 900x614 map anchored to the bottom-right corner.
         float mapScale = Mathf.Min(Screen.width / 1920.0f, Screen.height / 1200.0f);
         float mapX = Screen.width - (1500)*mapScale;
-        // While t rises from 0 to 1 the map slides up from half a screen below its resting place.
-        // At t = 0 the offset is 0.5 * Screen.height.
-        float mapY = Screen.height - (1024)*mapScale + Screen.height * MathLib.Clamp01(1 - t) * 0.5f;
+        // While mapSlide rises from 0 to 1 the map slides up from half a screen below its resting place.
+        // At mapSlide = 0 the offset is 0.5 * Screen.height.
+        float mapY = Screen.height - (1024)*mapScale + Screen.height * MathLib.Clamp01(1 - mapSlide) * 0.5f;
         
         GUI.BeginGroup(new Rect(mapX,mapY,1500*mapScale,1024*mapScale), new GUIStyle("MapBackground"));
 
@@ -623,12 +623,12 @@ public class Menu : MonoBehaviour {
             }
         GUILayout.EndArea();
 
-        GUIStyle lblLastLevel = new GUIStyle("MenuBack");
+        GUIStyle backButtonStyle = new GUIStyle("MenuBack");
         GUIContent lblContent = new GUIContent("Back to Main Menu");
-        Vector2 lblSize = lblLastLevel.CalcSize(lblContent);
+        Vector2 lblSize = backButtonStyle.CalcSize(lblContent);
         Rect lblHit = new Rect(5,5,lblSize.x,lblSize.y);
         
-        if (GUI.Button(lblHit, lblContent, lblLastLevel)) {
+        if (GUI.Button(lblHit, lblContent, backButtonStyle)) {
             MenuSounds.Instance.PlaySmallClick();
             OpenMainMenu();
         }
@@ -654,18 +654,18 @@ public class Menu : MonoBehaviour {
     }
 
     public void LevelButton(IcarusLevel lvl, float mapScale, float mapX, float mapY, Vector2 mouse) {
-        Texture2D flag;
+        Texture2D lineImage;
         if (hover == lvl.sceneName) {
             GUI.color = rollover;
-            flag = lvl.lineSelect;
+            lineImage = lvl.lineSelect;
         }
         else if (Campaign.Instance.unlocked.Contains(lvl.sceneName)) {
             GUI.color = beatenLevel;
-            flag = lvl.line;
+            lineImage = lvl.line;
         }
         else {
             GUI.color = newLevel;
-            flag = lvl.line;
+            lineImage = lvl.line;
         }
 
         // In the demo, levels outside DemoLevels are drawn at half alpha with a label, and the
@@ -682,7 +682,7 @@ public class Menu : MonoBehaviour {
         }
 
         Rect hitRect = new Rect(lvl.linePosition.x * mapScale, lvl.linePosition.y * mapScale, lvl.line.width * mapScale, lvl.line.height * mapScale);
-        if (GUI.Button(hitRect, new GUIContent("",flag,lvl.sceneName),GUIStyle.none)) {
+        if (GUI.Button(hitRect, new GUIContent("",lineImage,lvl.sceneName),GUIStyle.none)) {
             MenuSounds.Instance.PlaySmallClick();
             // In editor unlock mode a click marks the level beaten instead of opening it.
             if (unlockMode) {
