@@ -172,18 +172,18 @@ public class MissionManager : MonoBehaviour
 			launching = true;
 			for (int i = 0; i < waves[waveNumber].activated.Length; i++)
 			{
-				Wave act = waves[waveNumber];
-				EnemyFleet f = act.activated[i].GetComponent(typeof(EnemyFleet)) as EnemyFleet;
+				Wave wave = waves[waveNumber];
+				EnemyFleet fleet = wave.activated[i].GetComponent(typeof(EnemyFleet)) as EnemyFleet;
 				
 				// Only fleets owned here run reinforcement timers, so remote copies do not spawn
 				// enemies twice.
-				if (f.localObject)										// only run timer for local (host) objects
+				if (fleet.localObject)										// only run timer for local (host) objects
 				{
 					// Spawn points without a matching delay entry reinforce at once.
-					if (i < act.activateDelays.Length)
-						StartCoroutine(TimedReinforce(act.activateDelays[i], f.enemyCount, f));
+					if (i < wave.activateDelays.Length)
+						StartCoroutine(TimedReinforce(wave.activateDelays[i], fleet.enemyCount, fleet));
 					else
-						StartCoroutine(TimedReinforce(0, f.enemyCount, f));
+						StartCoroutine(TimedReinforce(0, fleet.enemyCount, fleet));
 				}
 			}
 			yield return new WaitForSeconds(waveSpacing);				// wait until next wave
@@ -191,12 +191,12 @@ public class MissionManager : MonoBehaviour
 	}
 
 	
-	IEnumerator TimedReinforce(float delay, int count, EnemyFleet f)		// respawn enemies equal to the fleet's enemy count
+	IEnumerator TimedReinforce(float delay, int count, EnemyFleet fleet)		// respawn enemies equal to the fleet's enemy count
 	{
 		yield return new WaitForSeconds(delay);								// wait for respawn period
 		
 		for (int i = 0; i < count; i++)										// respawn all destroyed enemies in this fleet
-			f.Reinforce();
+			fleet.Reinforce();
 	}
 	private int frameKills = 0;
 	
@@ -292,13 +292,11 @@ public class MissionManager : MonoBehaviour
 	{
 		if (!MultiplayerGame.IsNetworkGame && DestinationReached)
 		{
-			bool allTesla = Guns.AllTesla && level.difficulty == Difficulty.Hard;
-			if (allTesla)
+			if (Guns.AllTesla && level.difficulty == Difficulty.Hard)
 			{
 				Achievements.Unlock("Nikola");
 			}
-			bool hardNoRepair = !RepairPoint.AnyRepairPointUsed && level.difficulty == Difficulty.Hard;
-			if (hardNoRepair) {
+			if (!RepairPoint.AnyRepairPointUsed && level.difficulty == Difficulty.Hard) {
 				Achievements.Unlock("Berserker");
 			}
 			
@@ -313,12 +311,12 @@ public class MissionManager : MonoBehaviour
 				foreach(KeyValuePair<string, int> kvp in Campaign.Instance.cargoPercent)
 				{
 					string sceneName = kvp.Key;
-					int specialGoal = kvp.Value;
+					int percent = kvp.Value;
 
-					Debug.Log(sceneName+":"+specialGoal);
-					if (specialGoal < 100)
+					Debug.Log(sceneName+":"+percent);
+					if (percent < 100)
 						ace = false;
-					if (specialGoal < 80)
+					if (percent < 80)
 						helmsman = false;
 				}
 
