@@ -147,10 +147,10 @@ public class MultiplayerGame : MonoBehaviour
 		{
 			if(player.Id != mgr.Player.Id && player.playerNumber != mgr.Player.playerNumber)
 			{
-				GameObject obj  = (GameObject)GameObject.Instantiate(remotePlayerObject);
-				obj.SendMessage("SetMultiplayerPlayer", player);
-				obj.name = string.Format(playerNameFormat, player.playerNumber);
-				playerObjects[obj.name] = obj;
+				GameObject remotePlayer  = (GameObject)GameObject.Instantiate(remotePlayerObject);
+				remotePlayer.SendMessage("SetMultiplayerPlayer", player);
+				remotePlayer.name = string.Format(playerNameFormat, player.playerNumber);
+				playerObjects[remotePlayer.name] = remotePlayer;
 			}
 			
 			playerObjects[string.Format(playerNameFormat, player.playerNumber)].transform.position = playerStartPositions[player.playerNumber - 1];
@@ -342,11 +342,11 @@ public class MultiplayerGame : MonoBehaviour
 		}
 		else if(evt.Action == "RemoteSendMessage")
 		{
-			GameObject obj = GameObject.Find(evt.Subject);
+			GameObject receiver = GameObject.Find(evt.Subject);
 			string message = evt.Get("message") as string;
 			
-			if(obj != null && message != null)
-				obj.SendMessage(message);
+			if(receiver != null && message != null)
+				receiver.SendMessage(message);
 		}
 		else
 		{
