@@ -24,9 +24,9 @@ public class Levels
 	/// <summary>
 	/// Searches all values, so the cost grows with the level count.
 	/// </summary>
-	public static bool IsValid(int num)
+	public static bool IsValid(int levelNumber)
 	{
-		return Levels.ByName.ContainsValue(num);
+		return Levels.ByName.ContainsValue(levelNumber);
 	}
 	
 	public static bool IsValid(string lvl)
