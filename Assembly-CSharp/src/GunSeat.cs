@@ -285,15 +285,15 @@ public class GunSeat : MonoBehaviour
 
 	public void ResetAngles()
 	{
-		Vector3 localEulerAngles = this.yawTransform.localEulerAngles;
-		if (localEulerAngles.y != this.startAngles.y)
+		Vector3 yawAngles = this.yawTransform.localEulerAngles;
+		if (yawAngles.y != this.startAngles.y)
 		{
 			// Lerp by deltaTime each frame eases the gun back toward its starting yaw without
 			// snapping.
 			this.yawTransform.localRotation = Quaternion.Lerp(this.yawTransform.localRotation, Quaternion.Euler(this.yawTransform.localEulerAngles.x, this.startAngles.y, this.yawTransform.localEulerAngles.z), Time.deltaTime);
 		}
-		Vector3 localEulerAngles2 = this.pitchTransform.localEulerAngles;
-		if (localEulerAngles2.x != this.startAngles.x)
+		Vector3 pitchAngles = this.pitchTransform.localEulerAngles;
+		if (pitchAngles.x != this.startAngles.x)
 		{
 			this.pitchTransform.localRotation = Quaternion.Lerp(this.pitchTransform.localRotation, Quaternion.Euler(this.startAngles.x, this.pitchTransform.localEulerAngles.y, this.pitchTransform.localEulerAngles.z), Time.deltaTime);
 		}
@@ -301,17 +301,17 @@ public class GunSeat : MonoBehaviour
 
 	public void LockAngles()
 	{
-		Vector2 vector = this.SmoothedInput();
-		float num = 10f;
-		float num2 = 8f;
+		Vector2 mouseMove = this.SmoothedInput();
+		float yawDelta = 10f;
+		float pitchDelta = 8f;
 		// Mouse motion becomes degrees of free look: 10 per unit horizontally, 8 vertically, with
 		// invert flipping the vertical sign.
-		num *= vector.x;
-		num2 *= -vector.y * (float)this.invert;
+		yawDelta *= mouseMove.x;
+		pitchDelta *= -mouseMove.y * (float)this.invert;
 		this.focus.localPosition = MathLib.Lerp3(this.focus.localPosition, this.originalFocusP, Time.deltaTime * 2f);
-		this.lookAway.y += num;
+		this.lookAway.y += yawDelta;
 		this.lookAway.y = MathLib.Clamp(this.lookAway.y, -this.lookAwayLimit.y, this.lookAwayLimit.y);
-		this.lookAway.x += num2;
+		this.lookAway.x += pitchDelta;
 		this.lookAway.x = MathLib.Clamp(this.lookAway.x, -this.lookAwayLimit.x, this.lookAwayLimit.x);
 		this.focus.localRotation = this.originalFocusR * Quaternion.Euler(this.lookAway.x, this.lookAway.y, 0f);
 		// Rebuilds the rotation from forward alone, dropping any roll so the view stays level.
@@ -324,63 +324,63 @@ public class GunSeat : MonoBehaviour
 		}
 		// Euler angles come back in 0 to 360, so values over 180 are mapped to negatives; 350
 		// becomes -10.
-		float num3 = this.pitchTransform.localEulerAngles.x - this.startAngles.x;
-		float num4 = this.yawTransform.localEulerAngles.y - this.startAngles.y;
-		if (num3 > 180f)
+		float pitchAngle = this.pitchTransform.localEulerAngles.x - this.startAngles.x;
+		float yawAngle = this.yawTransform.localEulerAngles.y - this.startAngles.y;
+		if (pitchAngle > 180f)
 		{
-			num3 = -(360f - num3);
+			pitchAngle = -(360f - pitchAngle);
 		}
-		if (num4 > 180f)
+		if (yawAngle > 180f)
 		{
-			num4 = -(360f - num4);
+			yawAngle = -(360f - yawAngle);
 		}
 		// A single transform can serve as both pitch and yaw, and then both angles are clamped in
 		// one rotation.
 		if (this.yawTransform == this.pitchTransform)
 		{
-			this.pitchTransform.localRotation = Quaternion.Euler(this.startAngles.x + MathLib.Clamp(num3, -this.maxAngles.x, this.maxAngles.x), this.startAngles.y + MathLib.Clamp(num4, -this.maxAngles.y, this.maxAngles.y), this.yawTransform.localEulerAngles.z);
+			this.pitchTransform.localRotation = Quaternion.Euler(this.startAngles.x + MathLib.Clamp(pitchAngle, -this.maxAngles.x, this.maxAngles.x), this.startAngles.y + MathLib.Clamp(yawAngle, -this.maxAngles.y, this.maxAngles.y), this.yawTransform.localEulerAngles.z);
 		}
 		else
 		{
-			this.yawTransform.localRotation = Quaternion.Euler(this.yawTransform.localEulerAngles.x, this.startAngles.y + MathLib.Clamp(num4, -this.maxAngles.y, this.maxAngles.y), this.yawTransform.localEulerAngles.z);
-			this.pitchTransform.localRotation = Quaternion.Euler(this.startAngles.x + MathLib.Clamp(num3, -this.maxAngles.x, this.maxAngles.x), this.pitchTransform.localEulerAngles.y, this.pitchTransform.localEulerAngles.z);
+			this.yawTransform.localRotation = Quaternion.Euler(this.yawTransform.localEulerAngles.x, this.startAngles.y + MathLib.Clamp(yawAngle, -this.maxAngles.y, this.maxAngles.y), this.yawTransform.localEulerAngles.z);
+			this.pitchTransform.localRotation = Quaternion.Euler(this.startAngles.x + MathLib.Clamp(pitchAngle, -this.maxAngles.x, this.maxAngles.x), this.pitchTransform.localEulerAngles.y, this.pitchTransform.localEulerAngles.z);
 		}
 		// The gun turns toward where the player looks at six times the offset per second, limited
 		// to 90 degrees per second in pitch and 120 in yaw.
-		num = this.lookAway.y * Time.deltaTime * 6f;
-		num2 = this.lookAway.x * Time.deltaTime * 6f;
-		MathLib.RefClamp(ref num2, -90f * Time.deltaTime, 90f * Time.deltaTime);
-		MathLib.RefClamp(ref num, -120f * Time.deltaTime, 120f * Time.deltaTime);
-		num4 += num;
-		num3 += num2;
-		if (num3 > 180f)
+		yawDelta = this.lookAway.y * Time.deltaTime * 6f;
+		pitchDelta = this.lookAway.x * Time.deltaTime * 6f;
+		MathLib.RefClamp(ref pitchDelta, -90f * Time.deltaTime, 90f * Time.deltaTime);
+		MathLib.RefClamp(ref yawDelta, -120f * Time.deltaTime, 120f * Time.deltaTime);
+		yawAngle += yawDelta;
+		pitchAngle += pitchDelta;
+		if (pitchAngle > 180f)
 		{
-			num3 = -(360f - num3);
+			pitchAngle = -(360f - pitchAngle);
 		}
-		if (num4 > 180f)
+		if (yawAngle > 180f)
 		{
-			num4 = -(360f - num4);
+			yawAngle = -(360f - yawAngle);
 		}
-		Quaternion localRotation = this.yawTransform.localRotation;
-		Quaternion localRotation2 = this.pitchTransform.localRotation;
+		Quaternion yawRotation = this.yawTransform.localRotation;
+		Quaternion pitchRotation = this.pitchTransform.localRotation;
 		// The turn is applied only while the new angle stays within maxAngles, and the look offset
 		// shrinks by what the gun took up, so the view stays on the same point.
-		if (num4 > -this.maxAngles.y && num4 < this.maxAngles.y)
+		if (yawAngle > -this.maxAngles.y && yawAngle < this.maxAngles.y)
 		{
-			localRotation = this.yawTransform.localRotation * Quaternion.Euler(0f, num, 0f);
-			this.lookAway.y -= num;
+			yawRotation = this.yawTransform.localRotation * Quaternion.Euler(0f, yawDelta, 0f);
+			this.lookAway.y -= yawDelta;
 		}
-		if (num3 > -this.maxAngles.x && num3 < this.maxAngles.x)
+		if (pitchAngle > -this.maxAngles.x && pitchAngle < this.maxAngles.x)
 		{
-			localRotation2 = this.pitchTransform.localRotation * Quaternion.Euler(num2, 0f, 0f);
-			this.lookAway.x -= num2;
+			pitchRotation = this.pitchTransform.localRotation * Quaternion.Euler(pitchDelta, 0f, 0f);
+			this.lookAway.x -= pitchDelta;
 		}
-		this.yawTransform.localRotation = Quaternion.Lerp(this.yawTransform.localRotation, localRotation, 0.25f);
-		this.pitchTransform.localRotation = Quaternion.Lerp(this.pitchTransform.localRotation, localRotation2, 0.25f);
+		this.yawTransform.localRotation = Quaternion.Lerp(this.yawTransform.localRotation, yawRotation, 0.25f);
+		this.pitchTransform.localRotation = Quaternion.Lerp(this.pitchTransform.localRotation, pitchRotation, 0.25f);
 		// These plain assignments overwrite the blends above, so the new rotation takes effect at
 		// once.
-		this.yawTransform.localRotation = localRotation;
-		this.pitchTransform.localRotation = localRotation2;
+		this.yawTransform.localRotation = yawRotation;
+		this.pitchTransform.localRotation = pitchRotation;
 		// The reticle moves a quarter of the way each frame toward where the barrel points at
 		// effectiveRange.
 		this.reticle = this.lastRet + 0.25f * (PlayerCamera.Main.WorldToViewportPoint(this.barrel.position + this.barrel.forward * this.effectiveRange) - this.lastRet);
@@ -452,8 +452,8 @@ public class GunSeat : MonoBehaviour
 		if (this.seatedTime < 0.5f || (Input.GetAxis("Vertical") == 0f && Input.GetAxis("Horizontal") == 0f))
 		{
 			CapsuleCollider capsuleCollider = base.collider as CapsuleCollider;
-			Vector3 b = this.me.TransformDirection(capsuleCollider.center);
-			Vector3 motion = new Vector3(this.me.position.x - this.sitsT.position.x + b.x, this.me.position.y - this.sitsT.position.y + b.y, this.me.position.z - this.sitsT.position.z + b.z);
+			Vector3 seatOffset = this.me.TransformDirection(capsuleCollider.center);
+			Vector3 motion = new Vector3(this.me.position.x - this.sitsT.position.x + seatOffset.x, this.me.position.y - this.sitsT.position.y + seatOffset.y, this.me.position.z - this.sitsT.position.z + seatOffset.z);
 			if (this.controller)
 			{
 				this.controller.Move(motion);
@@ -556,22 +556,22 @@ public class GunSeat : MonoBehaviour
 
 	private Vector2 SmoothedInput()
 	{
-		Vector2 vector = new Vector2(Input.GetAxis("Mouse X") * WinSettings.mouseScaling.x, Input.GetAxis("Mouse Y") * WinSettings.mouseScaling.y);
-		this.mouseSamples.Add(vector);
+		Vector2 input = new Vector2(Input.GetAxis("Mouse X") * WinSettings.mouseScaling.x, Input.GetAxis("Mouse Y") * WinSettings.mouseScaling.y);
+		this.mouseSamples.Add(input);
 		// Until four samples exist the raw value goes straight through; after that the result is
 		// the mean of the last four.
 		if (this.mouseSamples.Count < 4)
 		{
-			return vector;
+			return input;
 		}
-		Vector2 vector2 = Vector3.zero;
-		foreach (Vector2 vector3 in this.mouseSamples)
+		Vector2 mean = Vector3.zero;
+		foreach (Vector2 sample in this.mouseSamples)
 		{
-			vector2 += vector3 * 0.25f;
+			mean += sample * 0.25f;
 		}
 		// Drops the oldest so the window stays at four samples.
 		this.mouseSamples.RemoveAt(0);
-		return vector2;
+		return mean;
 	}
 
 	private void OnTriggerExit(Collider other)
@@ -605,10 +605,10 @@ public class GunSeat : MonoBehaviour
 		// Sends state only for one second after lastSeatedAt and only for the latest controller.
 		if (this.localObject && this.lastControllerId == MultiplayerGame.Current.LocalPlayer.User.Id && this.lastSeatedAt + 1f > Time.time)
 		{
-			Vector3 eulerAngles = this.yawTransform.localRotation.eulerAngles;
-			Vector3 eulerAngles2 = this.pitchTransform.localRotation.eulerAngles;
+			Vector3 yawAngles = this.yawTransform.localRotation.eulerAngles;
+			Vector3 pitchAngles = this.pitchTransform.localRotation.eulerAngles;
 			// Packs pitch from the pitch transform and yaw from the yaw transform into one vector.
-			this.evt.SetVector("r", eulerAngles2.x, eulerAngles.y, 0f);
+			this.evt.SetVector("r", pitchAngles.x, yawAngles.y, 0f);
 			this.evt.SetFlag(0, this.shooter.spawn);
 			this.evt.SetInteger("a", (long)this.currentAmmunition);
 			this.evt.SetInteger("c", (long)this.controllerId);
@@ -655,10 +655,10 @@ public class GunSeat : MonoBehaviour
 		{
 			if (this.controllerId != MultiplayerGame.Current.LocalPlayer.User.Id)
 			{
-				long integer = evt.GetInteger("c");
-				if (integer != this.controllerId)
+				long sentController = evt.GetInteger("c");
+				if (sentController != this.controllerId)
 				{
-					this.controllerId = integer;
+					this.controllerId = sentController;
 					if (this.controllerId != 0L)
 					{
 						this.lastControllerId = this.controllerId;
@@ -678,12 +678,12 @@ public class GunSeat : MonoBehaviour
 			}
 			else
 			{
-				long integer2 = evt.GetInteger("c");
+				long sentController = evt.GetInteger("c");
 				// While this client holds control, a newer event naming another controller takes
 				// control away from it.
-				if (integer2 != 0L && evt.CreateTime > this.lastDataTime)
+				if (sentController != 0L && evt.CreateTime > this.lastDataTime)
 				{
-					this.controllerId = integer2;
+					this.controllerId = sentController;
 					this.lastControllerId = this.controllerId;
 					this.lastDataTime = 0L;
 					this.SetLocalControl(false);
@@ -714,8 +714,8 @@ public class GunSeat : MonoBehaviour
 			}
 			if (!this.localObject)
 			{
-				Vector3 vector3 = UnityEventClient.GetVector3("r", evt);
-				Quaternion q = Quaternion.Euler(vector3);
+				Vector3 angles = UnityEventClient.GetVector3("r", evt);
+				Quaternion q = Quaternion.Euler(angles);
 				this.lerp.AddDataPoint(q);
 				// Single-shot guns ignore the fire flag and spawn only on Fire events.
 				bool flag = !this.networkSingleShots && evt.GetFlag(0);
