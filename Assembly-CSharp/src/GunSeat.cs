@@ -155,7 +155,7 @@ public class GunSeat : MonoBehaviour
 		this.pitchTransform.localRotation = Quaternion.Euler(eulerAngles.x, this.pitchTransform.localRotation.eulerAngles.y, this.pitchTransform.localRotation.eulerAngles.z);
 		// If no new aim data has arrived for three seconds, this client takes the gun back as its
 		// own.
-		if (Time.time > this.lastNewDataReceived + 3f)
+		if (Time.time > this.lastNewDataReceived + NoDataControlTimeout)
 		{
 			this.SetLocalControl(true);
 		}
@@ -307,7 +307,7 @@ public class GunSeat : MonoBehaviour
 		// Mouse motion becomes degrees of free look: 10 per unit horizontally, 8 vertically, with
 		// invert flipping the vertical sign.
 		yawDelta *= mouseMove.x;
-		pitchDelta *= -mouseMove.y * (float)this.invert;
+		pitchDelta *= -mouseMove.y * this.invert;
 		this.focus.localPosition = MathLib.Lerp3(this.focus.localPosition, this.originalFocusP, Time.deltaTime * 2f);
 		this.lookAway.y += yawDelta;
 		this.lookAway.y = MathLib.Clamp(this.lookAway.y, -this.lookAwayLimit.y, this.lookAwayLimit.y);
@@ -414,7 +414,7 @@ public class GunSeat : MonoBehaviour
 					this.SeatPlayer();
 					if (MultiplayerGame.IsNetworkGame && MultiplayerGame.Current != null)
 					{
-						long id = (long)MultiplayerGame.Current.LocalPlayer.User.Id;
+						long id = MultiplayerGame.Current.LocalPlayer.User.Id;
 						this.controllerId = id;
 						this.lastControllerId = id;
 						this.SetLocalControl(true);
@@ -560,14 +560,14 @@ public class GunSeat : MonoBehaviour
 		this.mouseSamples.Add(input);
 		// Until four samples exist the raw value goes straight through; after that the result is
 		// the mean of the last four.
-		if (this.mouseSamples.Count < 4)
+		if (this.mouseSamples.Count < samplesRequired)
 		{
 			return input;
 		}
 		Vector2 mean = Vector3.zero;
 		foreach (Vector2 sample in this.mouseSamples)
 		{
-			mean += sample * 0.25f;
+			mean += sample * sampleWeight;
 		}
 		// Drops the oldest so the window stays at four samples.
 		this.mouseSamples.RemoveAt(0);
@@ -610,8 +610,8 @@ public class GunSeat : MonoBehaviour
 			// Packs pitch from the pitch transform and yaw from the yaw transform into one vector.
 			this.evt.SetVector("r", pitchAngles.x, yawAngles.y, 0f);
 			this.evt.SetFlag(0, this.shooter.spawn);
-			this.evt.SetInteger("a", (long)this.currentAmmunition);
-			this.evt.SetInteger("c", (long)this.controllerId);
+			this.evt.SetInteger("a", this.currentAmmunition);
+			this.evt.SetInteger("c", this.controllerId);
 			events.Add(this.evt);
 		}
 	}
@@ -718,8 +718,7 @@ public class GunSeat : MonoBehaviour
 				Quaternion q = Quaternion.Euler(angles);
 				this.lerp.AddDataPoint(q);
 				// Single-shot guns ignore the fire flag and spawn only on Fire events.
-				bool flag = !this.networkSingleShots && evt.GetFlag(0);
-				this.shooter.spawn = flag;
+				this.shooter.spawn = !this.networkSingleShots && evt.GetFlag(0);
 				this.currentAmmunition = (int)evt.GetInteger("a");
 				if (evt.CreateTime > this.lastDataTime)
 				{
