@@ -82,8 +82,7 @@ public class Guns : MonoBehaviour
 			// configuration, then the inspector list, is used.
 			guns = Campaign.Instance.GetGuns(Application.loadedLevelName);
 		}
-		bool flag = MultiplayerManager.instance != null;
-		if (!flag && guns != null && guns.Count > 0)
+		if (MultiplayerManager.instance == null && guns != null && guns.Count > 0)
 		{
 			using (IEnumerator<Location> enumerator = guns.Keys.GetEnumerator())
 			{
@@ -97,40 +96,37 @@ public class Guns : MonoBehaviour
 		}
 		else if (ShipConfig.Instance && ShipConfig.Instance.guns.Length > 0)
 		{
-			Pair[] guns2 = ShipConfig.Instance.guns;
-			foreach (Pair pair in guns2)
+			foreach (Pair pair in ShipConfig.Instance.guns)
 			{
 				this.config[pair.location] = pair.type;
 			}
 		}
 		else
 		{
-			Pair[] array = this.mounted;
-			foreach (Pair pair2 in array)
+			foreach (Pair pair in this.mounted)
 			{
-				this.config[pair2.location] = pair2.type;
+				this.config[pair.location] = pair.type;
 			}
 		}
-		GameObject[] array2 = this.gunPrefabs;
-		foreach (GameObject gameObject in array2)
+		foreach (GameObject prefab in this.gunPrefabs)
 		{
 			GunSeat gunSeat = null;
-			Transform transform = gameObject.transform;
-			List<Transform> list = new List<Transform>();
+			Transform node = prefab.transform;
+			List<Transform> pending = new List<Transform>();
 			// Breadth-first search of the prefab hierarchy for its first GunSeat; the gun's type
 			// becomes the prefab's key.
-			while (gunSeat == null && transform != null)
+			while (gunSeat == null && node != null)
 			{
-				gunSeat = (transform.GetComponent(typeof(GunSeat)) as GunSeat);
+				gunSeat = (node.GetComponent(typeof(GunSeat)) as GunSeat);
 				if (gunSeat == null)
 				{
-					IEnumerator enumerator2 = transform.GetEnumerator();
+					IEnumerator enumerator2 = node.GetEnumerator();
 					try
 					{
 						while (enumerator2.MoveNext())
 						{
 							Transform item = (Transform)enumerator2.Current;
-							list.Add(item);
+							pending.Add(item);
 						}
 					}
 					finally
@@ -142,20 +138,20 @@ public class Guns : MonoBehaviour
 						}
 					}
 				}
-				if (list.Count > 0)
+				if (pending.Count > 0)
 				{
-					transform = list[0];
-					list.RemoveAt(0);
+					node = pending[0];
+					pending.RemoveAt(0);
 				}
 				else
 				{
-					transform = null;
+					node = null;
 				}
 			}
 			// A prefab with no GunSeat is skipped; two prefabs of one type keep the last.
 			if (gunSeat != null)
 			{
-				this.prefabs[gunSeat.gunType] = gameObject;
+				this.prefabs[gunSeat.gunType] = prefab;
 			}
 		}
 		this.Init();
@@ -171,8 +167,7 @@ public class Guns : MonoBehaviour
 		// Stays true only if every configured mount carries a lightning type; no configured mounts
 		// also leaves it true.
 		Guns.AllTesla = true;
-		GunMount[] array = this.mounts;
-		foreach (GunMount gunMount in array)
+		foreach (GunMount gunMount in this.mounts)
 		{
 			if (this.config.ContainsKey(gunMount.location))
 			{
