@@ -55,7 +55,7 @@ public class CloudParticleRenderer : MonoBehaviour
 			// Ranges 0 for the same view direction to 2 for the opposite one; the mesh is rebuilt
 			// only when this exceeds the distance allowance below.
 			float dFace = 1.0f - Vector3.Dot(this.face, camTrans.forward);
-			float dPos = ((Vector3)(camTrans.position - me.position)).sqrMagnitude;
+			float dPos = (camTrans.position - me.position).sqrMagnitude;
 			// The allowance is capped at 0.25, so turning far enough always triggers a rebuild.
 			// Here invSize stays 1, so at distanceFactor 0.125 a squared distance of 2 or more
 			// hits the cap.
@@ -134,8 +134,8 @@ public class CloudParticleRenderer : MonoBehaviour
 		// every particle lies elsewhere.
 		Bounds mBounds = new Bounds(Vector3.zero, Vector3.one);
 		foreach(Particle p in this._cloudlets) {
-			mBounds.Encapsulate((Vector3)p.position + new Vector3(p.size, p.size, p.size));
-			mBounds.Encapsulate((Vector3)p.position - new Vector3(p.size, p.size, p.size));
+			mBounds.Encapsulate(p.position + new Vector3(p.size, p.size, p.size));
+			mBounds.Encapsulate(p.position - new Vector3(p.size, p.size, p.size));
 		}
 		
 		// Each band stores 1 / (its height - previous height); for -30, 25, 60 that is 1/55 and

@@ -63,7 +63,7 @@ public class CloudRenderer : MonoBehaviour
 		if(this.update && this.cloudMesh != null) {
 			// 0 when facing the same way as last rebuild, up to 2 when opposite.
 			float dFace = 1.0f - Vector3.Dot(this.face, camTrans.forward);
-			float dPos = ((Vector3)(camTrans.position - this.me.position)).sqrMagnitude;
+			float dPos = (camTrans.position - this.me.position).sqrMagnitude;
 			// The distance term is capped at 0.25, so a large enough turn always rebuilds.
 			dFace -= MathLib.Clamp(dPos * this.invSize * this.distanceFactor, 0.0f, 0.25f);
 			
@@ -148,8 +148,8 @@ public class CloudRenderer : MonoBehaviour
 		// Begins as a unit box at the origin, so the origin is always inside the bounds.
 		Bounds mBounds = new Bounds(Vector3.zero, Vector3.one);
 		foreach(Cloudlet c in this._cloudlets) {
-			mBounds.Encapsulate((Vector3)c.position + new Vector3(c.size, c.size, c.size));
-			mBounds.Encapsulate((Vector3)c.position - new Vector3(c.size, c.size, c.size));
+			mBounds.Encapsulate(c.position + new Vector3(c.size, c.size, c.size));
+			mBounds.Encapsulate(c.position - new Vector3(c.size, c.size, c.size));
 		}
 		
 		// For heights -30, 25, 60 this stores 1/55 and 1/35 on the upper band of each pair.
@@ -193,7 +193,7 @@ public class CloudRenderer : MonoBehaviour
 		vertices[i+3] = bottomRight;
 		
 		// All four corners share the cloudlet's outward direction from the volume center.
-		normals[i+3] = normals[i+2] = normals[i+1] = normals[i] = (Vector3) cloud.normal;
+		normals[i+3] = normals[i+2] = normals[i+1] = normals[i] = cloud.normal;
 		
 		float fade = 1f;
 		colors[i+0] = this.VertexColor(cloud, topLeft, fade);
