@@ -237,13 +237,13 @@ public class Avatar : MonoBehaviour
                 try {
                     // A null entry is skipped. An exception in one job is logged and the loop
                     // moves on to the next job, so one bad job never stops the thread.
-                    MeshCombineJob caller;
-                    lock (toCombine) caller = toCombine.Dequeue();
-                    if (caller != null) {
-                        Mesh ncm = MeshCombineUtility2.Combine(caller.instances, false);
+                    MeshCombineJob job;
+                    lock (toCombine) job = toCombine.Dequeue();
+                    if (job != null) {
+                        Mesh ncm = MeshCombineUtility2.Combine(job.instances, false);
                         // The finished mesh is written back onto the avatar that queued the job.
                         // This write happens on the combiner thread, not the main thread.
-                        caller.caller.combinedMesh = ncm;
+                        job.caller.combinedMesh = ncm;
                     }
                 } catch (Exception e) {
                     System.Console.WriteLine("Avatar MeshCombiner exception: {0}", e);
