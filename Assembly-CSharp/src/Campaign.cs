@@ -52,9 +52,9 @@ public class Campaign {
 
 		foreach(DictionaryEntry entry in json.selectedGuns) {
 			string lvl = entry.Key.ToString();
-			IDictionary temp = (IDictionary)entry.Value;
+			IDictionary storedGuns = (IDictionary)entry.Value;
 			Dictionary<Guns.Location, Guns.Type> guns = new Dictionary<Guns.Location, Guns.Type>();
-			foreach(DictionaryEntry pair in temp) {
+			foreach(DictionaryEntry pair in storedGuns) {
 				Guns.Location k = (Guns.Location)Enum.Parse(typeof(Guns.Location), pair.Key.ToString());
 				Guns.Type v = (Guns.Type)Enum.Parse(typeof(Guns.Type), pair.Value.ToString());
 				guns[k] = v;
@@ -188,9 +188,9 @@ public class Campaign {
 	public static void AddCampaign() {
 		Instance.SaveToPrefs();
 		int max = 0;
-		foreach(int num in CampaignList) {
-			if(num > max) {
-				max = num;
+		foreach(int slot in CampaignList) {
+			if(slot > max) {
+				max = slot;
 			}
 		}
 		max++;
@@ -255,9 +255,9 @@ public class Campaign {
 		IList list = JsonConvert.Import(typeof(IList), cList) as IList;
 		
 		CampaignList.Clear();
-		foreach(JsonNumber num in list) {
+		foreach(JsonNumber slot in list) {
 
-			CampaignList.Add((int)num);
+			CampaignList.Add((int)slot);
 		}
 		Load(PlayerPrefs.GetString("IcarusShipData_" + SaveSlot));
 	}
@@ -270,13 +270,13 @@ public class Campaign {
 		Instance = new Campaign();
 		Instance.AddUpgrade("initial", Upgrade.InitialGuns);
 		
-		IDictionary<Guns.Location, Guns.Type> temp = new Dictionary<Guns.Location, Guns.Type>();
-		temp[Guns.Location.ForeLeft] = Guns.Type.Gatling;
-		temp[Guns.Location.ForeRight] = Guns.Type.Gatling;
-		temp[Guns.Location.AftLeft] = Guns.Type.Gatling;
-		temp[Guns.Location.AftRight] = Guns.Type.Gatling;
+		IDictionary<Guns.Location, Guns.Type> guns = new Dictionary<Guns.Location, Guns.Type>();
+		guns[Guns.Location.ForeLeft] = Guns.Type.Gatling;
+		guns[Guns.Location.ForeRight] = Guns.Type.Gatling;
+		guns[Guns.Location.AftLeft] = Guns.Type.Gatling;
+		guns[Guns.Location.AftRight] = Guns.Type.Gatling;
 		
-		Instance.selectedGuns["clearskies"] = temp;
+		Instance.selectedGuns["clearskies"] = guns;
 		
 		Instance.SaveToPrefs();
 	}
@@ -316,8 +316,7 @@ public class CampaignJSON {
 		cargoPercent = new Hashtable();
 		
 		foreach(string lvl in c.AllConfigs().Keys) {
-			IDictionary<Guns.Location, Guns.Type> temp = c.GetGuns(lvl);
-			selectedGuns[lvl] = temp;
+			selectedGuns[lvl] = c.GetGuns(lvl);
 			
 		}
 		
