@@ -33,9 +33,9 @@ public class CargoBay : MonoBehaviour {
 	/// </summary>
 	void Start() {
 		if(MissionManager.Instance && MissionManager.Instance.Level.cargo > 0) {
-			int perc = MissionManager.Instance.Level.cargo;
-			maxCargo = perc;
-			currentCargo = perc;
+			int levelCargo = MissionManager.Instance.Level.cargo;
+			maxCargo = levelCargo;
+			currentCargo = levelCargo;
 		}
 		invMax = (float)1 / maxCargo;
 	}
