@@ -24,8 +24,8 @@ public class DeathEffect : MonoBehaviour
 		SmokingTarget smoke = targ.smoker;
 		Transform me = transform;
 		
-        int num = Random.Range(minEmission,maxEmission);
-       	for(int i=0;i<num;i++) {
+        int puffCount = Random.Range(minEmission,maxEmission);
+       	for(int i=0;i<puffCount;i++) {
        		if(smoke!=null) {
 	    		smoke.Emit(me.position + (Random.insideUnitSphere * explosionSize), me, targ);
 	    	}
