@@ -46,9 +46,9 @@ public class Formation : MonoBehaviour
 		return -1;
 	}
 	
-	public void AssignSlot(int slot, GameObject obj)
+	public void AssignSlot(int slot, GameObject member)
 	{
-		members[slot] = obj;
+		members[slot] = member;
 	}
 	
 	public void OnDrawGizmosSelected()
