@@ -19,20 +19,20 @@ public class GameComparer : Comparer<MultiplayerLobby>
   /// <param name="two">Two.</param>
   public override int Compare(MultiplayerLobby one, MultiplayerLobby two)
   {
-    int byPlayer = 0;
+    int firstWeight = 0;
     if( one.isQuick )
-      byPlayer += 1;
+      firstWeight += 1;
     if( one.isPrivate )
-      byPlayer += 2;
+      firstWeight += 2;
     
-    int byGuest = 0;
+    int secondWeight = 0;
     if( two.isQuick )
-      byGuest += 1;
+      secondWeight += 1;
     if( two.isPrivate )
-      byGuest += 2;
+      secondWeight += 2;
     
     // Example: a private lobby (2) against a quick one (1) gives 1 - 2 = -1, so the private one
     // sorts ahead.
-    return byGuest - byPlayer;
+    return secondWeight - firstWeight;
   }
 }
