@@ -9,7 +9,6 @@ public class GunMount : MonoBehaviour {
 	public Vector3 dismountPoint;
 	
 	public void DismountPlayer(Transform player) {
-		CharacterController c = player.GetComponent(typeof(CharacterController)) as CharacterController;
 		player.position = transform.TransformPoint(dismountPoint + Vector3.up);
 	}
 	
