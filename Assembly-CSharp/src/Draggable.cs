@@ -35,10 +35,10 @@ public class Draggable {
 
     public bool enabled = true;
 
-    public Draggable(Rect i)
+    public Draggable(Rect rect)
     {
-        initialRect = i;
-        currentRect = i;
+        initialRect = rect;
+        currentRect = rect;
     }
 
 	public void Update(IEnumerable<DropTarget> targets)
