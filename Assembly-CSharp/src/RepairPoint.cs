@@ -182,11 +182,11 @@ public class RepairPoint : MonoBehaviour
             {
                 repairTime = LightRepairTime;
             }
-            else if ( repairTarget.NormalizedLife > 0.5f )
+            else if ( repairTarget.NormalizedLife > MedRepairThreshold )
             {
                 repairTime = MedRepairTime;
             }
-            else if ( repairTarget.NormalizedLife > 0.05f )
+            else if ( repairTarget.NormalizedLife > HeavyRepairThreshold )
             {
                 repairTime = HeavyRepairTime;
             }
