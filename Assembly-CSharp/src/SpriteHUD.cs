@@ -625,9 +625,9 @@ public class SpriteHUD : MonoBehaviour
 			if (RepairPoint.Manned != null) {
 				// Bar width grows as TimeToRepair falls. TimeToRepair 11 gives width 0, and 1
 				// gives 49.5.
-				repairBar.scale = new Vector2((11-RepairPoint.Manned.TimeToRepair)*4.95f, 4f);
+				repairBar.scale = new Vector2((RepairPoint.FullRepairTime-RepairPoint.Manned.TimeToRepair)*4.95f, 4f);
 				repairBar.position = new Vector2((Screen.width-260)*0.5f +24, -Screen.height*0.5f -15);
-				repairBarFull.scale = new Vector2((11-RepairPoint.Manned.TimeToRepair)*4.95f, 4f);
+				repairBarFull.scale = new Vector2((RepairPoint.FullRepairTime-RepairPoint.Manned.TimeToRepair)*4.95f, 4f);
 				repairBarFull.position = new Vector2((Screen.width-260)*0.5f +24, -Screen.height*0.5f -15);
 			}
 			
