@@ -643,9 +643,9 @@ public class SpriteHUD : MonoBehaviour
 			if (MissionManager.Instance != null) {
 				if (MissionManager.Instance.Level.scoringMode == ScoringMode.Distance) {
 					// A fractional distance is floored before display, so 12.9 shows as 12.
-					this.distance.Update((int)Mathf.FloorToInt((MissionManager.Instance.DistanceToDestination)));
+					this.distance.Update(Mathf.FloorToInt((MissionManager.Instance.DistanceToDestination)));
 				} else if (MissionManager.Instance.Level.scoringMode == ScoringMode.Survival) {
-					this.distance.Update((int)Mathf.FloorToInt((MissionManager.Instance.distanceTraveled)));
+					this.distance.Update(Mathf.FloorToInt((MissionManager.Instance.distanceTraveled)));
 				}
 			}
 		}
