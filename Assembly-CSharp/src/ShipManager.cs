@@ -254,7 +254,7 @@ public class ShipManager : MonoBehaviour
 						&& repairPoint.repairTarget != null  
 						&& evt.Timestamp > repairPoint.repairTarget.restoreTimeout) {
 						long armorLife = evt.GetInteger(repairPoint.name + "_d");
-						long life = evt.GetInteger(repairPoint.name);
+						long unappliedDamage = evt.GetInteger(repairPoint.name);
 						
 						// A target that is destroyed here but reported with at least 1.00 life by
 						// the host is restored before its values are copied.
@@ -263,7 +263,7 @@ public class ShipManager : MonoBehaviour
 							repairPoint.repairTarget.Restore();
 						} 
 						
-						repairPoint.repairTarget.unappliedDamage = life * 0.01f;
+						repairPoint.repairTarget.unappliedDamage = unappliedDamage * 0.01f;
 						repairPoint.repairTarget.life = armorLife * 0.01f;
 						
 						repairPoint.repairTarget.restoreTimeout = evt.Timestamp;
