@@ -154,7 +154,7 @@ public class ShipManager : MonoBehaviour
 			if(damageSmoke) { 
 				// Smoke trails behind the ship at a quarter of forward speed plus 4, e.g. -29 at a
 				// speed of 100.
-				damageSmoke.localVelocity = new Vector3(0, 0, -ForwardSpeed * armorHealthIncrease - 4);
+				damageSmoke.localVelocity = new Vector3(0, 0, -ForwardSpeed * 0.25f - 4);
 			}
 			
 			// The damage sums are refreshed ten times a second rather than every frame.
