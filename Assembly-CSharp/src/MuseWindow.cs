@@ -191,12 +191,12 @@ public class MuseWindow
 		Fade = 0.0f;
 		float orgFade = 0.0f;
 		float maxFade = 1.0f;
-		float soonReturn = Time.realtimeSinceStartup;
+		float startTime = Time.realtimeSinceStartup;
 		while(Fade < maxFade)
 		{
 			// Uses real time, so the fade goes on when time scale is zero. Speed 2 fades fully in
 			// half a second.
-			Fade = orgFade + (maxFade - orgFade) * Mathf.Clamp01((Time.realtimeSinceStartup - soonReturn) * speed);
+			Fade = orgFade + (maxFade - orgFade) * Mathf.Clamp01((Time.realtimeSinceStartup - startTime) * speed);
 			yield return 0; //wait for end of frame
 		}
 		
@@ -208,10 +208,10 @@ public class MuseWindow
 		Fade = 1.0f;
 		float orgFade = 1.0f;
 		float maxFade = 0.0f;
-		float soonReturn = Time.realtimeSinceStartup;
+		float startTime = Time.realtimeSinceStartup;
 		while(Fade > maxFade)
 		{
-			Fade = orgFade + (maxFade - orgFade) * Mathf.Clamp01((Time.realtimeSinceStartup - soonReturn) * speed);
+			Fade = orgFade + (maxFade - orgFade) * Mathf.Clamp01((Time.realtimeSinceStartup - startTime) * speed);
 			yield return 0; //wait for end of frame
 		}
 		
