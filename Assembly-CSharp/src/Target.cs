@@ -199,8 +199,8 @@ public class Target : MonoBehaviour {
 				// or above life and do not count.
 				if(unappliedDamage < life && side == Allegiance.Pirate) {
 					// This also includes damage that is too small to one-shot with, but would have killed it anyway...
-					float d = unappliedDamage + ds.damage + ds.percentDamage*maxLife;
-					if(d >= life && IcarusPlayerObject.LocalPlayer != null) {
+					float pendingDamage = unappliedDamage + ds.damage + ds.percentDamage*maxLife;
+					if(pendingDamage >= life && IcarusPlayerObject.LocalPlayer != null) {
 						IcarusPlayerObject.LocalPlayer.myKills++;
 					}
 				}
@@ -250,9 +250,9 @@ public class Target : MonoBehaviour {
 		if(enabled && side != Allegiance.Icarus && NetworkObjectManager.Instance && MultiplayerGame.IsNetworkGame)
 		{
 			// Delivery goes only to others because the sender already applied this hit locally.
-			VWEvent ewe = new VWEvent("TargetHit", name, VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, "");
-			ewe.SetVector("dmg", d.damage, d.percentDamage, 0);
-			NetworkObjectManager.Instance.SendEvent(ewe);
+			VWEvent hitEvent = new VWEvent("TargetHit", name, VWEvent.Delivery.Verified, VWEvent.Caching.NoCache, "");
+			hitEvent.SetVector("dmg", d.damage, d.percentDamage, 0);
+			NetworkObjectManager.Instance.SendEvent(hitEvent);
 		}
 	}
 	
