@@ -237,7 +237,7 @@ public class Target : MonoBehaviour {
 	
 	void OnDeath() {
 		if(deathEffect) {
-			GameObject ps = (GameObject)Instantiate(
+			Instantiate(
 				deathEffect,
 				me.position + me.rotation*damageEmissionCenter, 
 				Quaternion.identity
