@@ -112,15 +112,14 @@ public class ResourceIO : MonoBehaviour {
 		
 		//Sequentially download the thumbnails for each item in list
 		for (int i=0; i<tmpArray.Count; i++) {
-			Item i1=(Item) tmpArray[i];
-			string path1 = i1.iconURL;
+			Item item=(Item) tmpArray[i];
 			ItemResource resource = new ItemResource();
-			resource.url = path1;
-			resource.filePath = i1.iconPath;
+			resource.url = item.iconURL;
+			resource.filePath = item.iconPath;
 			// Thumbnails are fetched one at a time, and each icon is read only after its own
 			// GetResource has finished.
 			yield return GetResource(resource);
-			i1.itemIcon = (Texture)ResourceStorage.UseResource(resource.filePath,"category");
+			item.itemIcon = (Texture)ResourceStorage.UseResource(resource.filePath,"category");
         }
 
         www.Dispose();
