@@ -40,13 +40,13 @@ public class Scoring {
 			if (MultiplayerGame.IsNetworkGame) {
 				// A network score is only sent for a positive room id.
 				if (MultiplayerGame.Current.Lobby != null && MultiplayerGame.Current.Lobby.roomId > 0 && MissionManager.Instance) {
-					var save = ScoreAction.Save(MultiplayerGame.Current.Lobby.roomId, (float)finalScore, MissionManager.Instance.Level.levelNumber);
+					var save = ScoreAction.Save(MultiplayerGame.Current.Lobby.roomId, finalScore, MissionManager.Instance.Level.levelNumber);
 					// The coroutine only waits on the request so that it runs to completion.
 					MissionManager.Instance.StartCoroutine(DebugSave(save));
 				}
 			} else {
 				if (MissionManager.Instance) {
-					var save = ScoreAction.Save((float)finalScore, MissionManager.Instance.Level.levelNumber);
+					ScoreAction.Save(finalScore, MissionManager.Instance.Level.levelNumber);
 				}
 			}
 		}
