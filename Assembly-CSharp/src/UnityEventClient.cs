@@ -115,8 +115,7 @@ public class UnityEventClient : MonoBehaviour {
 
     public static Vector3 GetVector3(string vectorName, VWEvent evt) {
         VectorFloat floatVec = evt.GetVector(vectorName);
-        Vector3 vec = new Vector3(floatVec.x, floatVec.y, floatVec.z);
-		return vec;
+        return new Vector3(floatVec.x, floatVec.y, floatVec.z);
 	}
 	
 	public static void SetVector2(string vectorName, ref VWEvent evt, Vector2 vec) {
@@ -127,8 +126,7 @@ public class UnityEventClient : MonoBehaviour {
     public static Vector2 GetVector2(string vectorName, VWEvent evt) {
         // The z component is dropped.
         VectorFloat floatVec = evt.GetVector(vectorName);
-        Vector2 vec = new Vector2(floatVec.x, floatVec.y);
-		return vec;
+        return new Vector2(floatVec.x, floatVec.y);
 	}
 	
 	// Create a position update event and set it up
