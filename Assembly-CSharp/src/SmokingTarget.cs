@@ -80,9 +80,9 @@ public class SmokingTarget : MonoBehaviour {
 	
 	public void HitEmit() {
 		// The float range is truncated below, giving 1 to minEmission particles.
-		float num = Random.Range(1, emitter.minEmission);
+		float emitCount = Random.Range(1, emitter.minEmission);
 		Vector3 position = this.transform.position;
-		for(int n = (int)num;n > 0;n--) {
+		for(int n = (int)emitCount;n > 0;n--) {
 			// smokers must hold at least one target. The first one sets the size of every
 			// particle.
 			Emit(position, emitter.worldVelocity + transform.TransformDirection(emitter.localVelocity) + 
