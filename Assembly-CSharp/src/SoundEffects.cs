@@ -40,9 +40,9 @@ public class SoundEffects : MonoBehaviour
 		  if (audioObject == null) {
 		    continue;
 		  } else if (audioObject.clip == null) {
-		    GameObject obj = audioObject.gameObject;
-        obj.active = true;
-        obj.name = nm;
+		    GameObject soundObject = audioObject.gameObject;
+        soundObject.active = true;
+        soundObject.name = nm;
 		    source = audioObject;
 		    break;
 		  }
