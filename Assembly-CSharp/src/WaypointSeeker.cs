@@ -177,10 +177,10 @@ public class WaypointSeeker : MonoBehaviour {
 
 		Vector3 dif = (correctedPosition - me.position) * MathLib.Clamp01(1 - remotePosition.LerpWeight * 0.5f);
 
-		float dist = dif.sqrMagnitude;
+		float sqrDistance = dif.sqrMagnitude;
 		
 		// If we're off by a huge amount
-		if(dist > speed * speed * 20f * 20f) {
+		if(sqrDistance > speed * speed * 20f * 20f) {
 			me.position = remotePosition.Value;
 			return;
 		}
@@ -254,10 +254,10 @@ public class WaypointSeeker : MonoBehaviour {
 			return;
 
 		Profiler.BeginSample("AllocateEvent");
-		Vector3 all = me.localEulerAngles;
+		Vector3 angles = me.localEulerAngles;
 
 		evt.SetVector("p", me.localPosition.x, me.localPosition.y, me.localPosition.z);
-		evt.SetVector("r", all.x, all.y, all.z);
+		evt.SetVector("r", angles.x, angles.y, angles.z);
 		evt.SetVector("n", next.x, next.y, next.z);
 		Profiler.EndSample();
 
