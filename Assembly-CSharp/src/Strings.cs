@@ -10,10 +10,10 @@ public class Strings : MonoBehaviour {
 		strings = new Dictionary<string, string>();
 		if(sourceFile != null){
 			// The source text must be a JSON object; each value is stored as its ToString form.
-			var enumDictionary = JsonConvert.Import(sourceFile.text) as System.Collections.IDictionary;
-			foreach(string key in enumDictionary.Keys)
+			var table = JsonConvert.Import(sourceFile.text) as System.Collections.IDictionary;
+			foreach(string key in table.Keys)
 			{
-				strings[key] = enumDictionary[key].ToString();
+				strings[key] = table[key].ToString();
 			}
 		}
 	}
