@@ -55,12 +55,12 @@ public class SkyManager : MonoBehaviour
 	{
 		while (true)
 		{
-			ParticleEmitter[] emitter = cloudEmitters;
+			ParticleEmitter[] emitters = cloudEmitters;
 			int i = 0;
-			int s = emitter.Length;
-			while (i < s)
+			int count = emitters.Length;
+			while (i < count)
 			{
-				ParticleEmitter em = emitter[i];
+				ParticleEmitter em = emitters[i];
 				if (Random.value < cloudFrequency)
 				{
 					em.emit = true;
