@@ -102,9 +102,8 @@ public class ShipCustomizer : MonoBehaviour
         // A mounted gun is its own draggable holding one copy, drawn at the slot without layout.
         mountedGuns[mount.location].available = 1;
         mountedGuns[mount.location].layout = false;
-        Rect pos = slot.dropRect;
-        mountedGuns[mount.location].initialRect = pos;
-        mountedGuns[mount.location].currentRect = pos;
+        mountedGuns[mount.location].initialRect = slot.dropRect;
+        mountedGuns[mount.location].currentRect = slot.dropRect;
       }
       targets.Add(slot);
     }
@@ -352,9 +351,8 @@ public partial class GunSlot : DropTarget {
         ShipCustomizer.Instance.mountedGuns[location] = new DraggableGun(d.type);
         ShipCustomizer.Instance.mountedGuns[location].available = 1;
         ShipCustomizer.Instance.mountedGuns[location].layout = false;
-        Rect pos = dropRect;
-        ShipCustomizer.Instance.mountedGuns[location].initialRect = pos;
-        ShipCustomizer.Instance.mountedGuns[location].currentRect = pos;
+        ShipCustomizer.Instance.mountedGuns[location].initialRect = dropRect;
+        ShipCustomizer.Instance.mountedGuns[location].currentRect = dropRect;
       }
     }
 } // GunSlot
@@ -394,9 +392,8 @@ public partial class DraggableGun : Draggable {
     Rect r = GUILayoutUtility.GetRect (currentRect.width,currentRect.height,style,GUILayout.MinWidth (64),GUILayout.MinHeight(64));
     // While dragging, the layout rect is not applied so the gun follows the pointer.
     if (!drag) {
-      Rect pos = r;
-      initialRect = pos;
-      currentRect = pos;
+      initialRect = r;
+      currentRect = r;
     }
   }
 
