@@ -409,10 +409,10 @@ public partial class DraggableGun : Draggable {
       ShipCustomizer.Instance.draggables[type].available ++;
 
       // unmount it from the other slot.
-      Dictionary<Guns.Location,DraggableGun> m = new Dictionary<Guns.Location, DraggableGun>(ShipCustomizer.Instance.mountedGuns);
-      foreach ( Guns.Location l in m.Keys) {
-	if (this == m[l]) {
-		ShipCustomizer.Instance.EmptySlot(l);
+      Dictionary<Guns.Location,DraggableGun> mounted = new Dictionary<Guns.Location, DraggableGun>(ShipCustomizer.Instance.mountedGuns);
+      foreach ( Guns.Location location in mounted.Keys) {
+	if (this == mounted[location]) {
+		ShipCustomizer.Instance.EmptySlot(location);
 	}
       }
     }
