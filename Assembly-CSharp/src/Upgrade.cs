@@ -62,9 +62,9 @@ public class Upgrade {
 	/// <summary>
 	/// This constructor leaves name at its field default of an empty string.
 	/// </summary>
-	public Upgrade(UpgradeType t, Guns.Type g, int c) { 
-		this.type = t;
-		this.gun = g;
-		this.count = c;
+	public Upgrade(UpgradeType type, Guns.Type gun, int count) { 
+		this.type = type;
+		this.gun = gun;
+		this.count = count;
 	}
 }
