@@ -122,16 +122,16 @@ public class VWCamera : MonoBehaviour {
 			characterRenderer.enabled = false;
 		float yAngleTemp = Mathf.Clamp((target.eulerAngles.x+mouseDeltaY), -89, 89);
 		float xAngleTemp = target.eulerAngles.y+mouseDeltaX;
-		Quaternion rotation = Quaternion.AngleAxis(yAngleTemp, Vector3.right); // Get new Camera rotationX after translations.
+		Quaternion rotationX = Quaternion.AngleAxis(yAngleTemp, Vector3.right); // Get new Camera rotationX after translations.
 		
-		if(xAngle != rotation) {
-			xAngle = Quaternion.Slerp(xAngle, rotation, smooth * Time.deltaTime);
+		if(xAngle != rotationX) {
+			xAngle = Quaternion.Slerp(xAngle, rotationX, smooth * Time.deltaTime);
 		}
 		
-		Quaternion rotation2 = Quaternion.AngleAxis(xAngleTemp, Vector3.up); // Get new Camera rotation2 after translations.
+		Quaternion rotationY = Quaternion.AngleAxis(xAngleTemp, Vector3.up); // Get new Camera rotationY after translations.
 		
-		if(yAngle != rotation2) {
-			yAngle = Quaternion.Slerp(yAngle, rotation2, smooth * Time.deltaTime);
+		if(yAngle != rotationY) {
+			yAngle = Quaternion.Slerp(yAngle, rotationY, smooth * Time.deltaTime);
 		}
 		
 		transform.position = target.position; // Position of camera desired.
@@ -154,16 +154,16 @@ public class VWCamera : MonoBehaviour {
 		// The extra 20 degrees tilts the third-person view down at the character.
 		float yAngleTemp = Mathf.Clamp((target.eulerAngles.x+mouseDeltaY+20), -89, 89);
 		float xAngleTemp = target.eulerAngles.y+mouseDeltaX;
-		Quaternion rotation = Quaternion.AngleAxis(yAngleTemp, Vector3.right); // Get new Camera rotationX after translations.
+		Quaternion rotationX = Quaternion.AngleAxis(yAngleTemp, Vector3.right); // Get new Camera rotationX after translations.
 		
-		if(xAngle != rotation) {
-			xAngle = Quaternion.Slerp(xAngle, rotation, smooth * Time.deltaTime);
+		if(xAngle != rotationX) {
+			xAngle = Quaternion.Slerp(xAngle, rotationX, smooth * Time.deltaTime);
 		}
 		
-		Quaternion rotation2 = Quaternion.AngleAxis(xAngleTemp, Vector3.up); // Get new Camera rotation2 after translations.
+		Quaternion rotationY = Quaternion.AngleAxis(xAngleTemp, Vector3.up); // Get new Camera rotationY after translations.
 		
-		if(yAngle != rotation2) {
-			yAngle = Quaternion.Slerp(yAngle, rotation2, smooth * Time.deltaTime);
+		if(yAngle != rotationY) {
+			yAngle = Quaternion.Slerp(yAngle, rotationY, smooth * Time.deltaTime);
 		}
 		
 		Matrix4x4 cameraRotation = new Matrix4x4();
