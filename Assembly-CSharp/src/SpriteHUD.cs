@@ -625,9 +625,9 @@ public class SpriteHUD : MonoBehaviour
 			if (RepairPoint.Manned != null) {
 				// Bar width grows as TimeToRepair falls. TimeToRepair 11 gives width 0, and 1
 				// gives 49.5.
-				repairBar.scale = new Vector2((11-RepairPoint.Manned.TimeToRepair)*4.95f, 4f);
+				repairBar.scale = new Vector2((RepairPoint.FullRepairTime-RepairPoint.Manned.TimeToRepair)*4.95f, 4f);
 				repairBar.position = new Vector2((Screen.width-260)*0.5f +24, -Screen.height*0.5f -15);
-				repairBarFull.scale = new Vector2((11-RepairPoint.Manned.TimeToRepair)*4.95f, 4f);
+				repairBarFull.scale = new Vector2((RepairPoint.FullRepairTime-RepairPoint.Manned.TimeToRepair)*4.95f, 4f);
 				repairBarFull.position = new Vector2((Screen.width-260)*0.5f +24, -Screen.height*0.5f -15);
 			}
 			
@@ -643,9 +643,9 @@ public class SpriteHUD : MonoBehaviour
 			if (MissionManager.Instance != null) {
 				if (MissionManager.Instance.Level.scoringMode == ScoringMode.Distance) {
 					// A fractional distance is floored before display, so 12.9 shows as 12.
-					this.distance.Update((int)Mathf.FloorToInt((MissionManager.Instance.DistanceToDestination)));
+					this.distance.Update(Mathf.FloorToInt((MissionManager.Instance.DistanceToDestination)));
 				} else if (MissionManager.Instance.Level.scoringMode == ScoringMode.Survival) {
-					this.distance.Update((int)Mathf.FloorToInt((MissionManager.Instance.distanceTraveled)));
+					this.distance.Update(Mathf.FloorToInt((MissionManager.Instance.distanceTraveled)));
 				}
 			}
 		}
