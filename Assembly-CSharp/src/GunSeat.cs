@@ -175,24 +175,20 @@ public class GunSeat : MonoBehaviour
 			else
 			{
 				this.target = null;
-				using (List<Target>.Enumerator enumerator = Target.AllTargets.GetEnumerator())
+				foreach (Target target in Target.AllTargets)
 				{
-					while (enumerator.MoveNext())
+					if (target != null && target.me != null)
 					{
-						Target target = enumerator.Current;
-						if (target != null && target.me != null)
+						Vector3 vector = this.cam.WorldToScreenPoint(target.me.position);
+						// z is the distance in front of the camera, so anything behind it or
+						// beyond effectiveRange is skipped.
+						if (vector.z > 0f && vector.z < this.effectiveRange)
 						{
-							Vector3 vector = this.cam.WorldToScreenPoint(target.me.position);
-							// z is the distance in front of the camera, so anything behind it or
-							// beyond effectiveRange is skipped.
-							if (vector.z > 0f && vector.z < this.effectiveRange)
+							if (this.sightRect.Contains(vector))
 							{
-								if (this.sightRect.Contains(vector))
-								{
-									this.target = target.me;
-									this.timeToTarget = 1f;
-									break;
-								}
+								this.target = target.me;
+								this.timeToTarget = 1f;
+								break;
 							}
 						}
 					}

@@ -84,14 +84,10 @@ public class Guns : MonoBehaviour
 		}
 		if (MultiplayerManager.instance == null && guns != null && guns.Count > 0)
 		{
-			using (IEnumerator<Location> enumerator = guns.Keys.GetEnumerator())
+			foreach (Location current in guns.Keys)
 			{
-				while (enumerator.MoveNext())
-				{
-					Location current = enumerator.Current;
-					// Later entries for the same location overwrite earlier ones.
-					this.config[current] = guns[current];
-				}
+				// Later entries for the same location overwrite earlier ones.
+				this.config[current] = guns[current];
 			}
 		}
 		else if (ShipConfig.Instance && ShipConfig.Instance.guns.Length > 0)
@@ -120,22 +116,9 @@ public class Guns : MonoBehaviour
 				gunSeat = (node.GetComponent(typeof(GunSeat)) as GunSeat);
 				if (gunSeat == null)
 				{
-					IEnumerator enumerator2 = node.GetEnumerator();
-					try
+					foreach (Transform item in node)
 					{
-						while (enumerator2.MoveNext())
-						{
-							Transform item = (Transform)enumerator2.Current;
-							pending.Add(item);
-						}
-					}
-					finally
-					{
-						IDisposable disposable;
-						if ((disposable = (enumerator2 as IDisposable)) != null)
-						{
-							disposable.Dispose();
-						}
+						pending.Add(item);
 					}
 				}
 				if (pending.Count > 0)
